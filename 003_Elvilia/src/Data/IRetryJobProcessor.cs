@@ -1,0 +1,16 @@
+using System.Collections.Concurrent;
+using Elvilia.Data.Models;
+using Elvilia.Data.Models.Net;
+
+namespace Elvilia.Data
+{
+  public interface IRetryJobProcessor
+  {
+    /// <summary>
+    /// Takes a batch of requests in one call and returns a bool result.
+    /// </summary>
+    bool AddRequest(RequestData[] request);
+    void ClearQueue();
+    void StartBackgroundWorker();
+  }
+}

@@ -1,0 +1,80 @@
+using Redemption;
+using System;
+using System.Diagnostics.CodeAnalysis;
+using System.IO;
+using System.Linq;
+using System.Xml;
+using Elvilia.Contexts;
+
+namespace Elvilia.Office.Contexts.AccountDiscovery
+{
+    /// <summary>
+    /// Searches the folders holding each Exchange mailbox store's OST file for a cached
+    /// Autodiscover.xml that belongs to the current user.
+    /// </summary>
+    [ExcludeFromCodeCoverage]
+    public class AutoDiscoverContext : ContextBase
+    {
+
+        public IRDOExchangeAccount Account { get; set; }
+        public virtual XmlDocument AutoDiscoverXml { get; set; }
+        public XmlNamespaceManager XmlNM { get; set; }
+
+
+        public override void Execute()
+        {
+            // Stops at the first matching file; if none match, AutoDiscoverXml stays unchanged.
+            foreach (object store in Account.AllStores)
+            {
+                var ms = store as IRDOExchangeMailboxStore;
+                if (ms != null)
+                {
+                    string directory = Path.GetDirectoryName(ms.OstPath);
+                    if (directory != null)
+                    {
+                        var files = Directory.GetFiles(directory);
+                        foreach (string file in files.Where(f => f.EndsWith("Autodiscover.xml")))
+                        {
+                            var xmlDoc = new XmlDocument();
+                            // Disables external entity and DTD resolution while loading a file
+                            // from disk.
+                            xmlDoc.XmlResolver = null;
+                            try
+                            {
+                                xmlDoc.Load(file);
+
+                                var xnsm = new XmlNamespaceManager(xmlDoc.NameTable);
+                                xnsm.AddNamespace("autoD", "http://schemas.microsoft.com/exchange/autodiscover/outlook/responseschema/2006a");
+                                // Set for every file that loads, so after a failed search it
+                                // refers to the last loaded file, not a match.
+                                XmlNM = xnsm;
+
+                                if (IsAutoDiscoverForUser(xmlDoc, xnsm, Account.CurrentUser.SMTPAddress))
+                                {
+                                    AutoDiscoverXml = xmlDoc;
+                                    return;
+                                }
+                            }
+                            catch (Exception e)
+                            {
+                                // A malformed or unreadable file is logged and skipped so the
+                                // remaining candidates are still tried.
+                                Logger.Warn("Could not load autodiscover xml with path {0}", file, e);
+                            }
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Matches only when the response names the user's SMTP address, compared without regard to
+        /// case.
+        /// </summary>
+        bool IsAutoDiscoverForUser(XmlDocument autoDXml, XmlNamespaceManager xnsm, string smtpAddress)
+        {
+            var adSmtpAddress = autoDXml.SelectSingleNode("//autoD:AutoDiscoverSMTPAddress", xnsm);
+            return adSmtpAddress != null && adSmtpAddress.InnerText.Equals(smtpAddress, StringComparison.OrdinalIgnoreCase);
+        }
+    }
+}
