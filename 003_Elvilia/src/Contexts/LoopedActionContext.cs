@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Concurrency;
 using System.Reactive.Linq;
-using Elvilia.BBClient;
+using Elvilia.BigBrotherClient;
 
 namespace Elvilia.Contexts
 {
@@ -31,6 +31,15 @@ namespace Elvilia.Contexts
             Name = name;
             Action = action;
             TimerInterval = timerInterval;
+        }
+
+        /// <summary>
+        /// A loop that waits the interval between the end of one run and the start of the next.
+        /// </summary>
+        public LoopedActionContext(Action action, TimeSpan interval, string name)
+            : this(action, () => Observable.Timer(interval), name)
+        {
+            RetryTimeLoop = interval;
         }
 
         /// <summary>

@@ -59,6 +59,14 @@ namespace PelvaBex
         }
 
         /// <summary>
+        /// Watches for a process of the given name (without ".exe"), checking once per interval.
+        /// </summary>
+        public ProcessMonitor(TimeSpan interval, string processName)
+            : this(Observable.Timer(interval), () => Process.GetProcessesByName(processName).Length > 0, processName, null)
+        {
+        }
+
+        /// <summary>
         /// Start the monitor
         /// </summary>
         public virtual void Start()

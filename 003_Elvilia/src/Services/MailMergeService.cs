@@ -5,6 +5,7 @@ using Elvilia.Config;
 using Elvilia.Data.Models;
 using Elvilia.Data.Models.MailMerge;
 using Elvilia.Exceptions;
+using Elvilia.Extensions;
 using Elvilia.Net.Http;
 
 namespace Elvilia.Services

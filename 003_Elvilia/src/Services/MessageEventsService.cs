@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using Elvilia.Config;
 using Elvilia.Data.Models;
 using Elvilia.Exceptions;
+using Elvilia.Extensions;
 
 namespace Elvilia.Services
 {

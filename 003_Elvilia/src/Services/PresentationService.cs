@@ -2,7 +2,7 @@ using Newtonsoft.Json;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Elvilia.Config;
-using Elvilia.Data.Models.Presentation;
+using Elvilia.Extensions;
 
 namespace Elvilia.Services
 {

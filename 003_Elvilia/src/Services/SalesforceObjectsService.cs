@@ -1,9 +1,10 @@
+using System.Net.Http;
 using System.Collections.Generic;
 using System.Dynamic;
 using System.Linq;
 using System.Threading.Tasks;
 using Elvilia.Config;
-using Elvilia.Data.Models.ElviliaModel;
+using static Elvilia.Data.Models.ElviliaModel;
 using Elvilia.Exceptions;
 using Elvilia.Extensions;
 

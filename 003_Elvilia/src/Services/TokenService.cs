@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.Net.Http;
 using Elvilia.Config;
-using Elvilia.Data.Models.ElviliaModel;
+using static Elvilia.Data.Models.ElviliaModel;
 using Elvilia.Data.Settings;
 using Elvilia.Extensions;
 using Elvilia.Exceptions;

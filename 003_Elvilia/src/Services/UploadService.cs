@@ -9,7 +9,7 @@ using Newtonsoft.Json;
 using Ninject;
 using Elvilia.Config;
 using Elvilia.Data.Models;
-using Elvilia.Data.Models.ElviliaModel;
+using static Elvilia.Data.Models.ElviliaModel;
 using Elvilia.Extensions;
 
 namespace Elvilia.Services
@@ -18,7 +18,7 @@ namespace Elvilia.Services
   {
     public enum UploadType
     {
-      Attachment, Logging
+      TrackedEmail, Logging
     }
 
     [Inject]
@@ -43,7 +43,7 @@ namespace Elvilia.Services
 
           switch (uploadType)
           {
-            case UploadType.Attachment:
+            case UploadType.TrackedEmail:
               // Attachments use the authorized client and a URL built from the user's token. Logs
               // use a plain client.
               createHttpClient = CreateAuthorizedClient;

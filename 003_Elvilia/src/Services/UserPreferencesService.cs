@@ -4,7 +4,7 @@ using System.Net.Http.Formatting;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
-using Elvilia.Data.Models.ElviliaModel;
+using static Elvilia.Data.Models.ElviliaModel;
 using Elvilia.Extensions;
 
 namespace Elvilia.Services

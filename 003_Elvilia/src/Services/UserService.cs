@@ -5,7 +5,7 @@ using System.Reactive.Linq;
 using System.Threading.Tasks;
 using Elvilia.Config;
 using Elvilia.Data.Models;
-using Elvilia.Data.Models.ElviliaModel;
+using static Elvilia.Data.Models.ElviliaModel;
 using Elvilia.Exceptions;
 using Elvilia.Extensions;
 

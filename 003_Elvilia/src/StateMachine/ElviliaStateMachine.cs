@@ -10,7 +10,7 @@ namespace Elvilia.StateMachine
   public enum States
   {
     Default,
-    Unauthenticated,
+    NotAuthenticated,
     AwaitingValidationEmail,
     Authenticated
   }
@@ -18,9 +18,9 @@ namespace Elvilia.StateMachine
   public enum Triggers
   {
     MigrateToAuthenticated,
-    MigrateToUnauthenticated,
+    Unauthenticate,
     ValidationEmailSent,
-    AuthenticationCompleted,
+    Authenticate,
     Logout,
     RestartActivation
   }
@@ -35,6 +35,37 @@ namespace Elvilia.StateMachine
 
     protected ElviliaStateMachine(Func<States> stateAccessor, Action<States> stateMutator) : base(stateAccessor, stateMutator)
     {
+    }
+
+    /// <summary>
+    /// The machine of the running program, kept in the user's local preferences.
+    /// </summary>
+    public ElviliaStateMachine(LocalPreferences localPreferences)
+      : this(() => localPreferences.State, StateMutator(localPreferences))
+    {
+      // Default is where every install starts, and where earlier versions left their users.
+      Configure(States.Default)
+        .Permit(Triggers.MigrateToAuthenticated, States.Authenticated)
+        .Permit(Triggers.Authenticate, States.Authenticated)
+        .Permit(Triggers.Unauthenticate, States.NotAuthenticated)
+        .Permit(Triggers.Logout, States.NotAuthenticated);
+
+      Configure(States.NotAuthenticated)
+        .Permit(Triggers.ValidationEmailSent, States.AwaitingValidationEmail)
+        .Permit(Triggers.Authenticate, States.Authenticated)
+        .Ignore(Triggers.Unauthenticate)
+        .Ignore(Triggers.Logout);
+
+      Configure(States.AwaitingValidationEmail)
+        .PermitReentry(Triggers.ValidationEmailSent)
+        .Permit(Triggers.Authenticate, States.Authenticated)
+        .Permit(Triggers.RestartActivation, States.NotAuthenticated)
+        .Permit(Triggers.Unauthenticate, States.NotAuthenticated)
+        .Permit(Triggers.Logout, States.NotAuthenticated);
+
+      Configure(States.Authenticated)
+        .Permit(Triggers.Logout, States.NotAuthenticated)
+        .Permit(Triggers.Unauthenticate, States.NotAuthenticated);
     }
 
     /// <summary>

@@ -3,22 +3,22 @@ using System.Net.Mail;
 namespace Elvilia.Data.Models
 {
   /// <summary>
-  /// Both enums here end in Other for anything not listed.
+  /// Both enums here end in a catch-all for anything not listed.
   /// </summary>
   public enum DiscoveryMethod
   {
-    EmailServer,
+    Account,
     ProxyServer,
-    AutoD,
-    MxRecord,
-    GSync,
-    Other
+    Autodiscover,
+    MxRecords,
+    G_Suite_Account,
+    Unknown
   }
 
   public enum AccountProvider
   {
     Gmail,
-    Office365,
+    Exchange,
     Other
   }
 }

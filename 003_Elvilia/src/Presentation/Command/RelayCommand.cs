@@ -1,0 +1,37 @@
+using System;
+using System.Windows.Input;
+
+namespace Elvilia.Presentation.Command
+{
+  /// <summary>
+  /// A command that runs the given action with the command parameter; it can always execute.
+  /// </summary>
+  public class RelayCommand : ICommand
+  {
+    private readonly Action<object> _execute;
+
+    public RelayCommand(Action<object> execute)
+    {
+      if (execute == null)
+        throw new ArgumentNullException("execute");
+      _execute = execute;
+    }
+
+    // Never raised: the answer of CanExecute does not change.
+    public event EventHandler CanExecuteChanged
+    {
+      add { }
+      remove { }
+    }
+
+    public bool CanExecute(object parameter)
+    {
+      return true;
+    }
+
+    public void Execute(object parameter)
+    {
+      _execute(parameter);
+    }
+  }
+}

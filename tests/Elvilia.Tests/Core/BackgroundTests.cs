@@ -1,0 +1,54 @@
+using System;
+using System.Diagnostics;
+using System.Threading;
+using Elvilia.Contexts;
+using PelvaBex;
+using Xunit;
+
+namespace Elvilia.Tests.Core
+{
+    public class BackgroundTests
+    {
+        [Fact]
+        public void ALoopRunsAtOnceThenAfterEachIntervalUntilStopped()
+        {
+            var runs = 0;
+            var loop = new LoopedActionContext(() => { Interlocked.Increment(ref runs); throw new Exception("keeps going"); },
+                TimeSpan.FromMilliseconds(100), "TestLoop");
+            loop.Execute();
+            Assert.Equal(1, runs);
+
+            var twin = new LoopedActionContext(() => Interlocked.Increment(ref runs), TimeSpan.FromMilliseconds(100), "TestLoop");
+            twin.Execute();
+
+            Thread.Sleep(1000);
+            loop.Stop();
+            var afterStop = runs;
+            Assert.InRange(afterStop, 3, 11);
+            Thread.Sleep(400);
+            Assert.InRange(runs, afterStop, afterStop + 1);
+        }
+
+        [Fact]
+        public void TheMonitorReportsAProcessOpeningAndClosing()
+        {
+            var opened = new ManualResetEventSlim();
+            var closed = new ManualResetEventSlim();
+            var monitor = new ProcessMonitor(TimeSpan.FromMilliseconds(100), "sleep");
+            monitor.ProcessOpened += (s, e) => opened.Set();
+            monitor.ProcessClosed += (s, e) => closed.Set();
+            monitor.Start();
+
+            using (var process = Process.Start(new ProcessStartInfo("sleep", "30") { UseShellExecute = false }))
+            {
+                Assert.True(opened.Wait(TimeSpan.FromSeconds(5)));
+                Assert.True(monitor.IsProcessOpen);
+                process.Kill();
+                process.WaitForExit();
+            }
+
+            Assert.True(closed.Wait(TimeSpan.FromSeconds(5)));
+            monitor.Stop();
+        }
+    }
+}
