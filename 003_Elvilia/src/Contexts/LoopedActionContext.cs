@@ -93,9 +93,11 @@ namespace Elvilia.Contexts
                 LogActionException(ex);
             }
 
-            // The timer is subscribed again even after a failed run, which keeps the loop going.
-            // Only the newest subscription is kept for Stop to dispose.
-            _currentSubscription = TimerInterval().Subscribe(timerCallbackAction);
+            // The timer is subscribed again even after a failed run, which keeps the loop going,
+            // unless Stop freed the name while the action ran. Only the newest subscription is kept
+            // for Stop to dispose.
+            if (_startedLoops.Contains(Name))
+                _currentSubscription = TimerInterval().Subscribe(timerCallbackAction);
         }
 
         private void LogActionException(Exception e)

@@ -19,12 +19,13 @@ namespace Elvilia.Coachmarks.Presentation
     public partial class AttentionDot
     {
         /// <summary>
-        /// Which corner, or the centre, of the target control's bounds the dot is placed in, always
-        /// inside those bounds.
+        /// Which corner, the middle of the top edge, or the centre of the target control's bounds the
+        /// dot is placed in, always inside those bounds.
         /// </summary>
         public enum Alignment
         {
             TopLeft,
+            TopMiddle,
             TopRight,
             BottomLeft,
             BottomRight,
@@ -141,6 +142,10 @@ namespace Elvilia.Coachmarks.Presentation
                 case Alignment.TopLeft:
                     top = bounds.Top;
                     left = bounds.Left;
+                    break;
+                case Alignment.TopMiddle:
+                    top = bounds.Top;
+                    left = (bounds.Left + bounds.Right - Width) / 2d;
                     break;
                 case Alignment.TopRight:
                     top = bounds.Top;

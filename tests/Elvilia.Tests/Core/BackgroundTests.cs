@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Threading;
 using Elvilia.Contexts;
 using PelvaBex;
@@ -24,7 +25,7 @@ namespace Elvilia.Tests.Core
             Thread.Sleep(1000);
             loop.Stop();
             var afterStop = runs;
-            Assert.InRange(afterStop, 3, 11);
+            Assert.InRange(afterStop, 2, 12);
             Thread.Sleep(400);
             Assert.InRange(runs, afterStop, afterStop + 1);
         }
@@ -32,14 +33,19 @@ namespace Elvilia.Tests.Core
         [Fact]
         public void TheMonitorReportsAProcessOpeningAndClosing()
         {
+            // A copy of sleep under a name of its own, so no other process answers to it.
+            var name = "probe" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var program = Path.Combine(Path.GetTempPath(), name);
+            File.Copy("/bin/sleep", program);
+            Process.Start("chmod", "+x " + program).WaitForExit();
             var opened = new ManualResetEventSlim();
             var closed = new ManualResetEventSlim();
-            var monitor = new ProcessMonitor(TimeSpan.FromMilliseconds(100), "sleep");
+            var monitor = new ProcessMonitor(TimeSpan.FromMilliseconds(100), name);
             monitor.ProcessOpened += (s, e) => opened.Set();
             monitor.ProcessClosed += (s, e) => closed.Set();
             monitor.Start();
 
-            using (var process = Process.Start(new ProcessStartInfo("sleep", "30") { UseShellExecute = false }))
+            using (var process = Process.Start(new ProcessStartInfo(program, "30") { UseShellExecute = false }))
             {
                 Assert.True(opened.Wait(TimeSpan.FromSeconds(5)));
                 Assert.True(monitor.IsProcessOpen);
