@@ -1,8 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using NLog;
-using Elvilia.Data.Models.ElviliaModel;
 using Elvilia.Data.Settings;
 using Elvilia.Helpers;
 using Elvilia.Office.Diagnostics.Tool.TestSuites.HealthCheck;
@@ -51,9 +51,25 @@ namespace Elvilia.Office.Diagnostics.Tool
             return new RunArgs
                 {
                     TestSuiteType = args.Length > 0
-                        ? typeof (HealthCheckTestSuite).Assembly.GetTypes().First(t => t.Name == args[0])
+                        ? LoadableTypes(typeof (HealthCheckTestSuite).Assembly).First(t => t.Name == args[0])
                         : DefaultTestSuiteType
                 };
+        }
+
+        /// <summary>
+        /// Types whose base lives in an assembly this runtime lacks (the WPF window where WPF is
+        /// absent) are left out, so the other suites can still be chosen.
+        /// </summary>
+        private static IEnumerable<Type> LoadableTypes(Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException ex)
+            {
+                return ex.Types.Where(t => t != null);
+            }
         }
 
         private static ITestSuite CreateTestSuite(Type testSuiteType)

@@ -84,8 +84,9 @@ namespace Elvilia.Net
     {
       Logger.Warn("Push channel error status_code='{0}' message='{1}'", error.StatusCode, error.Message);
 
-      // Only critical errors (the server cannot be reached) mean no notification will arrive.
-      if (error.Severity != PubnubErrorSeverity.Critical || InErrorState) return;
+      // A failed subscription (server unreachable or refusing) means no notification will arrive;
+      // informational errors (a message that could not be read) do not.
+      if (error.Severity == PubnubErrorSeverity.Info || InErrorState) return;
 
       InErrorState = true;
       OnChangeToErrorState.Fire(this, EventArgs.Empty);

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using Newtonsoft.Json;
 using Elvilia.Data.Models;
-using Elvilia.Data.Models.ElviliaModel;
 using Elvilia.Data.Settings;
 using Elvilia.Extensions;
 using Elvilia.Services;

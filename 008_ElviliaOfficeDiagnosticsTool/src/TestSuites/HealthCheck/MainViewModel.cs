@@ -10,18 +10,18 @@ namespace Elvilia.Office.Diagnostics.Tool.TestSuites.HealthCheck
     using System.Windows.Media;
     using System.Windows.Threading;
 
-    using Contexts;
+    using Elvilia.Contexts;
 
-    using Data.Models.ElviliaModel;
+    using static Elvilia.Data.Models.ElviliaModel;
     using Data.Settings;
 
-    using Helpers;
+    using Elvilia.Helpers;
 
     using Install;
 
     using NLog;
 
-    using Services;
+    using Elvilia.Services;
 
     [ExcludeFromCodeCoverage]
     // ReSharper disable once ClassNeverInstantiated.Global
@@ -96,7 +96,7 @@ namespace Elvilia.Office.Diagnostics.Tool.TestSuites.HealthCheck
                         int highestFailure = 0;
                         foreach (var test in Tests)
                         {
-                            AddStatus(TestResult.NotSet, "Begin test {0}", test.GetType().Name);
+                            AddStatus(TestResult.Info, "Begin test {0}", test.GetType().Name);
                             test.StatusChanged += (o, args) => AddStatus(args.NewStatus.Level, args.NewStatus.Message);
                             test.Run();
                             // The largest numeric TestResult wins, so the enum's value order
@@ -158,10 +158,10 @@ namespace Elvilia.Office.Diagnostics.Tool.TestSuites.HealthCheck
             MessageColorMap = new Dictionary<TestResult, Color>();
             // Every TestResult passed to AddStatus needs an entry, or the lookup in AddStatus
             // throws KeyNotFoundException.
-            MessageColorMap[TestResult.NotSet] = Colors.White;
-            MessageColorMap[TestResult.Success] = Colors.GreenYellow;
+            MessageColorMap[TestResult.Info] = Colors.White;
+            MessageColorMap[TestResult.Pass] = Colors.GreenYellow;
             MessageColorMap[TestResult.Warning] = Colors.Yellow;
-            MessageColorMap[TestResult.Failure] = Colors.Red;
+            MessageColorMap[TestResult.Fail] = Colors.Red;
         }
 
         private void AddStatus(TestResult result, string messageFormat, params object[] args)
@@ -173,7 +173,7 @@ namespace Elvilia.Office.Diagnostics.Tool.TestSuites.HealthCheck
             var tempString = string.Format("Level: {0} | Message: {1}", result, message);
             _testLog.AppendLine(tempString);
             // Failures log at Error and everything else at Trace.
-            Logger.Log(result == TestResult.Failure ? LogLevel.Error : LogLevel.Trace, tempString);
+            Logger.Log(result == TestResult.Fail ? LogLevel.Error : LogLevel.Trace, tempString);
 
             // The ObservableCollection has a few problems:
             // - It can only be updated on the dispatch thread.
@@ -196,13 +196,13 @@ namespace Elvilia.Office.Diagnostics.Tool.TestSuites.HealthCheck
             UploadLogsContext.Execute();
             switch (result)
             {
-                case TestResult.Failure:
+                case TestResult.Fail:
                     Instruction = "The tool detected a problem. Please press \"Copy\" and send the results to your" +
                                   " IT administrator.";
                     break;
-                // NotSet, Success and Warning all end here.
+                // Info, Pass and Warning all end here.
                 default:
-                    // This will catch all cases that end without a Failure -- NotSet, Success and Warning.
+                    // This will catch all cases that end without a failure -- Info, Pass and Warning.
                     Instruction = "The tool did not detect any problems. Please press \"Contact Support\" to file" +
                                   " a support ticket if you are having issues with Elvilia.";
                     break;

@@ -1,0 +1,8 @@
+namespace Elvilia.Installer
+{
+    public enum InstallMode
+    {
+        Install,
+        Uninstall
+    }
+}
