@@ -28,6 +28,7 @@ namespace Elvilia.Net
     private readonly Uri _checkUri;
     private readonly Timer _timer;
     private readonly object _statusLock = new object();
+    private readonly object _checkLock = new object();
     private NetworkStatus _status = NetworkStatus.Unknown;
 
     public static NetworkStatusManager Instance
@@ -63,11 +64,15 @@ namespace Elvilia.Net
 
     public Task<NetworkStatus> ForceCheckConnectivity()
     {
+      // Checks run one at a time, so a slow check cannot overwrite the answer of a later one.
       return Task.Factory.StartNew(() =>
       {
-        var status = Check();
-        UpdateStatus(status);
-        return status;
+        lock (_checkLock)
+        {
+          var status = Check();
+          UpdateStatus(status);
+          return status;
+        }
       });
     }
 
