@@ -1,10 +1,6 @@
 using System;
-using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Threading;
-using Xunit;
+using Elvilia.Tests.Backend;
 
 namespace Elvilia.Installer.Tests
 {
@@ -14,32 +10,18 @@ namespace Elvilia.Installer.Tests
     /// </summary>
     public sealed class InstallerMachine : IDisposable
     {
-        private readonly Process _backend;
+        private readonly SecondBackend _backend;
 
         public InstallerMachine()
         {
             var here = Path.GetDirectoryName(typeof(InstallerMachine).Assembly.Location);
-            var root = here;
-            while (!File.Exists(Path.Combine(root, "Elvilia.sln")))
-            {
-                root = Path.GetDirectoryName(root);
-            }
+            var root = SecondBackend.RepositoryRoot;
             Environment.SetEnvironmentVariable("PATH", Path.Combine(root, "stubs", "msiexec", "bin", "Debug", "net48")
                                                        + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
 
-            var free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            var port = ((IPEndPoint) free.LocalEndpoint).Port;
-            free.Stop();
-            _backend = Process.Start(new ProcessStartInfo("mono", String.Format("\"{0}\" --port {1} --files \"{2}\"",
-                Path.Combine(root, "stubs", "Backend", "bin", "Debug", "net48", "Backend.exe"), port, Path.Combine(here, "Data", "files")))
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true
-            });
-            // Its first line says it listens; the request log after it is drained and dropped.
-            Assert.StartsWith("Backend listening", _backend.StandardOutput.ReadLine());
-            new Thread(() => _backend.StandardOutput.ReadToEnd()) { IsBackground = true }.Start();
+            _backend = new SecondBackend(String.Format("--files \"{0}\"", Path.Combine(here, "Data", "files")));
+            _backend.Start();
+            var port = _backend.Port;
 
             AppFolder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             Directory.CreateDirectory(AppFolder);
@@ -54,7 +36,7 @@ namespace Elvilia.Installer.Tests
 
         public void Dispose()
         {
-            _backend.Kill();
+            _backend.Dispose();
             Directory.Delete(AppFolder, true);
         }
     }

@@ -86,7 +86,7 @@ namespace Elvilia.Tests.Backend
             using (var backend = new SecondBackend())
             {
                 backend.Start();
-                var manager = new NetworkStatusManager(backend.Address);
+                var manager = new NetworkStatusManager(new Uri("http://127.0.0.1:" + backend.Port + "/"));
                 Assert.Equal(NetworkStatus.Online, manager.ForceCheckConnectivity().Result);
                 var changes = new List<NetworkStatus>();
                 manager.NetworkStatusChanged += (s, e) => changes.Add(e.NetworkStatus);

@@ -12,45 +12,46 @@ namespace Elvilia.Tests.Backend
     /// </summary>
     internal sealed class SecondBackend : IDisposable
     {
+        private readonly string _arguments;
         private Process _process;
 
-        public SecondBackend()
+        public SecondBackend(string arguments = "")
         {
+            _arguments = arguments;
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             Port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
         }
 
-        public int Port { get; private set; }
-
-        public Uri Address
+        /// <summary>
+        /// The checkout's root folder, found upwards from the test assembly.
+        /// </summary>
+        public static string RepositoryRoot
         {
-            get { return new Uri("http://127.0.0.1:" + Port + "/"); }
+            get
+            {
+                var folder = AppDomain.CurrentDomain.BaseDirectory;
+                while (!File.Exists(Path.Combine(folder, "Elvilia.sln")))
+                    folder = Path.GetDirectoryName(folder.TrimEnd('/'));
+                return folder;
+            }
         }
+
+        public int Port { get; private set; }
 
         public void Start()
         {
-            var folder = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(folder, "Elvilia.sln")))
-                folder = Path.GetDirectoryName(folder.TrimEnd('/'));
-            _process = Process.Start(new ProcessStartInfo("mono",
-                Path.Combine(folder, "stubs/Backend/bin/Debug/net48/Backend.exe") + " --port " + Port)
+            var program = Path.Combine(RepositoryRoot, "stubs/Backend/bin/Debug/net48/Backend.exe");
+            _process = Process.Start(new ProcessStartInfo("mono", string.Format("\"{0}\" --port {1} {2}", program, Port, _arguments))
                 { UseShellExecute = false, RedirectStandardOutput = true });
 
-            for (var i = 0; i < 100; i++)
-            {
-                try
-                {
-                    new WebClient().DownloadString(Address + "_admin/ping");
-                    return;
-                }
-                catch (WebException)
-                {
-                    Thread.Sleep(100);
-                }
-            }
-            throw new InvalidOperationException("The second backend did not start.");
+            // Its first line says it listens; the request log after it is drained and dropped.
+            var first = _process.StandardOutput.ReadLine();
+            if (first == null || !first.StartsWith("Backend listening"))
+                throw new InvalidOperationException("The second backend did not start: " + first);
+            var output = _process.StandardOutput;
+            new Thread(() => output.ReadToEnd()) { IsBackground = true }.Start();
         }
 
         public void Stop()
