@@ -109,7 +109,7 @@ namespace Elvilia.Presentation.Chromium
       if (dispatcher == null || dispatcher.CheckAccess())
         Safe.Wrap(action)();
       else
-        dispatcher.BeginInvoke(DispatcherPriority.Normal, Safe.Wrap(action));
+        Safe.BeginInvoke(dispatcher, action);
     }
 
     private class ChromiumApp : CefApp
