@@ -51,8 +51,9 @@ namespace Elvilia.Tests.Backend
 
             LogManager.GetLogger("Test").Info("shipped {0}", marker);
             LogManager.GetLogger("Test").Debug("not shipped {0}", marker);
-            while (!LumberjackLogger.TryAndFlushABatch() || Records("lumberjack").All(l => !((string)l["message"]).Contains(marker)))
-                Thread.Sleep(50);
+            // The batch that holds the line may follow batches of earlier log lines.
+            for (var i = 0; i < 100 && Records("lumberjack").All(l => !((string)l["message"]).Contains(marker)); i++)
+                Assert.True(LumberjackLogger.TryAndFlushABatch());
 
             var shipped = Records("lumberjack").Where(l => ((string)l["message"]).Contains(marker)).ToList();
             Assert.Equal("shipped " + marker, (string)shipped.Single()["message"]);
@@ -112,7 +113,11 @@ namespace Elvilia.Tests.Backend
                 browser.Navigate("http://127.0.0.1:5055/account");
                 form.Controls.Add(browser);
                 form.Show();
-                Application.DoEvents();
+                for (var i = 0; i < 100 && addresses.Count == 0; i++)
+                {
+                    Application.DoEvents();
+                    Thread.Sleep(20);
+                }
 
                 browser.Execute("postMessage", "a\"b", "*");
 
