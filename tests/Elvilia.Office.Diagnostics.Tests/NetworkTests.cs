@@ -1,14 +1,11 @@
 using System;
 using System.Linq;
-using System.Net.Http;
 using System.Reflection;
-using System.Threading.Tasks;
 using Elvilia.Config;
 using Elvilia.Data.Models;
 using Elvilia.Data.Settings;
 using Elvilia.Office.Diagnostics.Network;
-using Elvilia.Services;
-using Newtonsoft.Json.Linq;
+using Elvilia.Tests.Backend;
 using Xunit;
 
 namespace Elvilia.Office.Diagnostics.Tests
@@ -78,14 +75,9 @@ namespace Elvilia.Office.Diagnostics.Tests
         }
 
         [Fact]
-        public async Task TheSignedInUsersAvailabilitiesAreFetched()
+        public void TheSignedInUsersAvailabilitiesAreFetched()
         {
-            var email = Guid.NewGuid().ToString("N").Substring(0, 12) + "@example.test";
-            using (var http = new HttpClient())
-            {
-                var signUp = JObject.Parse(await http.GetStringAsync(UrlConfig.AppSite + "/outlook_auth/start?format=json&email=" + email));
-                SignIn(new UserService().PostValidate(email, (string)signUp["validation_token"]).AccessToken);
-            }
+            SignIn(BackendStandIn.SignUp(BackendStandIn.NewEmail()).AccessToken);
             try
             {
                 var test = new AvailabilitiesTest();
