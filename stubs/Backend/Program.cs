@@ -54,9 +54,11 @@ namespace Elvilia.Stubs.Backend
             // Long polls hold a pool thread each; start with enough threads that they never queue.
             ThreadPool.SetMinThreads(64, 64);
             var listener = new HttpListener();
-            listener.Prefixes.Add(Settings.BaseUrl + "/");
-            if (Settings.TrackingPort > 0) listener.Prefixes.Add("http://127.0.0.1:" + Settings.TrackingPort + "/");
+            var innerPort = Relay.FreePort();
+            listener.Prefixes.Add("http://127.0.0.1:" + innerPort + "/");
             listener.Start();
+            Relay.Start(Settings.Port, innerPort);
+            if (Settings.TrackingPort > 0) Relay.Start(Settings.TrackingPort, innerPort);
             new Thread(Data.TickLoop) { IsBackground = true }.Start();
             Console.WriteLine("Backend listening on {0}/", Settings.BaseUrl);
 

@@ -58,13 +58,14 @@ namespace Xilium.CefGlue
 
         /// <summary>
         /// As the real runtime: -1 for the browser process itself, which carries no --type
-        /// switch; a sub-process (renderer, GPU…) would run here and return its exit code.
+        /// switch; a sub-process (renderer, GPU…) would run here and return its exit code. As on
+        /// Windows, the switch is read from the process's own command line as well as the main args.
         /// </summary>
         public static int ExecuteProcess(CefMainArgs args, CefApp application)
         {
             if (LoadedFrom == null)
                 throw new InvalidOperationException("CefRuntime.Load was not called.");
-            return args.Args.Any(a => a.StartsWith("--type=")) ? 0 : -1;
+            return args.Args.Concat(Environment.GetCommandLineArgs()).Any(a => a.StartsWith("--type=")) ? 0 : -1;
         }
 
         /// <summary>

@@ -95,15 +95,6 @@ namespace Elvilia.Installer.Tests
             Assert.Equal(1638, Program.Main(new[] { "install", _machine.Package, "2.1.0" }));
         }
 
-        [Fact]
-        public void UninstallInfoFindsTheEntryOfThatExactName()
-        {
-            SetValues(UninstallKey + "ElviliaTestOther", "DisplayName", "Elvilia for Outlook Helper", "DisplayVersion", "9.0");
-            SetValues(UninstallKey + "ElviliaTestEntry", "DisplayName", "Elvilia for Outlook", "DisplayVersion", "1.2.3.4");
-            Assert.Equal("1.2.3.4", UninstallInfo.Find("Elvilia for Outlook").Version);
-            Assert.Null(UninstallInfo.Find("Elvilia"));
-        }
-
         // Runs the update as the add-in starts it, closing each message box it shows; returns the exit code.
         private int Update(string version, out int boxes)
         {

@@ -18,26 +18,5 @@ namespace Elvilia.Office.Diagnostics.Tests
             Assert.InRange(test.CurrentMemorySizeMB, 1, (MemoryUsageTest.MaxAllowedMemorySize - MemoryUsageTest.RemainingBytesWarningThreshold) >> 20);
             Assert.Equal($"Current private memory size: {test.CurrentMemorySizeMB} MB", test.Status.Message);
         }
-
-        [Fact]
-        public void ADumpFailsWhereDbghelpIsAbsent()
-        {
-            var test = new MemoryDumpTest
-            {
-                TargetProcess = Process.GetCurrentProcess(),
-                OutputPath = Path.Combine(PathHelper.GetUniqueTempFolder(), "test.dmp")
-            };
-            try
-            {
-                test.Run();
-
-                Assert.Equal(TestResult.Fail, test.Result);
-                Assert.Contains("DllNotFoundException", test.Status.Message);
-            }
-            finally
-            {
-                Directory.Delete(Path.GetDirectoryName(test.OutputPath), true);
-            }
-        }
     }
 }

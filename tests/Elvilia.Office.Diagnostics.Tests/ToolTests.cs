@@ -1,14 +1,15 @@
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Threading;
+using Elvilia.Config;
 using Elvilia.Data.Settings;
 using Elvilia.Helpers;
 using Elvilia.Office.Diagnostics.Tool;
 using Elvilia.Office.Diagnostics.Tool.TestSuites.MemoryDump;
-using NLog;
-using NLog.Config;
-using NLog.Targets;
+using Ionic.Zip;
+using Elvilia.Tests.Backend;
 using Xunit;
 
 namespace Elvilia.Office.Diagnostics.Tests
@@ -26,27 +27,7 @@ namespace Elvilia.Office.Diagnostics.Tests
         }
 
         [Fact]
-        public void WithoutAnArgumentTheHealthCheckWindowIsOpened()
-        {
-            var errors = new MemoryTarget { Layout = "${exception}" };
-            var rule = new LoggingRule("ElviliaDiagnostics.Program", LogLevel.Error, errors);
-            LogManager.Configuration.LoggingRules.Add(rule);
-            LogManager.ReconfigExistingLoggers();
-            try
-            {
-                // WPF is absent here, so the window cannot be made and the tool ends with -1.
-                Assert.Equal(-1, Program.Main(new string[0]));
-                Assert.Contains("PresentationFramework", errors.Logs.Single());
-            }
-            finally
-            {
-                LogManager.Configuration.LoggingRules.Remove(rule);
-                LogManager.ReconfigExistingLoggers();
-            }
-        }
-
-        [Fact]
-        public void TheMemoryDumpSuiteAsksFirstAndRecordsNoDumpUnlessOneWasSent()
+        public void TheMemoryDumpSuiteAsksFirstThenUploadsTheZippedDump()
         {
             // A process named OUTLOOK stands for Outlook.
             var folder = PathHelper.GetUniqueTempFolder();
@@ -63,10 +44,18 @@ namespace Elvilia.Office.Diagnostics.Tests
                     Assert.Equal((int)MemoryDumpTestSuite.Result.NotNecessary, suite.Run());
                     Assert.Equal(1, asked);
 
-                    // With consent the dump is tried, and fails here, where dbghelp is absent.
-                    suite.AskConsent = sizeMB => true;
-                    Assert.Equal((int)MemoryDumpTestSuite.Result.Failed, suite.Run());
                     Assert.Null(SettingsManager.Instance.Preferences.LastDumpCollection);
+
+                    // With consent the dump is written, zipped and uploaded to the logging bucket.
+                    suite.AskConsent = sizeMB => true;
+                    Assert.Equal((int)MemoryDumpTestSuite.Result.Success, suite.Run());
+                    Assert.NotNull(SettingsManager.Instance.Preferences.LastDumpCollection);
+                    var upload = BackendStandIn.Get("/_admin/uploads").Last(u => ((string)u["key"]).EndsWith("_outlook.zip"));
+                    var zipped = new WebClient().DownloadData(UrlConfig.AppSite + "/_admin/uploads/" + upload["bucket"] + "/" + upload["key"]);
+                    using (var zip = ZipFile.Read(new MemoryStream(zipped)))
+                    {
+                        Assert.StartsWith("MDMP", new StreamReader(zip.Entries.Single().OpenReader()).ReadLine());
+                    }
                 }
                 finally
                 {

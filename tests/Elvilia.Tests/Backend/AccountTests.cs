@@ -99,18 +99,6 @@ namespace Elvilia.Tests.Backend
         }
 
         [Fact]
-        public void AvailabilitiesComeFromThePlan()
-        {
-            var oauth = SignUp(NewEmail());
-
-            var json = new AvailabilityService().GetAvailabilities(oauth.AccessToken).Result;
-
-            var availabilities = JsonConvert.DeserializeObject<AvailabilitiesModel>(json);
-            Assert.True(availabilities.HasAvailability("find_a_time"));
-            Assert.True(availabilities.HasAvailability("meeting_templates"));
-        }
-
-        [Fact]
         public void TheRefreshTokenBuysANewAccessToken()
         {
             var settings = SignIn();

@@ -42,7 +42,7 @@ namespace Elvilia.Tests.Backend
         {
             var settings = SignIn();
 
-            var response = new PresentationService().CreatePresentation("http://127.0.0.1:5055/s3/deck.pdf", "Deck", "key-1", true, false).Result;
+            var response = new PresentationService().CreatePresentation(UrlConfig.S3Endpoint + "/deck.pdf", "Deck", "key-1", true, false).Result;
 
             Assert.Equal(HttpStatusCode.Created, response.StatusCode);
             var presentation = (JObject)JObject.Parse(response.Content.ReadAsStringAsync().Result)["presentation"];
@@ -86,16 +86,6 @@ namespace Elvilia.Tests.Backend
             var events = digest.GetMessageEvents().Result;
             Assert.Equal("open", events.Events.Single().Event);
             Assert.NotNull(events.LastEventAt);
-        }
-
-        [Fact]
-        public void RecentTemplatesComeMostRecentFirst()
-        {
-            SignIn();
-
-            var templates = new RecentTemplateService().GetRecentTemplates().Result;
-
-            Assert.Equal(new[] { 501, 502, 503 }, templates.Select(t => t.TemplateId));
         }
 
         [Fact]

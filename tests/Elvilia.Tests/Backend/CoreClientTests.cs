@@ -1,15 +1,18 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using Elvilia.BigBrotherClient;
+using Elvilia.Config;
 using Elvilia.Helpers;
 using Elvilia.Instrumentation.Metrics;
 using Elvilia.Net;
 using Elvilia.Presentation.Chromium;
 using NLog;
+using Xilium.CefGlue;
 using Xunit;
 using static Elvilia.Tests.Backend.BackendStandIn;
 
@@ -110,7 +113,7 @@ namespace Elvilia.Tests.Backend
                 var browser = new ChromiumBrowserImpl { Dock = DockStyle.Fill };
                 var addresses = new List<string>();
                 browser.AddressChanged += (s, e) => addresses.Add(e.Address);
-                browser.Navigate("http://127.0.0.1:5055/account");
+                browser.Navigate(UrlConfig.AccountUrl);
                 form.Controls.Add(browser);
                 form.Show();
                 for (var i = 0; i < 100 && addresses.Count == 0; i++)
@@ -121,9 +124,26 @@ namespace Elvilia.Tests.Backend
 
                 browser.Execute("postMessage", "a\"b", "*");
 
-                Assert.Equal(new[] { "http://127.0.0.1:5055/account" }, addresses);
+                Assert.Equal(new[] { UrlConfig.AccountUrl }, addresses);
                 Assert.Equal("postMessage(\"a\\\"b\",\"*\");", browser.Browser.GetMainFrame().ExecutedScripts.Last());
             }
+        }
+
+        [Fact]
+        public void TheSubprocessStartedAsARendererEndsWithTheSubprocessExitCode()
+        {
+            ChromiumController.Instance.Initialize();
+            var home = PathHelper.GetUniqueTempFolder();
+            var start = new ProcessStartInfo("mono", "\"" + CefRuntime.Settings.BrowserSubprocessPath + "\" --type=renderer") { UseShellExecute = false };
+            start.EnvironmentVariables["XDG_CONFIG_HOME"] = home;
+            using (var process = Process.Start(start))
+            {
+                Assert.True(process.WaitForExit(30000));
+                Assert.Equal(0, process.ExitCode);
+            }
+
+            var log = Directory.GetFiles(home, "*_ywcef.log", SearchOption.AllDirectories).Single();
+            Assert.Contains("CefRuntime.ExecuteProcess returned exitCode=0", File.ReadAllText(log));
         }
     }
 }

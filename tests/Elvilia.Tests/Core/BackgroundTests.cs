@@ -19,7 +19,9 @@ namespace Elvilia.Tests.Core
             loop.Execute();
             Assert.Equal(1, runs);
 
-            var twin = new LoopedActionContext(() => Interlocked.Increment(ref runs), TimeSpan.FromMilliseconds(100), "TestLoop");
+            // A second loop of the same name is refused while the first runs.
+            var twinRuns = 0;
+            var twin = new LoopedActionContext(() => Interlocked.Increment(ref twinRuns), TimeSpan.FromMilliseconds(100), "TestLoop");
             twin.Execute();
 
             Thread.Sleep(1000);
@@ -28,6 +30,7 @@ namespace Elvilia.Tests.Core
             Assert.InRange(afterStop, 2, 12);
             Thread.Sleep(400);
             Assert.InRange(runs, afterStop, afterStop + 1);
+            Assert.Equal(0, twinRuns);
         }
 
         [Fact]

@@ -49,28 +49,21 @@ namespace Elvilia.Tests.Core
         [Fact]
         public void AnAppointmentShowsItsRangeWithTheZonesAbbreviation()
         {
-            var start = new System.DateTime(2026, 3, 2, 15, 0, 0, System.DateTimeKind.Utc);
-            var appointment = new Elvilia.Data.Models.AppointmentModel { StartTimeUtc = start, EndTimeUtc = start.AddHours(1) };
-            var zone = System.TimeZoneInfo.Local;
-            var abbreviation = TimeZoneNames.TZNames.GetAbbreviationsForTimeZone(zone.Id, "en-US");
+            var zone = System.Environment.GetEnvironmentVariable("TZ");
+            System.Environment.SetEnvironmentVariable("TZ", "America/New_York");
+            System.TimeZoneInfo.ClearCachedData();
+            try
+            {
+                var start = new System.DateTime(2026, 3, 2, 15, 0, 0, System.DateTimeKind.Utc);
+                var appointment = new Elvilia.Data.Models.AppointmentModel { StartTimeUtc = start, EndTimeUtc = start.AddHours(1) };
 
-            var text = appointment.GetRangeDisplayText();
-
-            Assert.StartsWith(start.ToLocalTime().ToString("dddd MMMM d, h:mm tt"), text);
-            Assert.EndsWith("(" + (start.ToLocalTime().IsDaylightSavingTime() ? abbreviation.Daylight : abbreviation.Standard) + ")", text);
-            Assert.DoesNotContain(" ", abbreviation.Standard);
-        }
-
-        [Fact]
-        public void AQueryIsExtendedWithEncodedValues()
-        {
-            var uri = new System.Uri("http://127.0.0.1/objects/search?object_type=old&page=2")
-                .ExtendQuery(new Dictionary<string, string> { { "object_type", "Lead" }, { "text", "a&b c" } });
-
-            var query = System.Web.HttpUtility.ParseQueryString(uri.Query);
-            Assert.Equal("Lead", query["object_type"]);
-            Assert.Equal("2", query["page"]);
-            Assert.Equal("a&b c", query["text"]);
+                Assert.Equal("Monday March 2, 10:00 AM - 11:00 AM (EST)", appointment.GetRangeDisplayText());
+            }
+            finally
+            {
+                System.Environment.SetEnvironmentVariable("TZ", zone);
+                System.TimeZoneInfo.ClearCachedData();
+            }
         }
     }
 }

@@ -1,3 +1,4 @@
+using Elvilia.Config;
 using Elvilia.Data;
 using Elvilia.Data.Models.Net;
 using Xunit;
@@ -11,12 +12,12 @@ namespace Elvilia.Tests.Core
         {
             var processor = new RetryJobProcessor(SQLite.Instance);
             processor.ClearQueue();
-            Assert.True(processor.AddRequest(new[] { new RequestData { Url = "http://127.0.0.1:5055/x", Method = "POST", JsonBody = "{\"a\":1}" } }));
+            Assert.True(processor.AddRequest(new[] { new RequestData { Url = UrlConfig.AppSite + "/x", Method = "POST", JsonBody = "{\"a\":1}" } }));
 
             using (var db = SQLite.Instance.GetDatabase())
             {
                 var job = db.FirstOrDefault<RetryJob>("SELECT * FROM RetryQueue");
-                Assert.DoesNotContain("127.0.0.1", job.JobData);
+                Assert.DoesNotContain(UrlConfig.AppSite, job.JobData);
                 Assert.Equal("{\"a\":1}", job.GetRequestData()[0].JsonBody);
             }
 

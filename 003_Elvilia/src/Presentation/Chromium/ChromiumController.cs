@@ -68,7 +68,7 @@ namespace Elvilia.Presentation.Chromium
         }
         catch (Exception e)
         {
-          Logger.Error(e, "Chromium runtime could not be initialized");
+          Logger.Error("Chromium runtime could not be initialized", e);
         }
       }
     }

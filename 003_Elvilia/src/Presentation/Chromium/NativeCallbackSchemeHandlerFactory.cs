@@ -37,7 +37,7 @@ namespace Elvilia.Presentation.Chromium
       }
       catch (Exception e)
       {
-        Logger.Error(e, "Native callback for {0} failed", request.Url);
+        Logger.Error(string.Format("Native callback for {0} failed", request.Url), e);
       }
       return null;
     }

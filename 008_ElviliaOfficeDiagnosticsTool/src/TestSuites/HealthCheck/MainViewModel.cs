@@ -10,18 +10,18 @@ namespace Elvilia.Office.Diagnostics.Tool.TestSuites.HealthCheck
     using System.Windows.Media;
     using System.Windows.Threading;
 
-    using Elvilia.Contexts;
+    using Contexts;
 
     using static Elvilia.Data.Models.ElviliaModel;
     using Data.Settings;
 
-    using Elvilia.Helpers;
+    using Helpers;
 
     using Install;
 
     using NLog;
 
-    using Elvilia.Services;
+    using Services;
 
     [ExcludeFromCodeCoverage]
     // ReSharper disable once ClassNeverInstantiated.Global

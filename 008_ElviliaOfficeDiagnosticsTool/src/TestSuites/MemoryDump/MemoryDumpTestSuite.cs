@@ -191,7 +191,7 @@ namespace Elvilia.Office.Diagnostics.Tool.TestSuites.MemoryDump
             }
             catch (Exception ex)
             {
-                Logger.Warn(ex, "Could not delete the temporary folder {0}", folder);
+                Logger.Warn(string.Format("Could not delete the temporary folder {0}", folder), ex);
             }
         }
 
