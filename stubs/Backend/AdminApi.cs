@@ -65,7 +65,7 @@ namespace Elvilia.Stubs.Backend
                 return Resp.Json(new { id = stage.Id, send_at = stage.SendAt });
             });
 
-            // lumberjack, bigbrother_events, bigbrother_identify, presentations, mailmerge_sent, message_events, messages
+            // lumberjack, bigbrother_events, bigbrother_identify, presentations, mailmerge_sent, message_events, messages, replies
             r.On("GET", "/_admin/records/{name}", q => Resp.Json(s.Record(q["name"])));
             r.On("GET", "/_admin/event_maps", q => Resp.Json(s.EventMaps.Values));
             r.On("GET", "/_admin/campaigns", q => Resp.Json(s.Campaigns.Select(c => new

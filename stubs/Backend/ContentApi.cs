@@ -99,14 +99,16 @@ namespace Elvilia.Stubs.Backend
                 return Resp.Json(new { gcal_event_map = Public(map) });
             });
 
-            // Registers a tracked message (the Message model, bare or as {"message":...}); its track_key ties
-            // later opens and clicks to the subject and recipients, and its template_ids count as used.
+            // Registers a tracked message (the Message model, bare or as {"message":...} with "mail_via_cop" beside
+            // it: sent through Outlook rather than the user's Gmail); its track_key ties later opens, clicks and
+            // replies to the subject and recipients, and its template_ids count as used.
             r.On("POST", "/api/v1/messages", q =>
             {
                 var u = s.Authenticate(q);
                 var body = q.JsonObject();
                 var m = (JObject)(body["message"] as JObject ?? body).DeepClone();
                 if (string.IsNullOrEmpty((string)m["track_key"])) throw new HttpError(422, "track_key is required");
+                if (body["message"] is JObject && body["mail_via_cop"] != null) m["mail_via_cop"] = body["mail_via_cop"];
                 m["id"] = m["id"] ?? s.NextId().ToString();
                 m["user_id"] = u.Id;
                 m["registered_at"] = Store.Now;

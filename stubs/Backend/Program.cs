@@ -6,8 +6,9 @@
 //                    [--seed FILE] [--config FILE] [--tracking-port N]
 //
 // Every URL setting of appSettings.config points here: AppSite is the root, each API a folder below it
-// (/identity, /s3, /lumberjack, /pubnub, ...). --tracking-port also listens on a second port (e.g. 80, so
-// that a TrackingHost without port works); --files DIR serves DIR under /files/.
+// (/identity, /s3, /lumberjack, /pubnub, ...). --tracking-port also listens on a second port: TrackingHost is
+// the bare 127.0.0.1, so the tracking links and pixels reach port 80, whose root then answers them
+// (tests/run starts it with --tracking-port 80); --files DIR serves DIR under /files/.
 using System;
 using System.Diagnostics;
 using System.IO;

@@ -67,7 +67,7 @@ namespace Elvilia.Stubs.Backend
         public readonly Dictionary<string, Upload> Uploads = new Dictionary<string, Upload>();
         public readonly Dictionary<string, JObject> EventMaps = new Dictionary<string, JObject>();
         /// <summary>Recorded data by name: lumberjack, bigbrother_events, bigbrother_identify, presentations,
-        /// mailmerge_sent, message_events, messages.</summary>
+        /// mailmerge_sent, message_events, messages, replies.</summary>
         public readonly Dictionary<string, List<JObject>> Records = new Dictionary<string, List<JObject>>();
         /// <summary>OAuth client name -> (client_id, client_secret), read from appSettings.config.</summary>
         public readonly Dictionary<string, string[]> Clients = new Dictionary<string, string[]>();

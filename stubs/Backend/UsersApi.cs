@@ -119,7 +119,7 @@ namespace Elvilia.Stubs.Backend
 
             foreach (var service in new[] { "", "/avalanche", "/availabilities", "/accountcompletion", "/bigbrother", "/identity",
                                             "/presentation", "/mailmerge", "/mezcal", "/savalas", "/monitorlizard", "/gregor",
-                                            "/lumberjack", "/tracking", "/pubnub" })
+                                            "/lumberjack", "/pubnub" })
                 r.On("GET", service + "/ping", q => Resp.Text("pong"));
 
             // The web pages the programs open; each answers a tiny page naming itself.

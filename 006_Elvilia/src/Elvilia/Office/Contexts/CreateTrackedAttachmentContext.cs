@@ -16,7 +16,7 @@ using Elvilia.Office.Extensions;
 using Elvilia.Office.Properties;
 using Elvilia.Office.Wrappers;
 using Elvilia.Services;
-using Elvilia.Data.Models.ElviliaModel;
+using static Elvilia.Data.Models.ElviliaModel;
 
 namespace Elvilia.Office.Contexts
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Office.Interop.Word;
+using Range = Microsoft.Office.Interop.Word.Range;
 using Elvilia.BigBrotherClient;
 using Elvilia.Contexts;
 using Elvilia.Data.Models;

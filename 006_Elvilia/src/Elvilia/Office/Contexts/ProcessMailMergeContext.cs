@@ -9,7 +9,7 @@ using System.Windows.Threading;
 using Elvilia.Contexts;
 using Elvilia.Data.Models;
 using Elvilia.Data.Models.MailMerge;
-using Elvilia.Data.Models.ElviliaModel;
+using static Elvilia.Data.Models.ElviliaModel;
 using Elvilia.Data.Settings;
 using Elvilia.Helpers;
 using Elvilia.Instrumentation.Metrics;

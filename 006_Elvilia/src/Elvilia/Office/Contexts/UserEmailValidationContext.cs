@@ -14,7 +14,6 @@ using Elvilia.Data;
 using Elvilia.Data.Models;
 using Elvilia.Data.Settings;
 using Elvilia.Extensions;
-using Elvilia.Models;
 using Elvilia.Office.Presentation;
 using Elvilia.Office.Properties;
 using Elvilia.Office.Wrappers;

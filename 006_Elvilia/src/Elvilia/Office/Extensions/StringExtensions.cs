@@ -192,5 +192,23 @@ namespace Elvilia.Office.Extensions
                                  HttpUtility.UrlEncode(attachmentName),
                                  encUrl);
         }
+
+        /// <summary>
+        /// Reads a URL as a user types it: surrounding blanks are dropped, and an address without
+        /// a scheme, such as "example.com/page" or "example.com:8080", is taken as http. A colon
+        /// followed by a digit is a port, not the end of a scheme. Throws UriFormatException when
+        /// the text is no URL.
+        /// </summary>
+        public static System.Uri NormalizeFromString(this string url)
+        {
+            var text = url.Trim();
+
+            if (!Regex.IsMatch(text, @"^[A-Za-z][A-Za-z0-9+.\-]*:(?!\d)"))
+            {
+                text = "http://" + text;
+            }
+
+            return new System.Uri(text, System.UriKind.Absolute);
+        }
     }
 }

@@ -1,3 +1,5 @@
+using System.IO;
+using System.Text;
 using Microsoft.Office.Interop.Word;
 using Elvilia.Extensions;
 
@@ -14,6 +16,36 @@ namespace Elvilia.Office.Extensions
         {
             var tag = trackKey.ToBookmarkName();
             return wordEditor.Bookmarks.Exists(tag);
+        }
+    }
+
+    #endregion
+
+    #region Word.Range
+
+    public static class RangeExtensions
+    {
+        /// <summary>
+        /// Word has no call that takes HTML text, so the content goes through a temporary .htm
+        /// file, which Word converts on insertion; it replaces the range. The charset meta keeps
+        /// non-ASCII text intact, and the file is deleted afterwards even when Word fails.
+        /// </summary>
+        public static void InsertHTML(this Range range, string content)
+        {
+            var path = Path.Combine(Path.GetTempPath(), System.Guid.NewGuid().ToString("N") + ".htm");
+            File.WriteAllText(path,
+                "<html><head><meta http-equiv=\"Content-Type\" content=\"text/html; charset=utf-8\"></head><body>" +
+                content + "</body></html>",
+                new UTF8Encoding(false));
+
+            try
+            {
+                range.InsertFile(path);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
         }
     }
 

@@ -6,6 +6,7 @@ using System.Net.Http.Headers;
 using System.Web;
 using System.Windows;
 using System.Windows.Interop;
+using Elvilia.Common;
 using Elvilia.Data.Settings;
 using Elvilia.Helpers;
 using NLog;

@@ -160,6 +160,21 @@ namespace Elvilia.Office.Wrappers
             }, "Mail inspector CloseAndSendMailItem"));
         }
 
+        /// <summary>
+        /// Readies the wrapper for tracking: gives it a flag set if it has none (every feature
+        /// off until a tracking control turns one on) and, through UpdateTracking, a track key
+        /// and the tracking markers in the body. Running it again keeps both.
+        /// </summary>
+        public virtual void InitializeTracking()
+        {
+            if (FeatureFlags == null)
+            {
+                FeatureFlags = new FeatureFlags();
+            }
+
+            UpdateTracking();
+        }
+
         public virtual void RemoveOldTracking()
         {
             // No signed-in user means no track id, so all three tracking methods return without

@@ -12,7 +12,6 @@ using Elvilia.Net;
 using Elvilia.Office.Extensions;
 using Elvilia.Office.Helpers;
 using Elvilia.Office.Services;
-using LogLevel = Elvilia.Logging.LogLevel;
 
 namespace Elvilia.Office.Contexts.ReplySync
 {

@@ -1,5 +1,4 @@
 using System.Diagnostics.CodeAnalysis;
-using Elvilia.Office.Base.Preferences;
 
 namespace Elvilia.Office.Presentation.Preferences
 {
