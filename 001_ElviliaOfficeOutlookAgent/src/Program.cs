@@ -1,6 +1,4 @@
 using System;
-using Elvilia.Office.Outlook.Agent.Platform;
-using Elvilia.Office.Outlook.Agent.Sync;
 using System.Security.Principal;
 
 namespace Elvilia.Office.Outlook.Agent

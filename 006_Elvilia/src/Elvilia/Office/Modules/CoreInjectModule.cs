@@ -53,7 +53,8 @@ namespace Elvilia.Office.Modules
             Bind<PreferencesViewModel>().ToSelf();
 
             // IOnboardingWindow
-            Bind<IOnboardingWindow>().To<OnboardingWindow>();
+            // Made by a factory method, so that the bindings load where WPF is absent (the agent under Mono).
+            Bind<IOnboardingWindow>().ToMethod(context => Kernel.Get<OnboardingWindow>());
 
             // Each helper adds its own bindings. Ninject resolves lazily, so the order of these
             // calls does not matter unless a helper itself resolves from the kernel.

@@ -7,7 +7,7 @@ namespace Elvilia.Office.Outlook.Agent
     using System.Windows.Threading;
     using Data;
     using Data.Models;
-    using Data.Models.ElviliaModel;
+    using static Data.Models.ElviliaModel;
     using Data.Settings;
     using Helpers;
     using NLog;
@@ -156,6 +156,9 @@ namespace Elvilia.Office.Outlook.Agent
             // dispatcher itself.
             Dispatcher.ExitAllFrames();
             _dispatcher.InvokeShutdown();
+            // Mono's InvokeShutdown only marks the dispatcher; an empty operation wakes its loop to
+            // finish the shutdown.
+            _dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => { }));
         }
 
         /// <summary>
