@@ -23,7 +23,9 @@ namespace Elvilia.Office.Contexts.AccountDiscovery
 
         public override void Execute()
         {
-            // Stops at the first matching file; if none match, AutoDiscoverXml stays unchanged.
+            // Stops at the first matching file; if none match, AutoDiscoverXml is null (the
+            // instance is shared across accounts, so the previous account's XML must not remain).
+            AutoDiscoverXml = null;
             foreach (object store in Account.AllStores)
             {
                 var ms = store as IRDOExchangeMailboxStore;
