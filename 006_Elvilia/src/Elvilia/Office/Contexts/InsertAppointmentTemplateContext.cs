@@ -101,8 +101,8 @@ namespace Elvilia.Office.Contexts
                 return string.Empty;
             }
 
-            // N1 formatting uses the current culture, so the decimal separator can be a comma.
-            return string.Format("font-family:'{0}';font-size:{1}pt", font.Name, font.Size.ToString("N1"));
+            // CSS takes a decimal point whatever the user's number format.
+            return string.Format("font-family:'{0}';font-size:{1}pt", font.Name, font.Size.ToString("N1", System.Globalization.CultureInfo.InvariantCulture));
         }
     }
 }

@@ -158,7 +158,7 @@ namespace Elvilia.Office.Contexts
         {
             // Size is formatted with one decimal, e.g. 11 becomes "11.0pt"; a null font yields an
             // empty style attribute.
-            return font == null ? string.Empty : String.Format("font-family:'{0}';font-size:{1}pt", font.Name, font.Size.ToString("N1"));
+            return font == null ? string.Empty : String.Format("font-family:'{0}';font-size:{1}pt", font.Name, font.Size.ToString("N1", System.Globalization.CultureInfo.InvariantCulture));
         }
     }
 }

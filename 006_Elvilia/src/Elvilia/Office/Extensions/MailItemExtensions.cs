@@ -169,13 +169,14 @@ namespace Elvilia.Office.Extensions
             // Compression errors are ignored; the output file check below decides the fallback.
             try
             {
+                // A zip left by an earlier run of the same name must not stand in for this one.
+                File.Delete(compressContext.OutputPath);
                 compressContext.Execute();
             }
             catch
             {
             }
 
-            // A zip left over from an earlier run with the same name would also pass this check.
             if (File.Exists(compressContext.OutputPath))
             {
                 mailItem.Attachments.Add(compressContext.OutputPath, OlAttachmentType.olByValue, 1,
