@@ -18,14 +18,12 @@ using Elvilia.Office.Diagnostics;
 using Elvilia.Office.Extensions;
 using Elvilia.Office.Helpers;
 using Elvilia.Office.Outlook.Addin.Builders;
-using Elvilia.Office.Outlook.Addin.Diagnostics;
 using Elvilia.Office.Outlook.Addin.Managers;
 using Elvilia.Office.Outlook.Addin.Presentation;
 using Elvilia.Office.Properties;
 using Elvilia.Office.Presentation.Preferences;
 using Elvilia.Presentation;
 using Elvilia.Services;
-using ElviLia.Outlook.Addin;
 using Application = Microsoft.Office.Interop.Outlook.Application;
 using Exception = System.Exception;
 using MessageBox = System.Windows.MessageBox;
@@ -37,7 +35,7 @@ using Window = System.Windows.Window;
 
 namespace Elvilia.Office.Outlook.Addin
 {
-    public partial class ElviliaAddinModule : ADXAddinModule
+    public partial class ElviliaAddinModule : AddinExpress.MSO.ADXAddinModule
     {
         #region Callbacks
 

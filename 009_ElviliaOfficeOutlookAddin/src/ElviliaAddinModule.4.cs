@@ -10,8 +10,6 @@ using NLog;
 using Ninject;
 using Elvilia.BigBrotherClient;
 using Elvilia.Data.Settings;
-using Elvilia.Diagnostics;
-using Elvilia.Diagnostics.Tool;
 using Elvilia.Helpers;
 using Elvilia.Instrumentation.Metrics;
 using Elvilia.Net;
@@ -19,16 +17,11 @@ using Elvilia.Office;
 using Elvilia.Office.Contexts;
 using Elvilia.Office.Extensions;
 using Elvilia.Office.Helpers;
-using Elvilia.Office.Managers;
-using Elvilia.Office.Outlook.Addin.Commands;
-using Elvilia.Office.Outlook.Addin.Helpers;
 using Elvilia.Office.Outlook.Addin.Managers;
 using Elvilia.Office.Outlook.Addin.Properties;
 using Elvilia.Office.Presentation;
 using Elvilia.Office.Wrappers;
 using Elvilia.Presentation;
-using Elvilia.Presentation.Authentication;
-using Elvilia.Presentation.Preferences;
 using Application = Microsoft.Office.Interop.Outlook.Application;
 using Exception = System.Exception;
 
@@ -76,10 +69,10 @@ namespace Elvilia.Office.Outlook.Addin
             {
                 switch (e.PropertyType)
                 {
-                    case ADXRibbonControlPropertyType.ctlVisibile:
+                    case ADXRibbonControlPropertyType.Visible:
                         e.Value = SettingsManager.IsLinkTrackingEnabled;
                         break;
-                    case ADXRibbonControlPropertyType.ctlEnabled:
+                    case ADXRibbonControlPropertyType.Enabled:
                         // The button is enabled only when online and the current body format is
                         // HTML.
                         e.Value = IsOnlineAndBodyFormatHtml(e.Context);
@@ -146,10 +139,10 @@ namespace Elvilia.Office.Outlook.Addin
             {
                 switch (e.PropertyType)
                 {
-                    case ADXRibbonControlPropertyType.ctlVisibile:
+                    case ADXRibbonControlPropertyType.Visible:
                         e.Value = SettingsManager.IsInsertAvailabilityEnabled;
                         break;
-                    case ADXRibbonControlPropertyType.ctlEnabled:
+                    case ADXRibbonControlPropertyType.Enabled:
                         e.Value = IsOnlineAndBodyFormatHtml(e.Context);
                         break;
                 }
@@ -188,7 +181,7 @@ namespace Elvilia.Office.Outlook.Addin
             {
                 switch (e.PropertyType)
                 {
-                    case ADXRibbonControlPropertyType.ctlVisibile:
+                    case ADXRibbonControlPropertyType.Visible:
                         // Shown only when all four hold: authenticated, trial not lapsed,
                         // Salesforce activated, and a CRM integration policy.
                         e.Value = SettingsManager.IsUserAuthenticated &&
@@ -215,10 +208,10 @@ namespace Elvilia.Office.Outlook.Addin
             {
                 switch (e.PropertyType)
                 {
-                    case ADXRibbonControlPropertyType.ctlLabel:
+                    case ADXRibbonControlPropertyType.Label:
                         e.Value = GetGroupLabel();
                         break;
-                    case ADXRibbonControlPropertyType.ctlVisibile:
+                    case ADXRibbonControlPropertyType.Visible:
                         e.Value = InspectorWrapperManager
                             .GetAppointmentInspectorWrapper(e.Context as Office.Inspector)
                             .IsAppointmentGroupVisible;
@@ -256,11 +249,11 @@ namespace Elvilia.Office.Outlook.Addin
             {
                 switch (e.PropertyType)
                 {
-                    case ADXRibbonControlPropertyType.ctlVisibile:
+                    case ADXRibbonControlPropertyType.Visible:
                         e.Value = InspectorWrapperManager.GetAppointmentInspectorWrapper(e.Context as Office.Inspector)
                                                          .IsCalendarSyncToggleButtonVisible;
                         break;
-                    case ADXRibbonControlPropertyType.ctlChecked:
+                    case ADXRibbonControlPropertyType.Checked:
                         e.Value = InspectorWrapperManager.GetAppointmentInspectorWrapper(e.Context as Office.Inspector)
                                                          .IsCalendarSyncToggleButtonPressed;
                         break;
@@ -277,7 +270,7 @@ namespace Elvilia.Office.Outlook.Addin
             try
             {
                 // Templates are loaded without forcing a reload, so any already loaded are reused.
-                LoadTemplates(forceReload: false);
+                LoadTemplates(force: false);
 
                 var context = control.Context;
                 const string origin = "Meetings_Compose_Window";

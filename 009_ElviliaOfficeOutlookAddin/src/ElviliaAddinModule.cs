@@ -17,43 +17,25 @@ using Elvilia.Office.Helpers;
 using Elvilia.Office.Manager;
 using Elvilia.Office.Outlook.Addin.Contexts;
 using Elvilia.Office.Outlook.Addin.Contexts.Diagnostics;
-using Elvilia.Office.Manager.Helpers;
-using Elvilia.Office.Outlook.Addin.Forms.NotificationBar;
 using Elvilia.Office.Outlook.Addin.Managers;
-using Elvilia.Office.Outlook.Addin.Mvp.Views;
 using Elvilia.Office.Outlook.Addin.Tutorials;
-using Elvilia.Properties;
 using Elvilia.Office.Contexts;
 using Elvilia.Net;
 using Elvilia.Presentation;
 using Elvilia.Presentation.Chromium;
 using Elvilia.StateMachine;
-using AddinExpress.MSO.Menus;
 using Ninject;
 using Ninject.Modules;
 using NinjectModules = Elvilia.Office.Outlook.Addin.Modules;
 using NLog;
-using BugsnagLogging = Elvilia.Diagnostics.BugsnagLogging.Helpers;
 using System.Windows;
 using System.Windows.Threading;
-using Elvilia.Office.Outlook.Addin.Coachmarks;
-using Elvilia.Model.Data.Runtime;
-using Elvilia.Office.Outlook.Monitoring;
 using System;
 using Elvilia.BigBrotherClient;
-using Elvilia.MetricsClient;
 using Elvilia.Office.Outlook.Addin.Modules;
-using Elvilia.Office.Outlook.Addin.Monitoring;
-using Elvilia.StateMachine.HandOffUpdateChecker.Core;
 using System.Threading;
 using Elvilia.Data;
-using Elvilia.Office.Outlook.Addin.Upgrade;
-using Elvilia.Api;
 using Elvilia.Instrumentation.Metrics;
-using Elvilia.StateMachine.RemoteConfigurationCore;
-using Elvilia.Office.Outlook.Addin.Forms;
-using Elvilia.Presentation.Notifications;
-using Elvilia.Office.Outlook.Addin.PMA;
 
 /// <summary>
 /// Add-in Express Add-in Module
@@ -350,10 +332,14 @@ public partial class ElviliaAddinModule : ADXAddinModule
                      (_measureInstance = Kernel.Get<Measure>()); }
     }
 
+    // Held as object, so that the module loads where WPF is absent; only the templates actions
+    // need the window's type.
+    private object _activeTemplatesWindow;
+
     private TemplatesWindow ActiveTemplatesWindow
     {
-        get;
-        set;
+        get { return (TemplatesWindow)_activeTemplatesWindow; }
+        set { _activeTemplatesWindow = value; }
     }
 
     public ElviliaAddinModule()

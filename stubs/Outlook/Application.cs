@@ -1,32 +1,78 @@
 // Stand-in for Outlook's interop assembly: Outlook is the host program, which cannot be had here.
 // The application: one profile (its NameSpace) with in-memory accounts, stores, folders and items,
-// and the explorer and inspector windows open on them.
+// the explorer and inspector windows open on them, and the application's events.
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using Microsoft.Office.Core;
 
 namespace Microsoft.Office.Interop.Outlook
 {
-    public interface Application
+    /// <summary>Raised before an item is sent; setting Cancel keeps it unsent.</summary>
+    public delegate void ApplicationEvents_11_ItemSendEventHandler(object Item, ref bool Cancel);
+
+    /// <summary>Raised when mail arrives in an Inbox, with the EntryIDs of the new items joined by commas.</summary>
+    public delegate void ApplicationEvents_11_NewMailExEventHandler(string EntryIDCollection);
+
+    public delegate void ApplicationEvents_11_QuitEventHandler();
+
+    /// <summary>
+    /// The application's events. Application extends this interface, as in Outlook; since Quit is
+    /// a method of the application too, code subscribes to it through this interface.
+    /// </summary>
+    public interface ApplicationEvents_11_Event
+    {
+        event ApplicationEvents_11_ItemSendEventHandler ItemSend;
+
+        event ApplicationEvents_11_NewMailExEventHandler NewMailEx;
+
+        event ApplicationEvents_11_QuitEventHandler Quit;
+    }
+
+    public interface Application : ApplicationEvents_11_Event
     {
         NameSpace Session { get; }
 
         /// <summary>A new, unsaved item of the kind asked for (MailItem or AppointmentItem).</summary>
         object CreateItem(OlItemType ItemType);
-    }
 
-    /// <summary>Raised before an item is sent; setting Cancel keeps it unsent.</summary>
-    public delegate void ApplicationEvents_11_ItemSendEventHandler(object Item, ref bool Cancel);
+        Explorers Explorers { get; }
+
+        Inspectors Inspectors { get; }
+
+        /// <summary>The explorer most recently active, or null when none is open.</summary>
+        Explorer ActiveExplorer();
+
+        /// <summary>The inspector most recently active, or null when none is open.</summary>
+        Inspector ActiveInspector();
+
+        /// <summary>The window (Explorer or Inspector) most recently active, or null when none is open.</summary>
+        object ActiveWindow();
+
+        /// <summary>Outlook's version number, "16.0.0.0".</summary>
+        string Version { get; }
+
+        bool IsTrusted { get; }
+
+        string DefaultProfileName { get; }
+
+        /// <summary>The COM add-ins registered with Outlook.</summary>
+        COMAddIns COMAddIns { get; }
+
+        new void Quit();
+    }
 
     /// <summary>
     /// A running Outlook. A scene is built from here: <c>Session.AddAccount</c> adds an account with
     /// its mailbox, <c>CreateItem</c> makes items, <c>MailItemClass.Deliver</c> puts received mail
     /// into a folder, <c>MAPIFolderClass.GetExplorer</c> opens an explorer and an item's
-    /// <c>GetInspector</c> opens its compose or read window.
+    /// <c>GetInspector</c> (or <c>Display</c>) opens its compose or read window.
     /// </summary>
     public class ApplicationClass : Application
     {
-        private readonly List<ExplorerClass> _explorers = new List<ExplorerClass>();
-        private readonly List<InspectorClass> _inspectors = new List<InspectorClass>();
+        /// <summary>Every open window, the most recently active first.</summary>
+        private readonly List<object> _windows = new List<object>();
+        private ApplicationEvents_11_QuitEventHandler _quit;
 
         /// <summary>Starts Outlook on the profile named "Outlook".</summary>
         public ApplicationClass() : this("Outlook")
@@ -40,6 +86,8 @@ namespace Microsoft.Office.Interop.Outlook
         public ApplicationClass(string profileName)
         {
             Session = new NameSpaceClass(this, profileName);
+            Explorers = new ExplorersClass(Session.SyncRoot);
+            Inspectors = new InspectorsClass(Session.SyncRoot);
             NameSpaceClass.Register(Session);
         }
 
@@ -53,14 +101,47 @@ namespace Microsoft.Office.Interop.Outlook
         /// <summary>Raised by Send before the item goes; not raised for sends made through a MAPI session.</summary>
         public event ApplicationEvents_11_ItemSendEventHandler ItemSend;
 
-        public IReadOnlyList<ExplorerClass> Explorers
+        /// <summary>Raised when mail is delivered into an Inbox (MailItemClass.Deliver).</summary>
+        public event ApplicationEvents_11_NewMailExEventHandler NewMailEx;
+
+        /// <summary>Raised by Quit before the windows close.</summary>
+        event ApplicationEvents_11_QuitEventHandler ApplicationEvents_11_Event.Quit
         {
-            get { lock (Session.SyncRoot) return _explorers.ToArray(); }
+            add { _quit += value; }
+            remove { _quit -= value; }
         }
 
-        public IReadOnlyList<InspectorClass> Inspectors
+        public ExplorersClass Explorers { get; }
+
+        Explorers Application.Explorers
         {
-            get { lock (Session.SyncRoot) return _inspectors.ToArray(); }
+            get { return Explorers; }
+        }
+
+        public InspectorsClass Inspectors { get; }
+
+        Inspectors Application.Inspectors
+        {
+            get { return Inspectors; }
+        }
+
+        public string Version { get; set; } = "16.0.0.0";
+
+        public bool IsTrusted
+        {
+            get { return true; }
+        }
+
+        public string DefaultProfileName
+        {
+            get { return Session.CurrentProfileName; }
+        }
+
+        public COMAddInsClass COMAddIns { get; } = new COMAddInsClass();
+
+        COMAddIns Application.COMAddIns
+        {
+            get { return COMAddIns; }
         }
 
         public object CreateItem(OlItemType ItemType)
@@ -76,9 +157,25 @@ namespace Microsoft.Office.Interop.Outlook
             }
         }
 
-        /// <summary>Closes every window without saving and ends the profile's registration.</summary>
+        public Explorer ActiveExplorer()
+        {
+            lock (Session.SyncRoot) return _windows.OfType<ExplorerClass>().FirstOrDefault();
+        }
+
+        public Inspector ActiveInspector()
+        {
+            lock (Session.SyncRoot) return _windows.OfType<InspectorClass>().FirstOrDefault();
+        }
+
+        public object ActiveWindow()
+        {
+            lock (Session.SyncRoot) return _windows.FirstOrDefault();
+        }
+
+        /// <summary>Raises Quit, closes every window without saving and ends the profile's registration.</summary>
         public void Quit()
         {
+            _quit?.Invoke();
             foreach (var inspector in Inspectors)
                 inspector.Close(OlInspectorClose.olDiscard);
             foreach (var explorer in Explorers)
@@ -97,24 +194,38 @@ namespace Microsoft.Office.Interop.Outlook
             return cancel;
         }
 
-        internal void Opened(ExplorerClass explorer)
+        internal void RaiseNewMailEx(string entryIds)
         {
-            lock (Session.SyncRoot) _explorers.Add(explorer);
+            NewMailEx?.Invoke(entryIds);
         }
 
-        internal void Closed(ExplorerClass explorer)
+        /// <summary>A window opens behind the active one, and NewExplorer or NewInspector is raised.</summary>
+        internal void Opened(object window)
         {
-            lock (Session.SyncRoot) _explorers.Remove(explorer);
+            lock (Session.SyncRoot) _windows.Add(window);
+            if (window is ExplorerClass explorer)
+                Explorers.Add(explorer);
+            else if (window is InspectorClass inspector)
+                Inspectors.Add(inspector);
         }
 
-        internal void Opened(InspectorClass inspector)
+        internal void Activated(object window)
         {
-            lock (Session.SyncRoot) _inspectors.Add(inspector);
+            lock (Session.SyncRoot)
+            {
+                if (!_windows.Remove(window))
+                    throw new InvalidOperationException("The window is closed.");
+                _windows.Insert(0, window);
+            }
         }
 
-        internal void Closed(InspectorClass inspector)
+        internal void Closed(object window)
         {
-            lock (Session.SyncRoot) _inspectors.Remove(inspector);
+            lock (Session.SyncRoot) _windows.Remove(window);
+            if (window is ExplorerClass explorer)
+                Explorers.Remove(explorer);
+            else if (window is InspectorClass inspector)
+                Inspectors.Remove(inspector);
         }
     }
 }

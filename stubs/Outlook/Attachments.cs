@@ -10,6 +10,8 @@ namespace Microsoft.Office.Interop.Outlook
 {
     public interface Attachments
     {
+        int Count { get; }
+
         /// <summary>Attaches a copy of the file at the path Source (by value); Position is not kept.</summary>
         Attachment Add(object Source, object Type = null, object Position = null, object DisplayName = null);
     }

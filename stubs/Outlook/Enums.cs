@@ -67,6 +67,28 @@ namespace Microsoft.Office.Interop.Outlook
         olFolderDrafts = 16
     }
 
+    public enum OlMeetingStatus
+    {
+        olNonMeeting = 0,
+        olMeeting = 1,
+        olMeetingReceived = 3,
+        olMeetingCanceled = 5,
+        olMeetingReceivedAndCanceled = 7
+    }
+
+    public enum OlFormRegionMode
+    {
+        olFormRegionRead = 0,
+        olFormRegionCompose = 1,
+        olFormRegionPreview = 2
+    }
+
+    public enum OlFormRegionSize
+    {
+        olFormRegionTypeSeparate = 0,
+        olFormRegionTypeAdjoining = 1
+    }
+
     public enum OlExchangeStoreType
     {
         olPrimaryExchangeMailbox = 0,

@@ -1,6 +1,7 @@
 // Stand-in for Outlook's interop assembly: Outlook is the host program, which cannot be had here.
 // Mail, appointment and meeting items, held in memory. An item lives in no folder until it is
-// saved (Drafts, or Calendar for an appointment), moved, delivered or sent (Sent Items).
+// saved (Drafts, or Calendar for an appointment), moved, delivered or sent (Sent Items). Its
+// events (Send, Close, PropertyChange) are raised as Outlook raises them.
 using System;
 using System.Linq;
 using System.Net;
@@ -10,13 +11,42 @@ using System.Text.RegularExpressions;
 
 namespace Microsoft.Office.Interop.Outlook
 {
-    public interface MailItem
+    public delegate void ItemEvents_10_SendEventHandler(ref bool Cancel);
+
+    public delegate void ItemEvents_10_CloseEventHandler(ref bool Cancel);
+
+    public delegate void ItemEvents_10_PropertyChangeEventHandler(string Name);
+
+    /// <summary>
+    /// An item's events. The item interfaces extend this one, as in Outlook; since Send and Close
+    /// are methods of the items too, code subscribes to those two through this interface.
+    /// </summary>
+    public interface ItemEvents_10_Event
+    {
+        /// <summary>Raised by Send before the application's ItemSend; Cancel keeps the item unsent.</summary>
+        event ItemEvents_10_SendEventHandler Send;
+
+        /// <summary>Raised when the item's window is closed; Cancel keeps it open.</summary>
+        event ItemEvents_10_CloseEventHandler Close;
+
+        /// <summary>Raised with a property's name after it is set.</summary>
+        event ItemEvents_10_PropertyChangeEventHandler PropertyChange;
+    }
+
+    public interface MailItem : ItemEvents_10_Event
     {
         Application Application { get; }
 
         string HTMLBody { get; set; }
 
+        /// <summary>The text of the body; setting it replaces the body with that text.</summary>
+        string Body { get; set; }
+
         OlBodyFormat BodyFormat { get; }
+
+        bool ReadReceiptRequested { get; set; }
+
+        bool ReminderSet { get; set; }
 
         bool Sent { get; }
 
@@ -45,30 +75,39 @@ namespace Microsoft.Office.Interop.Outlook
         /// <summary>The item's window, opened if it is not open yet.</summary>
         Inspector GetInspector { get; }
 
-        void Send();
+        new void Send();
 
-        void Close(OlInspectorClose SaveMode);
+        new void Close(OlInspectorClose SaveMode);
+
+        /// <summary>Opens the item's window and makes it the active one; Modal is not kept.</summary>
+        void Display(object Modal = null);
     }
 
-    public interface AppointmentItem
+    public interface AppointmentItem : ItemEvents_10_Event
     {
         string Subject { get; set; }
 
         Recipients Recipients { get; }
 
         Inspector GetInspector { get; }
+
+        /// <summary>Whether the appointment is a meeting; setting it raises PropertyChange("MeetingStatus").</summary>
+        OlMeetingStatus MeetingStatus { get; set; }
     }
 
-    public interface MeetingItem
+    public interface MeetingItem : ItemEvents_10_Event
     {
         Recipients Recipients { get; }
+
+        /// <summary>The appointment the meeting request was sent for; AddToCalendar is not needed here.</summary>
+        AppointmentItem GetAssociatedAppointment(bool AddToCalendar);
     }
 
     /// <summary>
     /// What mail, appointments and meeting requests share. The body is kept as HTML (Body is its
     /// text); dates are local times, and "none" is 1 January 4501 as in Outlook.
     /// </summary>
-    public abstract class ItemClass
+    public abstract class ItemClass : ItemEvents_10_Event
     {
         /// <summary>The date Outlook reports for a date that is not set.</summary>
         public static readonly DateTime NoDate = new DateTime(4501, 1, 1);
@@ -78,6 +117,8 @@ namespace Microsoft.Office.Interop.Outlook
         private string _conversationTopic;
         private string _senderEmailAddress;
         private InspectorClass _inspector;
+        private ItemEvents_10_SendEventHandler _send;
+        private ItemEvents_10_CloseEventHandler _close;
 
         internal ItemClass(ApplicationClass application, string messageClass)
         {
@@ -170,6 +211,10 @@ namespace Microsoft.Office.Interop.Outlook
 
         public Account SendUsingAccount { get; set; }
 
+        public bool ReadReceiptRequested { get; set; }
+
+        public bool ReminderSet { get; set; }
+
         public bool Sent { get; set; }
 
         public DateTime SentOn { get; set; } = NoDate;
@@ -178,20 +223,44 @@ namespace Microsoft.Office.Interop.Outlook
 
         public DateTime DeferredDeliveryTime { get; set; } = NoDate;
 
+        /// <summary>The explorer whose reading pane holds the item as an inline reply, or null.</summary>
+        public ExplorerClass InlineIn { get; internal set; }
+
+        event ItemEvents_10_SendEventHandler ItemEvents_10_Event.Send
+        {
+            add { _send += value; }
+            remove { _send -= value; }
+        }
+
+        event ItemEvents_10_CloseEventHandler ItemEvents_10_Event.Close
+        {
+            add { _close += value; }
+            remove { _close -= value; }
+        }
+
+        public event ItemEvents_10_PropertyChangeEventHandler PropertyChange;
+
+        /// <summary>The item's window; the first call opens it (NewInspector), behind the active window.</summary>
         public Inspector GetInspector
         {
             get
             {
+                InspectorClass opened = null;
                 lock (Session.SyncRoot)
                 {
                     if (_inspector == null)
-                    {
-                        _inspector = new InspectorClass(this);
-                        _application.Opened(_inspector);
-                    }
-                    return _inspector;
+                        opened = _inspector = new InspectorClass(this);
                 }
+                if (opened != null)
+                    _application.Opened(opened);
+                return _inspector;
             }
+        }
+
+        /// <summary>Opens the item's window and makes it the active one; Modal is not kept.</summary>
+        public void Display(object Modal = null)
+        {
+            GetInspector.Activate();
         }
 
         /// <summary>Puts an unsaved item into its default folder; a saved item stays where it is.</summary>
@@ -239,19 +308,27 @@ namespace Microsoft.Office.Interop.Outlook
             }
         }
 
-        /// <summary>Closes the item's window; olSave and olPromptForSave save it, olDiscard keeps the item as it is now.</summary>
+        /// <summary>
+        /// Closes the item's window after raising the item's Close (which may cancel it); olSave
+        /// and olPromptForSave save it, olDiscard keeps the item as it is now.
+        /// </summary>
         public void Close(OlInspectorClose SaveMode)
         {
+            var cancel = false;
+            _close?.Invoke(ref cancel);
+            if (cancel)
+                return;
             if (SaveMode != OlInspectorClose.olDiscard)
                 Save();
             CloseInspector();
         }
 
         /// <summary>
-        /// Raises the application's ItemSend, then sends from SendUsingAccount (else the default
-        /// account): every recipient must resolve; the item gets the account's user as sender,
-        /// Sent, SentOn and ReceivedTime, its window closes and it goes to that mailbox's Sent Items.
-        /// An appointment sends a meeting request instead (AppointmentItemClass).
+        /// Raises the item's Send and the application's ItemSend, then sends from SendUsingAccount
+        /// (else the default account): every recipient must resolve; the item gets the account's
+        /// user as sender, Sent, SentOn and ReceivedTime, its window (or inline reply) closes and
+        /// it goes to that mailbox's Sent Items. An appointment sends a meeting request instead
+        /// (AppointmentItemClass).
         /// </summary>
         public void Send()
         {
@@ -263,7 +340,7 @@ namespace Microsoft.Office.Interop.Outlook
         {
             if (Sent)
                 throw new COMException("The item has already been sent.");
-            if (raiseItemSend && _application.RaiseItemSend(this))
+            if (raiseItemSend && (RaiseSend() || _application.RaiseItemSend(this)))
                 return;
             if (!((RecipientsClass)Recipients).Any())
                 throw new COMException("There must be at least one name or contact group in the To, Cc, or Bcc box.");
@@ -296,16 +373,33 @@ namespace Microsoft.Office.Interop.Outlook
             _htmlBody = html ?? string.Empty;
         }
 
+        /// <summary>True when a handler of the item's Send cancelled it.</summary>
+        internal bool RaiseSend()
+        {
+            var cancel = false;
+            _send?.Invoke(ref cancel);
+            return cancel;
+        }
+
+        internal void RaisePropertyChange(string name)
+        {
+            PropertyChange?.Invoke(name);
+        }
+
+        /// <summary>Closes the item's window (raising its Close) or its inline reply.</summary>
         internal void CloseInspector()
         {
+            InlineIn?.CloseInlineResponse();
             InspectorClass inspector;
             lock (Session.SyncRoot)
             {
                 inspector = _inspector;
                 _inspector = null;
             }
-            if (inspector != null)
-                _application.Closed(inspector);
+            if (inspector == null)
+                return;
+            inspector.RaiseClose();
+            _application.Closed(inspector);
         }
 
         /// <summary>The inside of the body element of the HTML (all of it when there is none).</summary>
@@ -357,6 +451,8 @@ namespace Microsoft.Office.Interop.Outlook
             SentOn = time;
             ReceivedTime = time;
             Move(folder);
+            if (folder.DefaultFolderType == OlDefaultFolders.olFolderInbox)
+                ((ApplicationClass)Application).RaiseNewMailEx(EntryID);
             return this;
         }
 
@@ -392,6 +488,8 @@ namespace Microsoft.Office.Interop.Outlook
     /// </summary>
     public class AppointmentItemClass : ItemClass, AppointmentItem
     {
+        private OlMeetingStatus _meetingStatus = OlMeetingStatus.olNonMeeting;
+
         internal AppointmentItemClass(ApplicationClass application) : base(application, "IPM.Appointment")
         {
             var now = DateTime.Now;
@@ -425,12 +523,25 @@ namespace Microsoft.Office.Interop.Outlook
         /// <summary>Whether a meeting request has been sent for it.</summary>
         public bool IsMeeting { get; private set; }
 
+        public OlMeetingStatus MeetingStatus
+        {
+            get { return _meetingStatus; }
+            set
+            {
+                _meetingStatus = value;
+                RaisePropertyChange(nameof(MeetingStatus));
+            }
+        }
+
         /// <summary>
-        /// Builds the meeting request (subject, body and the attendees as they are now) and raises
-        /// ItemSend with it; unless cancelled, the request is sent and the appointment saved.
+        /// Makes the appointment a meeting, builds the meeting request (subject, body and the
+        /// attendees as they are now) and raises ItemSend with it; unless cancelled, the request
+        /// is sent and the appointment saved.
         /// </summary>
         internal override void SendCore(bool raiseItemSend)
         {
+            if (MeetingStatus == OlMeetingStatus.olNonMeeting)
+                MeetingStatus = OlMeetingStatus.olMeeting;
             var request = new MeetingItemClass((ApplicationClass)Application, this)
             {
                 Subject = Subject,
@@ -440,7 +551,7 @@ namespace Microsoft.Office.Interop.Outlook
             foreach (var attendee in ((RecipientsClass)Recipients).ToArray())
                 ((RecipientsClass)request.Recipients).AddCopy(attendee);
 
-            if (raiseItemSend && ((ApplicationClass)Application).RaiseItemSend(request))
+            if (raiseItemSend && (RaiseSend() || ((ApplicationClass)Application).RaiseItemSend(request)))
                 return;
             request.SendCore(false);
             IsMeeting = true;
@@ -466,5 +577,10 @@ namespace Microsoft.Office.Interop.Outlook
         }
 
         public AppointmentItemClass AssociatedAppointment { get; }
+
+        public AppointmentItem GetAssociatedAppointment(bool AddToCalendar)
+        {
+            return AssociatedAppointment;
+        }
     }
 }

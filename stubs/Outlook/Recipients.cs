@@ -9,6 +9,8 @@ namespace Microsoft.Office.Interop.Outlook
 {
     public interface Recipients : IEnumerable
     {
+        int Count { get; }
+
         /// <summary>Adds an unresolved recipient of type 1 (To, or a required attendee).</summary>
         Recipient Add(string Name);
 

@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
 using NLog;
@@ -49,14 +50,33 @@ namespace Elvilia.Helpers
 
         /// <summary>
         /// Runs the action on the dispatcher's thread and waits for it; inline when there is no
-        /// dispatcher or this is already its thread.
+        /// dispatcher or this is already its thread. What the action throws is logged on the
+        /// dispatcher's thread. The action is queued and waited for here rather than through
+        /// Dispatcher.Invoke, which under Mono never returns to a caller on another thread.
         /// </summary>
         public static void Invoke(Dispatcher dispatcher, Action action)
         {
             if (dispatcher == null || dispatcher.CheckAccess())
+            {
                 Run(action);
-            else
-                Run(() => dispatcher.Invoke(DispatcherPriority.Normal, action));
+                return;
+            }
+
+            var done = new ManualResetEventSlim();
+            try
+            {
+                dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() =>
+                {
+                    Run(action);
+                    done.Set();
+                }));
+            }
+            catch (Exception e)
+            {
+                Logger.Error("Unhandled exception in a wrapped callback", e);
+                return;
+            }
+            done.Wait();
         }
 
         /// <summary>

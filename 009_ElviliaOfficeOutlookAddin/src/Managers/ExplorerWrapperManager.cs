@@ -5,7 +5,6 @@ using AddinExpress.MSO;
 using Microsoft.Office.Interop.Outlook;
 using Ninject;
 using NLog;
-using Elvilia.Office.Core.Impl;
 using Elvilia.Office.Outlook.Addin.Wrappers;
 using Exception = System.Exception;
 

@@ -10,7 +10,6 @@ using Elvilia.Data.Settings;
 using Elvilia.Helpers;
 using Elvilia.Office.Outlook.Addin.Presentation;
 using Elvilia.Office.Helpers;
-using Elvilia.Office.Outlook.Addin.Core.Factories;
 using Elvilia.Office.Presentation;
 using Elvilia.Presentation;
 

@@ -19,7 +19,6 @@ using Elvilia.Instrumentation.Metrics;
 using Elvilia.Net;
 using Elvilia.Office.Helpers;
 using Elvilia.Office.Outlook.Addin.Builders;
-using Elvilia.Office.Outlook.Addin.Models;
 using Elvilia.Presentation;
 using Elvilia.Presentation.Chromium;
 using Exception = System.Exception;

@@ -7,12 +7,10 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
-using AddinExpress.Extensions;
 using AddinExpress.OL;
 using NLog;
 using Elvilia.BigBrotherClient;
 using Elvilia.Data.Models;
-using Elvilia.Data.Salesforce;
 using Elvilia.Data.Settings;
 using Elvilia.Helpers;
 using Elvilia.Presentation.Chromium;
@@ -64,7 +62,7 @@ namespace Elvilia.Office.Outlook.Addin.Presentation
             _dispatcher = System.Windows.Threading.Dispatcher.CurrentDispatcher;
 
             // OnLoad we select the tab depending on what is available
-            Load += Safe.Wrap(delegate
+            Load += Safe.Wrap((s, e) =>
             {
                 // Both checks run in order, so when both tabs exist the events tab wins because it
                 // is selected last.
@@ -280,7 +278,7 @@ namespace Elvilia.Office.Outlook.Addin.Presentation
                 }
             };
 
-            unifiedTabControl.SelectedIndexChanged += Safe.Wrap(delegate
+            unifiedTabControl.SelectedIndexChanged += Safe.Wrap((s, e) =>
             {
                 // Switching to the CRM tab refreshes at once, unless the last pending refresh has
                 // already been disposed.

@@ -54,7 +54,15 @@ namespace Elvilia.Office.Outlook.Addin.Tutorials
         /// </summary>
         public static States CachedState { get; protected set; }
 
-        public Window TemplatesWindow { get; set; }
+        // Held as object, so that the tutorial loads where WPF is absent; only the callout needs
+        // the window's type.
+        private object _templatesWindow;
+
+        public Window TemplatesWindow
+        {
+            get { return (Window)_templatesWindow; }
+            set { _templatesWindow = value; }
+        }
 
         public ADXRibbonButton TemplatesButton { get; set; }
 
@@ -68,6 +76,46 @@ namespace Elvilia.Office.Outlook.Addin.Tutorials
 
         [Inject]
         public TimeSpan CalloutDelay { get; set; }
+
+        /// <summary>
+        /// The state lives in the preferences once Completed and in CachedState before that, so
+        /// every instance continues where the last one got to. Start is fired again after every
+        /// sign-in; a state that is already under way, or done, ignores it.
+        /// </summary>
+        public TemplateButtonTutorial(LocalPreferences localPreferences) :
+            base(() => GetState(localPreferences), s => SaveState(localPreferences, s))
+        {
+            _localPreferences = localPreferences;
+
+            OnUnhandledTrigger(LogUnhandledTrigger);
+            OnTransitioned(LogTransition);
+
+            Configure(States.Default)
+                .Permit(Triggers.Start, States.AwaitingCalloutDelay);
+
+            Configure(States.AwaitingCalloutDelay)
+                .OnEntry(CheckCalloutDelay)
+                .Ignore(Triggers.Start)
+                .Permit(Triggers.CalloutDelayElapsed, States.GettingRecentTemplates);
+
+            // Without templates there is nothing to try yet, so the machine goes back to Default
+            // and the next Start (the next sign-in) looks again.
+            Configure(States.GettingRecentTemplates)
+                .OnEntry(GetRecentTemplates)
+                .Ignore(Triggers.Start)
+                .Permit(Triggers.HasRecentTemplates, States.Callout)
+                .Permit(Triggers.HasNoRecentTemplates, States.Default);
+
+            // Leaving the callout by any route restores the button's own icon.
+            Configure(States.Callout)
+                .OnEntry(ShowCallout)
+                .OnExit(RemoveCallout)
+                .Ignore(Triggers.Start)
+                .Permit(Triggers.ButtonClicked, States.Completed);
+
+            Configure(States.Completed)
+                .Ignore(Triggers.Start);
+        }
 
         public void Start()
         {

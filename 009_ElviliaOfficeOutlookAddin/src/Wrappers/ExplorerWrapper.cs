@@ -11,7 +11,6 @@ using Elvilia.Data.Models.Templates;
 using Elvilia.Data.Settings;
 using Elvilia.Helpers;
 using Elvilia.Net;
-using Elvilia.Net.Exceptions;
 using Elvilia.Office.Contexts;
 using Elvilia.Office.Extensions;
 using Elvilia.Office.Helpers;

@@ -15,7 +15,7 @@ using Elvilia.BigBrotherClient;
 using Elvilia.Contexts;
 using Elvilia.Data.Models;
 using Elvilia.Data.Models.Templates;
-using Elvilia.Data.Models.ElviliaModel;
+using static Elvilia.Data.Models.ElviliaModel;
 using Elvilia.Data.Settings;
 using Elvilia.Helpers;
 using Elvilia.Net;
@@ -115,15 +115,15 @@ namespace Elvilia.Office.Outlook.Addin.Wrappers
         {
             try
             {
-                // The cast assumes the subscription returned by Subscribe is a
-                // CompositeDisposable; if it is not, the cast throws and the catch below logs it.
-                _activateSubscription = (CompositeDisposable)_activateTimer.Subscribe(
+                // Subscribe returns a plain IDisposable; the CompositeDisposable around it gives
+                // OnInspectorActivate the IsDisposed it checks.
+                _activateSubscription = new CompositeDisposable(_activateTimer.Subscribe(
                     time =>
                     Safe.Invoke(Dispatcher, () =>
                     {
                         _activationForced = true;
                         OnInspectorActivate();
-                    }));
+                    })));
             }
             catch (Exception e)
             {
@@ -241,6 +241,17 @@ namespace Elvilia.Office.Outlook.Addin.Wrappers
         private Document CurrentItemWordEditor
         {
             get { return (Inner.WordEditor as Document); }
+        }
+
+        /// <summary>
+        /// Null until Initialize has built the ribbon state; the flags keep their values then.
+        /// </summary>
+        protected override void ApplyRibbonState(FeatureFlags featureFlags)
+        {
+            if (RibbonState != null)
+            {
+                RibbonState.ApplyTo(featureFlags, SettingsManager);
+            }
         }
 
         public void UpdateMailItemTracking ()

@@ -86,7 +86,7 @@ namespace Elvilia.Office.Outlook.Addin.Contexts.Diagnostics
 
             Measure.Sample(MemoryUsageTest.CurrentMemorySizeMB, "Memory usage MB");
 
-            if (MemoryUsageTest.Result != TestResult.Ok)
+            if (MemoryUsageTest.Result != TestResult.Pass)
             {
                 // LastDumpResult is null only until the first high-memory run ends, so the fatal
                 // log and OutlookError event are sent once per instance.

@@ -36,52 +36,61 @@ namespace Elvilia.Office.Contexts
 
             try
             {
-                // A supplied LastCrashTimeStream is used, and disposed, in place of the
-                // "crashcheck" file in the settings folder.
-                using (var fileStream = LastCrashTimeStream ?? new FileStream(Path.Combine(SettingsManager.FolderPath, "crashcheck"), FileMode.OpenOrCreate))
-                {
-                    var lastOperationTimeHelper = new LastOperationTimeHelper(fileStream);
-                    // Converted to local time because it is compared with EventRecord.TimeCreated.
-                    var lastCrashEvent = lastOperationTimeHelper.CalculateLastOperationTime().ToLocalTime();
-                    using (var eventLogHelper = new EventLogHelper())
-                    {
-                        var levels = new[] {
-                            EventLogHelper.LogLevel.Error,
-                            EventLogHelper.LogLevel.Critical,
-                            EventLogHelper.LogLevel.Warning
-                        }.ToList();
-                        // With no StartTime the window is the last 24 hours. Events at or before
-                        // the last recorded crash are skipped, so a crash is reported only once.
-                        var crashedEvents = eventLogHelper.QueryEventLog(StartTime ?? DateTime.UtcNow.AddHours(-24), DateTime.UtcNow, levels)
-                            .Where(r => r.TimeCreated != null && r.TimeCreated.Value > lastCrashEvent && IsOutlookCrash(r));
-
-                        // Keeps the time of the last enumerated match, which is saved as the new
-                        // watermark.
-                        DateTime? lastFound = null;
-
-                        foreach (var crashedEvent in crashedEvents)
-                        {
-                            Logger.Fatal("Past Outlook crash detected. Time: {0}. Description: {1}", crashedEvent.TimeCreated, crashedEvent.FormatDescription());
-                            lastFound = crashedEvent.TimeCreated;
-
-                            BigBrother.LogEvent(Event.PastOutlookCrashDetected,
-                                    new Dictionary<string, object> { { "TimeOfCrash", crashedEvent.TimeCreated } });
-                        }
-
-                        if (lastFound.HasValue)
-                        {
-                            UploadLogsContext.IncludeWindowsEventLogs = true;
-                            // The upload runs asynchronously, and the watermark is updated right
-                            // after it is started, not after it finishes.
-                            UploadLogsContext.ExecuteAsync();
-                            lastOperationTimeHelper.UpdateLastOperationTime(lastFound);
-                        }
-                    }
-                }
+                SearchEventLogForCrashes();
             }
             catch (System.Exception e)
             {
                 Logger.ErrorException("Error searching windows events for outlook crashes", e);
+            }
+        }
+
+        /// <summary>
+        /// Kept apart from Execute, whose catch it runs in: where the event log types are absent
+        /// (Mono), this call is what fails.
+        /// </summary>
+        private void SearchEventLogForCrashes()
+        {
+            // A supplied LastCrashTimeStream is used, and disposed, in place of the
+            // "crashcheck" file in the settings folder.
+            using (var fileStream = LastCrashTimeStream ?? new FileStream(Path.Combine(SettingsManager.FolderPath, "crashcheck"), FileMode.OpenOrCreate))
+            {
+                var lastOperationTimeHelper = new LastOperationTimeHelper(fileStream);
+                // Converted to local time because it is compared with EventRecord.TimeCreated.
+                var lastCrashEvent = lastOperationTimeHelper.CalculateLastOperationTime().ToLocalTime();
+                using (var eventLogHelper = new EventLogHelper())
+                {
+                    var levels = new[] {
+                        EventLogHelper.LogLevel.Error,
+                        EventLogHelper.LogLevel.Critical,
+                        EventLogHelper.LogLevel.Warning
+                    }.ToList();
+                    // With no StartTime the window is the last 24 hours. Events at or before
+                    // the last recorded crash are skipped, so a crash is reported only once.
+                    var crashedEvents = eventLogHelper.QueryEventLog(StartTime ?? DateTime.UtcNow.AddHours(-24), DateTime.UtcNow, levels)
+                        .Where(r => r.TimeCreated != null && r.TimeCreated.Value > lastCrashEvent && IsOutlookCrash(r));
+
+                    // Keeps the time of the last enumerated match, which is saved as the new
+                    // watermark.
+                    DateTime? lastFound = null;
+
+                    foreach (var crashedEvent in crashedEvents)
+                    {
+                        Logger.Fatal("Past Outlook crash detected. Time: {0}. Description: {1}", crashedEvent.TimeCreated, crashedEvent.FormatDescription());
+                        lastFound = crashedEvent.TimeCreated;
+
+                        BigBrother.LogEvent(Event.PastOutlookCrashDetected,
+                                new Dictionary<string, object> { { "TimeOfCrash", crashedEvent.TimeCreated } });
+                    }
+
+                    if (lastFound.HasValue)
+                    {
+                        UploadLogsContext.IncludeWindowsEventLogs = true;
+                        // The upload runs asynchronously, and the watermark is updated right
+                        // after it is started, not after it finishes.
+                        UploadLogsContext.ExecuteAsync();
+                        lastOperationTimeHelper.UpdateLastOperationTime(lastFound);
+                    }
+                }
             }
         }
 

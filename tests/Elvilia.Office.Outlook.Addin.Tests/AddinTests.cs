@@ -1,0 +1,86 @@
+using System;
+using System.Diagnostics;
+using System.Windows.Threading;
+using AddinExpress.MSO;
+using Elvilia.Data.Settings;
+using Microsoft.Office.Interop.Outlook;
+using Xunit;
+using static Elvilia.Tests.Backend.BackendStandIn;
+using Application = System.Windows.Forms.Application;
+
+namespace Elvilia.Office.Outlook.Addin.Tests
+{
+    public class AddinTests
+    {
+        [Fact]
+        public void WithNobodySignedInTheAddinStartsAndOffersOnlyActivation()
+        {
+            SettingsManager.Instance.Logout();
+
+            Run((module, explorer) =>
+            {
+                WaitFor(() => !Control(module, "ElviliaMenu").GetVisible(explorer));
+                Assert.True(Control(module, "StartActivationButton").GetVisible(explorer));
+                Assert.False(Control(module, "TemplatesExplorerButton").GetVisible(explorer));
+                Assert.Equal("Elvilia", Control(module, "ExplorerRibbonHomeGroup").GetLabel(explorer));
+                Assert.False(SettingsManager.Instance.IsUserAuthenticated);
+            });
+        }
+
+        [Fact]
+        public void ASignedInTrialUserGetsTheAccountMenuAndTheTrialLabel()
+        {
+            SignIn();
+
+            Run((module, explorer) =>
+            {
+                WaitFor(() => Control(module, "ExplorerRibbonHomeGroup").GetLabel(explorer) == "Elvilia Trial");
+                Assert.False(Control(module, "StartActivationButton").GetVisible(explorer));
+                Assert.True(Control(module, "ElviliaMenu").GetVisible(explorer));
+                Assert.True(Control(module, "TemplatesExplorerButton").GetVisible(explorer));
+            });
+        }
+
+        // As the host example does it: Outlook with the user's account and an explorer on the Inbox,
+        // then the add-in module started by the loader; the add-in is shut down after the job.
+        private static void Run(Action<ElviliaAddinModule, ExplorerClass> job)
+        {
+            var outlook = new ApplicationClass();
+            outlook.Session.AddAccount("User", SettingsManager.Instance.User?.Email ?? NewEmail(), OlAccountType.olExchange);
+            var explorer = outlook.Session.GetDefaultFolder(OlDefaultFolders.olFolderInbox).GetExplorer();
+            explorer.Display();
+            var module = new ElviliaAddinModule();
+            module.Startup(outlook);
+            try
+            {
+                job(module, explorer);
+            }
+            finally
+            {
+                module.Shutdown();
+                outlook.Quit();
+            }
+        }
+
+        private static ADXRibbonCustomControl Control(ElviliaAddinModule module, string name)
+        {
+            return module.FindRibbonControl(name);
+        }
+
+        // The add-in's start-up work hands parts to its UI thread, so the dispatcher and the
+        // window messages are pumped while waiting, as Outlook's UI thread would.
+        private static void WaitFor(Func<bool> condition)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!condition())
+            {
+                Assert.True(watch.Elapsed < TimeSpan.FromSeconds(30), "the add-in did not get there");
+                var frame = new DispatcherFrame();
+                Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => frame.Continue = false));
+                Dispatcher.PushFrame(frame);
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(50);
+            }
+        }
+    }
+}
