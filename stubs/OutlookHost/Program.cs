@@ -17,6 +17,11 @@ namespace Elvilia.Stubs.OutlookHost
         [STAThread]
         private static int Main(string[] args)
         {
+            // Under Mono the first use of data protection makes the user's key, and two of the add-in's
+            // threads doing so at once can each make a different one (the settings it saved then do not
+            // open in the agent); on Windows the user has the key already. It is made here, once.
+            System.Security.Cryptography.ProtectedData.Protect(new byte[1], null, System.Security.Cryptography.DataProtectionScope.CurrentUser);
+
             var dispatcher = Dispatcher.CurrentDispatcher;
             var host = new Host(args.Length > 0 ? args[0] : "user@example.test", Console.Out);
             dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(host.Start));
