@@ -181,37 +181,12 @@ namespace Elvilia.Office.Tests
             return account;
         }
 
-        /// <summary>
-        /// The validation code the sign-in page shows a new user.
-        /// </summary>
-        private static string SignInPageCode(string email)
-        {
-            return (string)Get("/outlook_auth/start?format=json&email=" + Uri.EscapeDataString(email))["validation_token"];
-        }
-
-        private static SettingsManager SignedOut()
-        {
-            var settings = SettingsManager.RefreshSettings();
-            settings.Preferences.LocalNotificationFlagIsDeprecated = true;
-            return settings;
-        }
-
         private static MailItemClass WelcomeMail(ApplicationClass outlook, string installToken, string code)
         {
             var mail = (MailItemClass)outlook.CreateItem(OlItemType.olMailItem);
             mail.Subject = string.Format("Welcome to Elvilia! INSTALL:{0} VALID: {1}", installToken, code);
             mail.Sender = outlook.Session.ResolveAddress("Elvilia <welcome@elvilia.test>");
             return mail.Deliver(outlook.Session.GetDefaultFolder(OlDefaultFolders.olFolderInbox));
-        }
-
-        private static void WaitFor(Func<bool> condition)
-        {
-            var watch = Stopwatch.StartNew();
-            while (!condition())
-            {
-                Assert.True(watch.Elapsed < TimeSpan.FromSeconds(15), "timed out waiting");
-                Thread.Sleep(100);
-            }
         }
 
         private class MailExchangers : DnsHelper

@@ -297,16 +297,6 @@ namespace Elvilia.Office.Tests
             Http.GetAsync(string.Format("http://{0}/t/{1}/{2}/spacer.gif", UrlConfig.TrackingHost, trackId, trackKey)).Result.EnsureSuccessStatusCode();
         }
 
-        private static void WaitFor(Func<bool> condition)
-        {
-            var watch = Stopwatch.StartNew();
-            while (!condition())
-            {
-                Assert.True(watch.Elapsed < TimeSpan.FromSeconds(15), "timed out waiting");
-                Thread.Sleep(100);
-            }
-        }
-
         /// <summary>
         /// Sends each reply on as the service does and keeps its subject; a subject set in
         /// LostConnectionAt fails as MAPI does when the Exchange server goes away.

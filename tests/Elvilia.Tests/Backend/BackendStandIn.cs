@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Net.Http;
 using System.Text;
 using Elvilia.Config;
@@ -6,6 +7,7 @@ using Elvilia.Data.Models;
 using Elvilia.Data.Settings;
 using Elvilia.Services;
 using Newtonsoft.Json.Linq;
+using Xunit;
 
 namespace Elvilia.Tests.Backend
 {
@@ -49,8 +51,15 @@ namespace Elvilia.Tests.Backend
         /// </summary>
         public static ElviliaModel.OAuthModel SignUp(string email)
         {
-            var token = (string)Get("/outlook_auth/start?format=json&email=" + Uri.EscapeDataString(email))["validation_token"];
-            return new UserService().PostValidate(email, token);
+            return new UserService().PostValidate(email, SignInPageCode(email));
+        }
+
+        /// <summary>
+        /// The validation code the sign-in page shows a new user.
+        /// </summary>
+        public static string SignInPageCode(string email)
+        {
+            return (string)Get("/outlook_auth/start?format=json&email=" + Uri.EscapeDataString(email))["validation_token"];
         }
 
         /// <summary>
@@ -59,10 +68,32 @@ namespace Elvilia.Tests.Backend
         public static SettingsManager SignIn(string email = null)
         {
             var oauth = SignUp(email ?? NewEmail());
-            var settings = SettingsManager.RefreshSettings();
-            settings.Preferences.LocalNotificationFlagIsDeprecated = true;
+            var settings = SignedOut();
             settings.UpdateUser(oauth);
             return settings;
+        }
+
+        /// <summary>
+        /// The program's settings read afresh, with nobody signed in yet.
+        /// </summary>
+        public static SettingsManager SignedOut()
+        {
+            var settings = SettingsManager.RefreshSettings();
+            settings.Preferences.LocalNotificationFlagIsDeprecated = true;
+            return settings;
+        }
+
+        /// <summary>
+        /// Waits until the condition holds, for what the programs do in the background.
+        /// </summary>
+        public static void WaitFor(Func<bool> condition)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!condition())
+            {
+                Assert.True(watch.Elapsed < TimeSpan.FromSeconds(15), "timed out waiting");
+                System.Threading.Thread.Sleep(100);
+            }
         }
     }
 }
