@@ -500,7 +500,7 @@ namespace Elvilia.Office.Outlook.Addin
                 // Present confirmation context to decide if email should be sent.
                 var offlineContext = new WarnEmailingOfflineContext()
                 {
-                    OfflineEmailWindow = new OfflineEmailWindow(),
+                    OfflineEmailWindow = new Lazy<IOfflineEmailWindow>(() => new OfflineEmailWindow()),
                     LocalPreferences = SettingsManager.Preferences,
                     ActiveWindow = OutlookApp.ActiveWindow(),
                     NetworkStatusManager = Kernel.Get<INetworkStatusManager>()

@@ -538,6 +538,11 @@ public partial class ElviliaAddinModule : ADXAddinModule
 
             ConfigureStateMachineCallbacks();
 
+            // Made now rather than on first use: each wraps the windows already open and subscribes
+            // to Outlook's window events when made, so no window goes without its wrapper.
+            _explorerWrapperManagerInstance = Kernel.Get<ExplorerWrapperManager>();
+            _inspectorWrapperManagerInstance = Kernel.Get<InspectorWrapperManager>();
+
             // Run anything that may take a while
             Task.Factory.StartNew("Longer running init",
                 () =>

@@ -383,14 +383,18 @@ namespace AddinExpress.OL
 
         private ADXOlForm MakeForm(object window)
         {
-            var type = AppDomain.CurrentDomain.GetAssemblies()
-                .Select(assembly => assembly.GetType(FormClassName ?? string.Empty, false))
-                .FirstOrDefault(t => t != null);
-            if (type == null || !typeof(ADXOlForm).IsAssignableFrom(type))
-                throw new InvalidOperationException("No Outlook form class named \"" + FormClassName + "\".");
-
+            // What fails in finding or making the form (a class whose fields' types do not load too)
+            // goes to the forms manager's OnError, and the window opens without the form.
             ADXOlForm form = null;
-            FormsManager.Run(() => form = (ADXOlForm)Activator.CreateInstance(type));
+            FormsManager.Run(() =>
+            {
+                var type = AppDomain.CurrentDomain.GetAssemblies()
+                    .Select(assembly => assembly.GetType(FormClassName ?? string.Empty, false))
+                    .FirstOrDefault(t => t != null);
+                if (type == null || !typeof(ADXOlForm).IsAssignableFrom(type))
+                    throw new InvalidOperationException("No Outlook form class named \"" + FormClassName + "\".");
+                form = (ADXOlForm)Activator.CreateInstance(type);
+            });
             if (form == null)
                 return null;
             form.Attach(this, window);

@@ -7,7 +7,10 @@ using System.Linq;
 using System.Windows.Forms;
 using Application = System.Windows.Forms.Application;
 using AddinExpress.MSO;
+using Elvilia.Data.Models;
+using Elvilia.Data.Models.Templates;
 using Elvilia.Data.Settings;
+using Elvilia.Office.Contexts;
 using Elvilia.Services;
 using Elvilia.StateMachine;
 using Elvilia.Office.Outlook.Addin;
@@ -33,7 +36,11 @@ namespace Elvilia.Stubs.OutlookHost
             "ribbon [CONTROL ...]          the ribbon of the active window: label, visible, enabled, pressed\n" +
             "click CONTROL                 click a ribbon control (field name or id) in the active window\n" +
             "menu CONTROL                  open a dynamic menu and list its items\n" +
-            "item                          the active item: subject, recipients, HTML\n" +
+            "item                          the active item: subject, recipients, HTML; sent: the last mail sent\n" +
+            "format html|plain|rich        choose the active mail's message format\n" +
+            "template ID | SUBJECT | HTML   pick a template, in place of the templates window\n" +
+            "availability START [| START]  pick free hours (yyyy-MM-dd HH:mm), in place of the availability window\n" +
+            "link URL | TEXT               fill the tracked-link window and press OK\n" +
             "send | close | windows | wait SECONDS | quit";
 
         private readonly string _email;
@@ -148,7 +155,56 @@ namespace Elvilia.Stubs.OutlookHost
                             _out.WriteLine("  {0} \"{1}\"", control.Id, control.GetLabel(ActiveWindow));
                         break;
                     case "item":
-                        PrintItem();
+                        PrintItem(ActiveItem());
+                        break;
+                    case "sent":
+                        PrintItem(_outlook.Session.GetDefaultFolder(OlDefaultFolders.olFolderSentMail).Items.Cast<MailItemClass>().Last());
+                        break;
+                    case "format":
+                        Format(rest);
+                        break;
+                    case "template":
+                        // Stands in for the templates window, a WPF window that does not run here: its
+                        // page hands over the template picked, and the window's TemplateInsert handler
+                        // inserts it through the wrapper of the window it was opened from.
+                        var picked = Parts(rest, 3);
+                        var template = new Template { TemplateId = int.Parse(picked[0]), Subject = picked[1],
+                            Bodies = new Bodies { UnsafeHtml = System.Net.WebUtility.HtmlEncode(picked[2]) } };
+                        if (ActiveWindow is Inspector templateInspector)
+                        {
+                            if (templateInspector.CurrentItem is AppointmentItem)
+                                _module.InspectorWrapperManager.GetAppointmentInspectorWrapper(templateInspector).InsertTemplate(template);
+                            else
+                                _module.InspectorWrapperManager.GetMailComposeInspectorWrapper(templateInspector).InsertTemplate(template);
+                        }
+                        else
+                            _module.ExplorerWrapperManager.GetExplorerWrapper(Explorer()).InsertTemplate(template);
+                        break;
+                    case "availability":
+                        // Stands in for the availability window (WPF): its page hands over the hours picked.
+                        var times = Parts(rest, 10).Where(p => p.Length > 0).Select(p => DateTime.Parse(p).ToUniversalTime())
+                            .Select(start => new AppointmentModel { StartTimeUtc = start, EndTimeUtc = start.AddHours(1) }).ToArray();
+                        if (ActiveWindow is Inspector availabilityInspector)
+                            _module.InspectorWrapperManager.GetMailComposeInspectorWrapper(availabilityInspector).InsertAvailability(times);
+                        else
+                            _module.ExplorerWrapperManager.GetExplorerWrapper(Explorer()).InsertAvailability(times);
+                        break;
+                    case "link":
+                        // Stands in for the tracked-link window (WPF): the context the wrapper hands it,
+                        // filled and run as its OK button does.
+                        var link = Parts(rest, 2);
+                        var linkItem = (MailItem)ActiveItem();
+                        var inspectorWrapper = ActiveWindow is Inspector linkInspector ? _module.InspectorWrapperManager.GetMailComposeInspectorWrapper(linkInspector) : null;
+                        new CreateTrackedLinkContext
+                        {
+                            TrackId = SettingsManager.Instance.User.TrackId,
+                            MailItemWrapper = _module.MailItemWrapperManager.GetWrapper(linkItem, false),
+                            InspectorWrapper = inspectorWrapper,
+                            ExplorerWrapper = inspectorWrapper == null ? _module.ExplorerWrapperManager.GetExplorerWrapper(Explorer()) : null,
+                            Index = ((Microsoft.Office.Interop.Word.Document)((ItemClass)linkItem).GetInspector.WordEditor).Hyperlinks.Count,
+                            Url = link[0],
+                            DisplayText = link[1],
+                        }.Execute();
                         break;
                     case "send":
                         var item = ActiveItem();
@@ -266,15 +322,26 @@ namespace Elvilia.Stubs.OutlookHost
             return control.Controls.Where(c => c.GetVisible(ActiveWindow)).SelectMany(c => new[] { c }.Concat(Descendants(c)));
         }
 
-        private void PrintItem()
+        /// <summary>Chooses a message format as the user does in the ribbon: the add-in's repurposed
+        /// command runs first and may cancel; otherwise the item takes the format.</summary>
+        private void Format(string format)
         {
-            var item = ActiveItem();
+            var formats = new Dictionary<string, OlBodyFormat> { { "html", OlBodyFormat.olFormatHTML }, { "plain", OlBodyFormat.olFormatPlain }, { "rich", OlBodyFormat.olFormatRichText } };
+            var command = (ADXRibbonCommand)Control("MessageFormat" + (format == "html" ? "HTML" : format == "plain" ? "PlainText" : "RichText") + "Command");
+            if (command.Execute(ActiveWindow))
+                _out.WriteLine("  the add-in kept the format");
+            else
+                ((MailItemClass)ActiveItem()).BodyFormat = formats[format];
+        }
+
+        private void PrintItem(object item)
+        {
             var mail = item as MailItemClass;
             var appointment = item as AppointmentItemClass;
             var recipients = mail != null ? mail.Recipients : appointment.Recipients;
             _out.WriteLine("  subject: {0}", mail != null ? mail.Subject : appointment.Subject);
             foreach (Recipient recipient in recipients)
-                _out.WriteLine("  {0}: {1}", (OlMailRecipientType)recipient.Type, recipient.Address);
+                _out.WriteLine("  {0}: {1}", (OlMailRecipientType)recipient.Type, recipient.Address ?? recipient.Name);
             _out.WriteLine("  html: {0}", ((ItemClass)item).HTMLBody);
         }
 

@@ -1,7 +1,10 @@
 using System;
 using System.Diagnostics;
+using System.Runtime.ExceptionServices;
+using System.Threading;
 using System.Windows.Threading;
 using AddinExpress.MSO;
+using Elvilia.BigBrotherClient;
 using Elvilia.Data.Settings;
 using Microsoft.Office.Interop.Outlook;
 using Xunit;
@@ -42,8 +45,34 @@ namespace Elvilia.Office.Outlook.Addin.Tests
         }
 
         // As the host example does it: Outlook with the user's account and an explorer on the Inbox,
-        // then the add-in module started by the loader; the add-in is shut down after the job.
-        private static void Run(Action<ElviliaAddinModule, ExplorerClass> job)
+        // then the add-in module started by the loader on a UI thread of its own, whose dispatcher
+        // ends with it; the add-in is shut down after the job.
+        internal static void Run(Action<ElviliaAddinModule, ExplorerClass> job)
+        {
+            Exception failure = null;
+            var thread = new Thread(() =>
+            {
+                try
+                {
+                    RunOnThisThread(job);
+                }
+                catch (Exception e)
+                {
+                    failure = e;
+                }
+                finally
+                {
+                    Dispatcher.CurrentDispatcher.InvokeShutdown();
+                }
+            });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            thread.Join();
+            if (failure != null)
+                ExceptionDispatchInfo.Capture(failure).Throw();
+        }
+
+        private static void RunOnThisThread(Action<ElviliaAddinModule, ExplorerClass> job)
         {
             var outlook = new ApplicationClass();
             outlook.Session.AddAccount("User", SettingsManager.Instance.User?.Email ?? NewEmail(), OlAccountType.olExchange);
@@ -59,17 +88,19 @@ namespace Elvilia.Office.Outlook.Addin.Tests
             {
                 module.Shutdown();
                 outlook.Quit();
+                // Outlook's process ends here, and with it the analytics buffer file the add-in holds open.
+                BigBrother.Instance.Consumer?.Dispose();
             }
         }
 
-        private static ADXRibbonCustomControl Control(ElviliaAddinModule module, string name)
+        internal static ADXRibbonCustomControl Control(ElviliaAddinModule module, string name)
         {
             return module.FindRibbonControl(name);
         }
 
         // The add-in's start-up work hands parts to its UI thread, so the dispatcher and the
         // window messages are pumped while waiting, as Outlook's UI thread would.
-        private static void WaitFor(Func<bool> condition)
+        internal static void WaitFor(Func<bool> condition)
         {
             var watch = Stopwatch.StartNew();
             while (!condition())

@@ -96,6 +96,7 @@ namespace Elvilia.BigBrotherClient
         {
             _timer.Dispose();
             Flush();
+            _stream.Dispose();
         }
     }
 }

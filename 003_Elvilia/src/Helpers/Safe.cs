@@ -76,7 +76,10 @@ namespace Elvilia.Helpers
                 Logger.Error("Unhandled exception in a wrapped callback", e);
                 return;
             }
-            done.Wait();
+            // As Dispatcher.Invoke does, gives up once the dispatcher shuts down.
+            while (!done.Wait(100) && !dispatcher.HasShutdownStarted)
+            {
+            }
         }
 
         /// <summary>

@@ -151,22 +151,28 @@ namespace Elvilia.Office.Outlook.Addin.Presentation
                 }
                 else if (fragment == UpgradePlan)
                 {
-                    // Some day we might try harder to make this fit in the Elvilia standard window
-                    string url2 = UrlConfig.GatewayUrl(SettingsManager.Instance.User.OAuth.AccessToken,
-                                                      UrlConfig.UpgradeUrl);
-                    var browserWindow = new BrowserWindow
-                                    {
-                                        Title = "Elvilia - Outlook - Choose Plan",
-                                        Width = 1070
-                                    };
-                    browserWindow.Navigate(url2);
-                    browserWindow.Show();
+                    ShowUpgradeWindow();
                 }
             }
             catch (Exception exc)
             {
                 Logger.Error("Error while handling address change in Salesforce sidebar", exc);
             }
+        }
+
+        // In a method of its own, as the WPF window it makes is needed only for this fragment.
+        private static void ShowUpgradeWindow()
+        {
+            // Some day we might try harder to make this fit in the Elvilia standard window
+            string url2 = UrlConfig.GatewayUrl(SettingsManager.Instance.User.OAuth.AccessToken,
+                                              UrlConfig.UpgradeUrl);
+            var browserWindow = new BrowserWindow
+                            {
+                                Title = "Elvilia - Outlook - Choose Plan",
+                                Width = 1070
+                            };
+            browserWindow.Navigate(url2);
+            browserWindow.Show();
         }
 
         protected override void Dispose(bool disposing)

@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 using System.Windows.Interop;
 using Elvilia.Contexts;
@@ -10,7 +11,11 @@ namespace Elvilia.Office.Contexts
 {
     public class WarnEmailingOfflineContext : ContextBase
     {
-        public IOfflineEmailWindow OfflineEmailWindow { get; set; }
+        /// <summary>
+        /// Made only when the dialog shows: under Mono no WPF window can be made, and a send that
+        /// shows no dialog must not need one.
+        /// </summary>
+        public Lazy<IOfflineEmailWindow> OfflineEmailWindow { get; set; }
         public LocalPreferences LocalPreferences { get; set; }
         public bool ShouldSendAnyway { get; protected set; }
         public object ActiveWindow { get; set; }
@@ -31,30 +36,36 @@ namespace Elvilia.Office.Contexts
                 // Otherwise it opens with no owner.
                 if (ActiveWindow != null)
                 {
-                    var irefHandle = new OutlookWin32Window(ActiveWindow);
-                    HwndSource hwndSource = HwndSource.FromHwnd(irefHandle.Handle);
-
-                    if (hwndSource != null)
-                    {
-                        var owner = hwndSource.RootVisual as Window;
-                        if (owner != null)
-                        {
-                            OfflineEmailWindow.Owner = owner;
-                        }
-                    }
+                    SetOwner();
                 }
 
-                OfflineEmailWindow.ShowDialog();
+                OfflineEmailWindow.Value.ShowDialog();
 
                 // Only update if value changed
-                if (LocalPreferences.ShouldWarnEmailingOffline == OfflineEmailWindow.ShouldNotWarnAgain)
+                if (LocalPreferences.ShouldWarnEmailingOffline == OfflineEmailWindow.Value.ShouldNotWarnAgain)
                 {
-                    LocalPreferences.ShouldWarnEmailingOffline = !OfflineEmailWindow.ShouldNotWarnAgain;
+                    LocalPreferences.ShouldWarnEmailingOffline = !OfflineEmailWindow.Value.ShouldNotWarnAgain;
                     LocalPreferences.Save();
                 }
 
                 // Remains false whenever the dialog was not shown.
-                ShouldSendAnyway = OfflineEmailWindow.ShouldSendAnyway;
+                ShouldSendAnyway = OfflineEmailWindow.Value.ShouldSendAnyway;
+            }
+        }
+
+        // In a method of its own, as the WPF types it names are needed only when the dialog shows.
+        private void SetOwner()
+        {
+            var irefHandle = new OutlookWin32Window(ActiveWindow);
+            HwndSource hwndSource = HwndSource.FromHwnd(irefHandle.Handle);
+
+            if (hwndSource != null)
+            {
+                var owner = hwndSource.RootVisual as Window;
+                if (owner != null)
+                {
+                    OfflineEmailWindow.Value.Owner = owner;
+                }
             }
         }
     }

@@ -1,0 +1,245 @@
+using System;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using System.Windows.Forms;
+using AddinExpress.MSO;
+using Elvilia.Data.Models;
+using Elvilia.Data.Models.Templates;
+using Elvilia.Data.Settings;
+using Elvilia.Net;
+using Elvilia.Office.Contexts;
+using Elvilia.Office.Outlook.Addin.Presentation;
+using Elvilia.Config;
+using Microsoft.Office.Interop.Outlook;
+using Xilium.CefGlue;
+using Xilium.CefGlue.WindowsForms;
+using Xunit;
+using static Elvilia.Office.Outlook.Addin.Tests.AddinTests;
+using static Elvilia.Tests.Backend.BackendStandIn;
+
+namespace Elvilia.Office.Outlook.Addin.Tests
+{
+    /// <summary>
+    /// The add-in's jobs on Outlook's items, through the wrappers the module makes for the windows
+    /// the user opens. Where a job's own window is WPF (the pickers, the tracked-link dialog), the
+    /// test hands the wrapper what that window hands it.
+    /// </summary>
+    public class MailTests
+    {
+        [Fact]
+        public void ATrackedMailSentFromAComposeWindowCarriesItsPixelAndIsRegistered()
+        {
+            SignIn();
+            Run((module, explorer) =>
+            {
+                var mail = Compose(module, "Tracked " + Guid.NewGuid());
+                mail.Send();
+
+                AddinTests.WaitFor(() => mail.Sent);
+                Assert.Contains("<img", mail.HTMLBody);
+                Assert.Contains("/spacer.gif", mail.HTMLBody);
+                AddinTests.WaitFor(() => Records("messages").Any(m => (string)m["subject"] == mail.Subject));
+            });
+        }
+
+        [Fact]
+        public void WithTrackingTurnedOffTheMailGoesWithoutPixelOrRegistration()
+        {
+            SignIn();
+            Run((module, explorer) =>
+            {
+                var mail = Compose(module, "Untracked " + Guid.NewGuid());
+                var track = (ADXRibbonButton)Control(module, "TrackToggleButton");
+                track.Click(mail.GetInspector);
+                Assert.False(track.GetPressed(mail.GetInspector));
+                mail.Send();
+
+                AddinTests.WaitFor(() => mail.Sent);
+                Assert.DoesNotContain("spacer.gif", mail.HTMLBody);
+                Assert.DoesNotContain(Records("messages"), m => (string)m["subject"] == mail.Subject);
+            });
+        }
+
+        [Fact]
+        public void AnInlineReplyIsTransformedAndGetsTheCrmBccWhenThePreferenceAsksForIt()
+        {
+            var settings = SignIn();
+            SetPreferences(settings, "{\"include_bcc\": true, \"bcc_email\": \"crm@example.test\"}");
+            Run((module, explorer) =>
+            {
+                var reply = InlineReply(module, explorer);
+                reply.Send();
+
+                AddinTests.WaitFor(() => reply.Sent);
+                Assert.Contains("/spacer.gif", reply.HTMLBody);
+                Assert.Contains(reply.Recipients.Cast<Recipient>(), r => r.Address == "crm@example.test" && r.Type == (int)OlMailRecipientType.olBCC);
+                AddinTests.WaitFor(() => Records("messages").Any(m => (string)m["subject"] == reply.Subject));
+            });
+        }
+
+        [Fact]
+        public void ATemplatePickedGoesIntoTheComposedMailTheInlineReplyAndTheAppointment()
+        {
+            SignIn();
+            Run((module, explorer) =>
+            {
+                var template = new Template { Id = 7, TemplateId = 501, Title = "Follow-up", Subject = "Following up",
+                    Bodies = new Bodies { UnsafeHtml = "&lt;p&gt;Thanks for the demo&lt;/p&gt;" } };
+
+                var mail = Compose(module, "");
+                module.InspectorWrapperManager.GetMailComposeInspectorWrapper(mail.GetInspector).InsertTemplate(template);
+                Assert.Contains("Thanks for the demo", mail.HTMLBody);
+
+                var reply = InlineReply(module, explorer);
+                module.ExplorerWrapperManager.GetExplorerWrapper(explorer).InsertTemplate(template);
+                Assert.Contains("Thanks for the demo", reply.HTMLBody);
+
+                var appointment = (AppointmentItemClass)module.OutlookApp.CreateItem(OlItemType.olAppointmentItem);
+                appointment.Display();
+                module.InspectorWrapperManager.GetAppointmentInspectorWrapper(appointment.GetInspector).InsertTemplate(template);
+                Assert.Contains("Thanks for the demo", appointment.HTMLBody);
+            });
+        }
+
+        [Fact]
+        public void TheTimesPickedForAvailabilityGoIntoTheMail()
+        {
+            SignIn();
+            Run((module, explorer) =>
+            {
+                var mail = Compose(module, "When can we meet");
+                var start = DateTime.UtcNow.Date.AddDays(2).AddHours(14);
+                var time = new AppointmentModel { Subject = "Free", StartTimeUtc = start, EndTimeUtc = start.AddHours(1) };
+
+                module.InspectorWrapperManager.GetMailComposeInspectorWrapper(mail.GetInspector).InsertAvailability(new[] { time });
+
+                Assert.Contains(time.GetRangeDisplayText(), mail.HTMLBody);
+            });
+        }
+
+        [Fact]
+        public void ATrackedLinkGoesInThroughTheTrackingHost()
+        {
+            var settings = SignIn();
+            Run((module, explorer) =>
+            {
+                var mail = Compose(module, "A link");
+                var wrapper = module.InspectorWrapperManager.GetMailComposeInspectorWrapper(mail.GetInspector);
+
+                // What the compose wrapper's tracked-link click hands its dialog, filled as the dialog does.
+                new CreateTrackedLinkContext
+                {
+                    TrackId = settings.User.TrackId,
+                    MailItemWrapper = wrapper.CurrentItemWrapper,
+                    InspectorWrapper = wrapper,
+                    Index = 0,
+                    Url = "https://www.example.test/pricing",
+                    DisplayText = "our prices",
+                }.Execute();
+
+                Assert.Contains("our prices</a>", mail.HTMLBody);
+                Assert.Contains("https://127.0.0.1/tt/" + settings.User.TrackId + "/", mail.HTMLBody);
+                Assert.True(wrapper.CurrentItemWrapper.FeatureFlags.IsLinkTrackingActive);
+            });
+        }
+
+        [Fact]
+        public void ASelectedMailIsLoggedToSalesforceInTheSidebar()
+        {
+            ConnectSalesforce(SignIn());
+            Run((module, explorer) =>
+            {
+                // Offline the sidebar shows its offline state instead; the first network check decides.
+                AddinTests.WaitFor(() => NetworkStatusManager.Instance.IsOnline);
+                explorer.AddToSelection(Receive(module, "Pricing question"));
+                ((ADXRibbonButton)Control(module, "LogToSalesforceExplorerButton")).Click(explorer);
+
+                // The sidebar app opens on its create-task page, or takes the task as a posted message
+                // when it is loaded already.
+                AddinTests.WaitFor(() => SidebarFrames().Any(f => f.Url.EndsWith("#create-message-task")
+                    || f.ExecutedScripts.Any(js => js.StartsWith("postMessage(") && js.Contains("createTask"))));
+            });
+        }
+
+        [Fact]
+        public void CalendarSyncIsOfferedForAMeetingAndNotForAPlainAppointment()
+        {
+            ConnectSalesforce(SignIn());
+            Run((module, explorer) =>
+            {
+                var sync = Control(module, "CalendarSyncToggleButton");
+                var appointment = (AppointmentItemClass)module.OutlookApp.CreateItem(OlItemType.olAppointmentItem);
+                appointment.Display();
+                Assert.False(sync.GetVisible(appointment.GetInspector));
+                appointment.Close(OlInspectorClose.olDiscard);
+
+                var meeting = (AppointmentItemClass)module.OutlookApp.CreateItem(OlItemType.olAppointmentItem);
+                meeting.MeetingStatus = OlMeetingStatus.olMeeting;
+                meeting.Recipients.Add("carol@example.test");
+                meeting.Display();
+                Assert.True(sync.GetVisible(meeting.GetInspector));
+            });
+        }
+
+        private static MailItemClass Compose(ElviliaAddinModule module, string subject)
+        {
+            var mail = (MailItemClass)module.OutlookApp.CreateItem(OlItemType.olMailItem);
+            mail.HTMLBody = "<html><body><p>Hello Bob</p></body></html>";
+            mail.Recipients.Add("bob@example.test");
+            mail.Subject = subject;
+            mail.Display();
+            AddinTests.WaitFor(() => mail.HTMLBody.Contains("spacer.gif"));
+            return mail;
+        }
+
+        private static MailItemClass Receive(ElviliaAddinModule module, string subject)
+        {
+            var session = (NameSpaceClass)module.OutlookApp.Session;
+            var mail = (MailItemClass)module.OutlookApp.CreateItem(OlItemType.olMailItem);
+            mail.Sender = session.ResolveAddress("alice@example.test");
+            mail.Subject = subject;
+            mail.HTMLBody = "<html><body><p>Hello</p></body></html>";
+            mail.Recipients.Add(SettingsManager.Instance.User.Email);
+            mail.Deliver(session.GetDefaultFolder(OlDefaultFolders.olFolderInbox));
+            return mail;
+        }
+
+        private static MailItemClass InlineReply(ElviliaAddinModule module, ExplorerClass explorer)
+        {
+            var reply = Receive(module, "Question " + Guid.NewGuid()).Reply();
+            explorer.StartInlineResponse(reply);
+            AddinTests.WaitFor(() => reply.HTMLBody.Contains("spacer.gif"));
+            return reply;
+        }
+
+        // The user's CRM is Salesforce, as the connect page leaves it.
+        private static void ConnectSalesforce(SettingsManager settings)
+        {
+            SetPreferences(settings, "{\"crm_service\": \"salesforce\"}");
+        }
+
+        // As the web pages change the user's preferences; the add-in reads them with the user.
+        private static void SetPreferences(SettingsManager settings, string preferences)
+        {
+            using (var client = new HttpClient())
+            {
+                client.DefaultRequestHeaders.Add("Authorization", "Bearer " + settings.User.OAuth.AccessToken);
+                client.PutAsync(UrlConfig.AppSite + "/api/v1/users/user_preferences",
+                    new StringContent("{\"preferences\": " + preferences + "}", Encoding.UTF8, "application/json")).Result.EnsureSuccessStatusCode();
+            }
+            settings.UpdateUser(settings.User.OAuth);
+        }
+
+        private static System.Collections.Generic.IEnumerable<CefFrame> SidebarFrames()
+        {
+            return System.Windows.Forms.Application.OpenForms.OfType<UnifiedSidebarForm>().SelectMany(Browsers)
+                .Where(b => b.Browser != null).Select(b => b.Browser.GetMainFrame()).Where(f => f.Url != null);
+        }
+
+        private static System.Collections.Generic.IEnumerable<CefWebBrowser> Browsers(Control control)
+        {
+            return control.Controls.Cast<Control>().SelectMany(c => (c is CefWebBrowser b ? new[] { b } : new CefWebBrowser[0]).Concat(Browsers(c)));
+        }
+    }
+}
