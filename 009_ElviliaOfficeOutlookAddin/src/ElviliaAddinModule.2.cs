@@ -143,6 +143,17 @@ namespace Elvilia.Office.Outlook.Addin
 
         #endregion
 
+        private void InitializeContractChangedListener()
+        {
+            if (_contractChangedListener == null)
+            {
+                _contractChangedListener = Kernel.Get<PubnubListenerContext>();
+                _contractChangedListener.MessageHandlerContext = Kernel.Get<HandleContractChangedContext>();
+            }
+
+            _contractChangedListener.Execute();
+        }
+
         #region InitializeEventNotificationScheduler
 
         private void InitializeEventNotificationScheduler()
@@ -241,6 +252,7 @@ namespace Elvilia.Office.Outlook.Addin
             client.Initialize();
 
             InitializeTrialStartedListener();
+            InitializeContractChangedListener();
             InitializeEventNotificationScheduler();
             InitializeMailMergeScheduler();
         }

@@ -72,6 +72,7 @@ public partial class ElviliaAddinModule : ADXAddinModule
     private volatile bool _addinInitialized;
 
     private PubnubListenerContext _trialStartedListener;
+    private PubnubListenerContext _contractChangedListener;
     private PubnubListenerContext _mailMergeProcessor;
     private PubnubListenerContext _eventNotificationScheduler;
     private TokenRefreshProcessor _tokenRefreshProcessor;
@@ -667,6 +668,7 @@ public partial class ElviliaAddinModule : ADXAddinModule
             .OnEntryFrom(Triggers.Unauthenticate, Safe.Wrap(() =>
                 {
                     _trialStartedListener.Stop();
+                    _contractChangedListener.Stop();
                     _mailMergeProcessor.Stop();
                     _eventNotificationScheduler.Stop();
                     _tokenRefreshProcessor.Stop();

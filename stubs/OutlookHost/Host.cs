@@ -342,6 +342,9 @@ namespace Elvilia.Stubs.OutlookHost
             _out.WriteLine("  subject: {0}", mail != null ? mail.Subject : appointment.Subject);
             foreach (Recipient recipient in recipients)
                 _out.WriteLine("  {0}: {1}", (OlMailRecipientType)recipient.Type, recipient.Address ?? recipient.Name);
+            if (mail != null)
+                foreach (var attachment in ((AttachmentsClass)mail.Attachments).Cast<AttachmentClass>())
+                    _out.WriteLine("  attachment: {0} ({1} bytes)", attachment.FileName, attachment.Content.Length);
             _out.WriteLine("  html: {0}", ((ItemClass)item).HTMLBody);
         }
 

@@ -150,8 +150,9 @@ namespace Elvilia.Office.Outlook.Addin.Tests
             ConnectSalesforce(SignIn());
             Run((module, explorer) =>
             {
-                // Offline the sidebar shows its offline state instead; the first network check decides.
-                AddinTests.WaitFor(() => NetworkStatusManager.Instance.IsOnline);
+                // Once the sign-in work has got to the trial banner, the sidebar is rendered; offline it
+                // would show its offline state instead.
+                AddinTests.WaitFor(() => AccountTests.BannerTexts().Any() && NetworkStatusManager.Instance.IsOnline);
                 explorer.AddToSelection(Receive(module, "Pricing question"));
                 ((ADXRibbonButton)Control(module, "LogToSalesforceExplorerButton")).Click(explorer);
 
