@@ -14,6 +14,8 @@ using Elvilia.Office.Contexts;
 using Elvilia.Services;
 using Elvilia.StateMachine;
 using Elvilia.Office.Outlook.Addin;
+using Elvilia.Office.Outlook.Addin.Wrappers;
+using Elvilia.Office.Wrappers;
 using Microsoft.Office.Interop.Outlook;
 using NLog;
 using NLog.Config;
@@ -41,6 +43,7 @@ namespace Elvilia.Stubs.OutlookHost
             "template ID | SUBJECT | HTML   pick a template, in place of the templates window\n" +
             "availability START [| START]  pick free hours (yyyy-MM-dd HH:mm), in place of the availability window\n" +
             "link URL | TEXT               fill the tracked-link window and press OK\n" +
+            "file PATH                     attach a tracked file, in place of the file dialog\n" +
             "send | close | windows | wait SECONDS | quit";
 
         private readonly string _email;
@@ -193,18 +196,31 @@ namespace Elvilia.Stubs.OutlookHost
                         // Stands in for the tracked-link window (WPF): the context the wrapper hands it,
                         // filled and run as its OK button does.
                         var link = Parts(rest, 2);
-                        var linkItem = (MailItem)ActiveItem();
-                        var inspectorWrapper = ActiveWindow is Inspector linkInspector ? _module.InspectorWrapperManager.GetMailComposeInspectorWrapper(linkInspector) : null;
+                        var linkWrappers = ComposeWrappers();
                         new CreateTrackedLinkContext
                         {
                             TrackId = SettingsManager.Instance.User.TrackId,
-                            MailItemWrapper = _module.MailItemWrapperManager.GetWrapper(linkItem, false),
-                            InspectorWrapper = inspectorWrapper,
-                            ExplorerWrapper = inspectorWrapper == null ? _module.ExplorerWrapperManager.GetExplorerWrapper(Explorer()) : null,
-                            Index = ((Microsoft.Office.Interop.Word.Document)((ItemClass)linkItem).GetInspector.WordEditor).Hyperlinks.Count,
+                            InspectorWrapper = linkWrappers.Item1,
+                            ExplorerWrapper = linkWrappers.Item2,
+                            MailItemWrapper = linkWrappers.Item3,
+                            Index = linkWrappers.Item3.WordEditor.Hyperlinks.Count,
                             Url = link[0],
                             DisplayText = link[1],
                         }.Execute();
+                        break;
+                    case "file":
+                        // Stands in for the file dialog of the tracked-file click (and for a presentation's
+                        // options window, WPF): the click's context runs with the file chosen.
+                        var fileWrappers = ComposeWrappers();
+                        new CreateTrackedAttachmentContext
+                        {
+                            TrackId = SettingsManager.Instance.User.TrackId,
+                            CapabilitySet = SettingsManager.Instance.User.CapabilitySet,
+                            InspectorWrapper = fileWrappers.Item1,
+                            ExplorerWrapper = fileWrappers.Item2,
+                            MailItemWrapper = fileWrappers.Item3,
+                            FileInfo = new FileInfo(rest),
+                        }.ExecuteAsync().Wait();
                         break;
                     case "send":
                         var item = ActiveItem();
@@ -320,6 +336,16 @@ namespace Elvilia.Stubs.OutlookHost
         private IEnumerable<ADXRibbonCustomControl> Descendants(ADXRibbonCustomControl control)
         {
             return control.Controls.Where(c => c.GetVisible(ActiveWindow)).SelectMany(c => new[] { c }.Concat(Descendants(c)));
+        }
+
+        /// <summary>The wrappers a ribbon click on the active mail uses: its compose window's, or the
+        /// explorer's for an inline reply, and the mail's own.</summary>
+        private Tuple<MailComposeInspectorWrapper, ExplorerWrapper, MailItemWrapper> ComposeWrappers()
+        {
+            var inspector = ActiveWindow as Inspector;
+            return Tuple.Create(inspector != null ? _module.InspectorWrapperManager.GetMailComposeInspectorWrapper(inspector) : null,
+                inspector == null ? _module.ExplorerWrapperManager.GetExplorerWrapper(Explorer()) : null,
+                _module.MailItemWrapperManager.GetWrapper((MailItem)ActiveItem(), false));
         }
 
         /// <summary>Chooses a message format as the user does in the ribbon: the add-in's repurposed

@@ -1,5 +1,7 @@
 using System;
 using System.Diagnostics;
+using System.Linq;
+using Elvilia.Config;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Windows.Threading;
@@ -41,6 +43,20 @@ namespace Elvilia.Office.Outlook.Addin.Tests
                 Assert.False(Control(module, "StartActivationButton").GetVisible(explorer));
                 Assert.True(Control(module, "ElviliaMenu").GetVisible(explorer));
                 Assert.True(Control(module, "TemplatesExplorerButton").GetVisible(explorer));
+            });
+        }
+
+        [Fact]
+        public void TheSidebarShowsTheUsersEventsFeedAndTheMailMergeMenuItsEntries()
+        {
+            var settings = SignIn();
+            Run((module, explorer) =>
+            {
+                var feed = UrlConfig.EventsFeedUrl + "?platform=outlook#access_token=" + settings.User.OAuth.AccessToken;
+                WaitFor(() => MailTests.SidebarFrames().Any(f => f.Url == feed));
+
+                var entries = ((ADXRibbonMenu)Control(module, "MailMergeMenu")).Create(explorer).Cast<ADXRibbonCustomControl>();
+                Assert.Equal(new[] { "MailMergeNewButton", "MailMergeAllButton" }, entries.Select(c => c.Id).Take(2));
             });
         }
 
@@ -88,7 +104,10 @@ namespace Elvilia.Office.Outlook.Addin.Tests
             {
                 module.Shutdown();
                 outlook.Quit();
-                // Outlook's process ends here, and with it the analytics buffer file the add-in holds open.
+                // Outlook's process ends here, and with it the add-in's windows and the analytics buffer
+                // file it holds open.
+                foreach (var form in Application.OpenForms.Cast<System.Windows.Forms.Form>().ToList())
+                    form.Close();
                 BigBrother.Instance.Consumer?.Dispose();
             }
         }

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
@@ -145,21 +146,51 @@ namespace Elvilia.Office.Outlook.Addin.Tests
         }
 
         [Fact]
+        public void ATrackedFileIsUploadedAndLinkedIntoTheMail()
+        {
+            var settings = SignIn();
+            Run((module, explorer) =>
+            {
+                var mail = Compose(module, "A file");
+                var wrapper = module.InspectorWrapperManager.GetMailComposeInspectorWrapper(mail.GetInspector);
+                var file = new FileInfo(Path.Combine(Path.GetTempPath(), "prices-" + Guid.NewGuid().ToString("N") + ".txt"));
+                File.WriteAllText(file.FullName, "Our prices");
+
+                // What the compose wrapper's tracked-file click runs once the file dialog gave the file.
+                new CreateTrackedAttachmentContext
+                {
+                    InspectorWrapper = wrapper,
+                    MailItemWrapper = wrapper.CurrentItemWrapper,
+                    TrackId = settings.User.TrackId,
+                    CapabilitySet = settings.User.CapabilitySet,
+                    FileInfo = file,
+                }.ExecuteAsync().Wait();
+
+                Assert.Contains(file.Name + "</a>", mail.HTMLBody);
+                Assert.True(wrapper.CurrentItemWrapper.FeatureFlags.IsAttachmentTrackingActive);
+                Assert.Contains(Get("/_admin/uploads"), u => ((string)u["key"]).EndsWith(file.Name));
+            });
+        }
+
+        [Fact]
         public void ASelectedMailIsLoggedToSalesforceInTheSidebar()
         {
             ConnectSalesforce(SignIn());
             Run((module, explorer) =>
             {
-                // Once the sign-in work has got to the trial banner, the sidebar is rendered; offline it
-                // would show its offline state instead.
-                AddinTests.WaitFor(() => AccountTests.BannerTexts().Any() && NetworkStatusManager.Instance.IsOnline);
+                // Once the sign-in work has shown the sidebar its browsers exist; offline it would show
+                // its offline state instead.
+                AddinTests.WaitFor(() => SidebarFrames().Any() && NetworkStatusManager.Instance.IsOnline);
+                var addresses = new System.Collections.Concurrent.ConcurrentQueue<string>();
+                foreach (var browser in System.Windows.Forms.Application.OpenForms.OfType<UnifiedSidebarForm>().SelectMany(Browsers))
+                    browser.AddressChanged += (s, e) => addresses.Enqueue(e.Address);
                 explorer.AddToSelection(Receive(module, "Pricing question"));
                 ((ADXRibbonButton)Control(module, "LogToSalesforceExplorerButton")).Click(explorer);
 
                 // The sidebar app opens on its create-task page, or takes the task as a posted message
-                // when it is loaded already.
-                AddinTests.WaitFor(() => SidebarFrames().Any(f => f.Url.EndsWith("#create-message-task")
-                    || f.ExecutedScripts.Any(js => js.StartsWith("postMessage(") && js.Contains("createTask"))));
+                // when it is loaded already (the selection's contact view may load after it).
+                AddinTests.WaitFor(() => addresses.Any(a => a.EndsWith("#create-message-task"))
+                    || SidebarFrames().Any(f => f.ExecutedScripts.Any(js => js.StartsWith("postMessage(") && js.Contains("createTask"))));
             });
         }
 
@@ -232,7 +263,7 @@ namespace Elvilia.Office.Outlook.Addin.Tests
             settings.UpdateUser(settings.User.OAuth);
         }
 
-        private static System.Collections.Generic.IEnumerable<CefFrame> SidebarFrames()
+        internal static System.Collections.Generic.IEnumerable<CefFrame> SidebarFrames()
         {
             return System.Windows.Forms.Application.OpenForms.OfType<UnifiedSidebarForm>().SelectMany(Browsers)
                 .Where(b => b.Browser != null).Select(b => b.Browser.GetMainFrame()).Where(f => f.Url != null);

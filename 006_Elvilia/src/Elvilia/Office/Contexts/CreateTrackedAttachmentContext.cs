@@ -80,7 +80,7 @@ namespace Elvilia.Office.Contexts
             catch (Exception e)
             {
                 Logger.Warn(e);
-                MessageBox.Show(Resources.GenericErrorMessage, "Elvilia");
+                ShowError(Resources.GenericErrorMessage);
             }
 
             return null;
@@ -95,7 +95,7 @@ namespace Elvilia.Office.Contexts
             if (task == null || task.Result == null)
             {
                 Logger.Warn("Failed to create upload parameters");
-                MessageBox.Show(Resources.GenericErrorMessage, "Elvilia");
+                ShowError(Resources.GenericErrorMessage);
                 return;
             }
 
@@ -117,17 +117,17 @@ namespace Elvilia.Office.Contexts
                 // More specific than IOException, so it must stay first to show the
                 // moved-or-deleted message.
                 Logger.Warn(e);
-                MessageBox.Show(Resources.FileMovedOrDeletedErrorMessage, "Elvilia");
+                ShowError(Resources.FileMovedOrDeletedErrorMessage);
             }
             catch (IOException e)
             {
                 Logger.Warn(e);
-                MessageBox.Show(Resources.FileLockedErrorMessage, "Elvilia");
+                ShowError(Resources.FileLockedErrorMessage);
             }
             catch (Exception e)
             {
                 Logger.Warn(e);
-                MessageBox.Show(Resources.GenericErrorMessage, "Elvilia");
+                ShowError(Resources.GenericErrorMessage);
             }
         }
 
@@ -136,7 +136,7 @@ namespace Elvilia.Office.Contexts
             if (!task.Result.IsSuccessStatusCode)
             {
                 Logger.Warn("Upload to S3 returned status code {0}", task.Result.StatusCode);
-                MessageBox.Show(Resources.GenericErrorMessage, "Elvilia");
+                ShowError(Resources.GenericErrorMessage);
                 return;
             }
 
@@ -211,7 +211,7 @@ namespace Elvilia.Office.Contexts
             if (!createResponse.IsSuccessStatusCode)
             {
                 Logger.Warn("Presentation creation returned status code {0}", createResponse.StatusCode);
-                MessageBox.Show(Resources.GenericErrorMessage, "Elvilia");
+                ShowError(Resources.GenericErrorMessage);
                 trackedAttachmentUrl = null;
                 return false;
             }
@@ -228,6 +228,12 @@ namespace Elvilia.Office.Contexts
         /// Check if file extension is a presentation that might work in an s3 embedded url.
         /// </summary>
         /// <returns></returns>
+        // In a method of its own, as the WPF message box is needed only when an error is shown.
+        private static void ShowError(string message)
+        {
+            MessageBox.Show(message, "Elvilia");
+        }
+
         public bool IsPresentation()
         {
             // Compares the extension case-insensitively, so ".PDF" counts.
