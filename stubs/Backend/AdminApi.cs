@@ -40,6 +40,8 @@ namespace Elvilia.Stubs.Backend
                     else u.AvailabilityOverrides[p.Name] = (bool)p.Value;
             });
             Change(r, s, user + "/policies", (u, b) => { foreach (var p in b.Properties()) u.Policies[p.Name] = p.Value; });
+            // What the web pages leave in the user's preferences, such as {"crm_service": "salesforce"} after connecting.
+            Change(r, s, user + "/preferences", (u, b) => { foreach (var p in b.Properties()) u.Preferences[p.Name] = p.Value; });
             Change(r, s, user + "/cipher_key", (u, b) => u.CipherKey = (string)b["cipher_key"]);
             Change(r, s, user + "/expire_tokens", (u, b) =>
             {
