@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
-using System.Text;
 using System.Windows.Forms;
 using AddinExpress.MSO;
 using Elvilia.Data.Models;
@@ -11,7 +9,6 @@ using Elvilia.Data.Settings;
 using Elvilia.Net;
 using Elvilia.Office.Contexts;
 using Elvilia.Office.Outlook.Addin.Presentation;
-using Elvilia.Config;
 using Microsoft.Office.Interop.Outlook;
 using Xilium.CefGlue;
 using Xilium.CefGlue.WindowsForms;
@@ -66,7 +63,7 @@ namespace Elvilia.Office.Outlook.Addin.Tests
         public void AnInlineReplyIsTransformedAndGetsTheCrmBccWhenThePreferenceAsksForIt()
         {
             var settings = SignIn();
-            SetPreferences(settings, "{\"include_bcc\": true, \"bcc_email\": \"crm@example.test\"}");
+            SetPreferences(settings, new { include_bcc = true, bcc_email = "crm@example.test" });
             Run((module, explorer) =>
             {
                 var reply = InlineReply(module, explorer);
@@ -248,18 +245,13 @@ namespace Elvilia.Office.Outlook.Addin.Tests
         // The user's CRM is Salesforce, as the connect page leaves it.
         private static void ConnectSalesforce(SettingsManager settings)
         {
-            SetPreferences(settings, "{\"crm_service\": \"salesforce\"}");
+            SetPreferences(settings, new { crm_service = "salesforce" });
         }
 
         // As the web pages change the user's preferences; the add-in reads them with the user.
-        private static void SetPreferences(SettingsManager settings, string preferences)
+        private static void SetPreferences(SettingsManager settings, object preferences)
         {
-            using (var client = new HttpClient())
-            {
-                client.DefaultRequestHeaders.Add("Authorization", "Bearer " + settings.User.OAuth.AccessToken);
-                client.PutAsync(UrlConfig.AppSite + "/api/v1/users/user_preferences",
-                    new StringContent("{\"preferences\": " + preferences + "}", Encoding.UTF8, "application/json")).Result.EnsureSuccessStatusCode();
-            }
+            Admin("users/" + settings.User.Email + "/preferences", preferences);
             settings.UpdateUser(settings.User.OAuth);
         }
 

@@ -224,16 +224,16 @@ namespace Elvilia.Office.Contexts
             return true;
         }
 
-        /// <summary>
-        /// Check if file extension is a presentation that might work in an s3 embedded url.
-        /// </summary>
-        /// <returns></returns>
         // In a method of its own, as the WPF message box is needed only when an error is shown.
         private static void ShowError(string message)
         {
             MessageBox.Show(message, "Elvilia");
         }
 
+        /// <summary>
+        /// Check if file extension is a presentation that might work in an s3 embedded url.
+        /// </summary>
+        /// <returns></returns>
         public bool IsPresentation()
         {
             // Compares the extension case-insensitively, so ".PDF" counts.
