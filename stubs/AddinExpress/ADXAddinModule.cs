@@ -110,7 +110,11 @@ namespace AddinExpress.MSO
         /// <summary>Host side: whether the add-in was installed by ClickOnce; false unless the host says so.</summary>
         public bool NetworkDeployed { get; set; }
 
-        /// <summary>Host side: whether the add-in was installed by an MSI-based web deployment; false unless the host says so.</summary>
+        /// <summary>
+        /// Host side: whether the add-in was installed by an MSI-based web deployment. The loader takes it
+        /// from the loader manifest beside the add-in when it connects (an msi section that names the
+        /// installation URL), unless the host has said so already.
+        /// </summary>
         public bool MSINetworkDeployed { get; set; }
 
         public event ADXEvents_EventHandler AddinStartupComplete;
@@ -229,6 +233,9 @@ namespace AddinExpress.MSO
         public void Connect(object hostApplication)
         {
             HostApplication = hostApplication;
+            var manifest = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(GetType().Assembly.Location), "adxloader.dll.manifest");
+            MSINetworkDeployed |= System.IO.File.Exists(manifest)
+                && System.Xml.Linq.XDocument.Load(manifest).Root?.Element("msi")?.Element("installationUrl") != null;
             var application = hostApplication as ApplicationClass;
             foreach (var component in Components)
             {

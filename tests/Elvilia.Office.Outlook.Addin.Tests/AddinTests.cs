@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using Elvilia.Config;
 using System.Runtime.ExceptionServices;
@@ -8,7 +9,12 @@ using System.Windows.Threading;
 using AddinExpress.MSO;
 using Elvilia.BigBrotherClient;
 using Elvilia.Data.Settings;
+using Elvilia.Helpers;
+using Elvilia.Tests.Backend;
 using Microsoft.Office.Interop.Outlook;
+using Microsoft.Win32;
+using NLog;
+using NLog.Targets;
 using Xunit;
 using static Elvilia.Tests.Backend.BackendStandIn;
 using Application = System.Windows.Forms.Application;
@@ -60,17 +66,93 @@ namespace Elvilia.Office.Outlook.Addin.Tests
             });
         }
 
+        [Fact]
+        public void ASlowLoadThatOutlookRecordedIsLoggedAtStart()
+        {
+            SettingsManager.Instance.Logout();
+            using (var key = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Office\16.0\Outlook\AddinLoadTimes"))
+            {
+                // Outlook's blob: 32-bit integers, of which the first is not a load time.
+                key.SetValue("Elvilia.Office.Outlook.Addin.AddinModule", new[] { 0, 250, 1500 }.SelectMany(BitConverter.GetBytes).ToArray(), RegistryValueKind.Binary);
+                try
+                {
+                    RunWatchingLog(log => WaitFor(() => log.Contains("Add-in load time test result: Fail")));
+                }
+                finally
+                {
+                    key.DeleteValue("Elvilia.Office.Outlook.Addin.AddinModule");
+                }
+            }
+        }
+
+        [Fact]
+        public void AnMsiInstallFindsTheNewerVersionOnTheBackendAtStartAndUpdatesOnlyFromAShadowCopy()
+        {
+            SettingsManager.Instance.Logout();
+            var data = Path.Combine(SecondBackend.RepositoryRoot, "tests", "Elvilia.Installer.Tests", "Data");
+            var manifest = Path.Combine(AssemblyHelpers.ExecutingAssemblyDirectory(), "adxloader.dll.manifest");
+            using (var backend = new SecondBackend(string.Format("--files \"{0}\"", Path.Combine(data, "files"))))
+            {
+                backend.Start();
+                // The MSI left the loader manifest (version 2.0.0) beside the add-in; the backend publishes 2.1.0.
+                File.WriteAllText(manifest, File.ReadAllText(Path.Combine(data, "app", "adxloader.dll.manifest")).Replace(":5055/", ":" + backend.Port + "/"));
+                try
+                {
+                    // Here the add-in runs from its install folder, not from a shadow copy, so it leaves its
+                    // own files alone and stops looking.
+                    RunWatchingLog(log => WaitFor(() => log.Contains("msg='update process failed permanently' exitcode='2'")));
+                }
+                finally
+                {
+                    File.Delete(manifest);
+                }
+            }
+        }
+
+        [Fact]
+        public void WhenOutlooksMemoryRunsHighTheAddinHasTheDiagnosticsToolDumpIt()
+        {
+            SettingsManager.Instance.Logout();
+            // The host example with a large heap reserved from the start, so its private memory is over the
+            // add-in's limit; after each command it prints what the add-in logged.
+            var start = new ProcessStartInfo("mono", "OUTLOOK.exe " + NewEmail())
+            {
+                WorkingDirectory = Path.Combine(SecondBackend.RepositoryRoot, "stubs", "OutlookHost", "bin", "Debug", "net48"),
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true
+            };
+            start.EnvironmentVariables["MONO_GC_PARAMS"] = "nursery-size=1g";
+            var output = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            using (var outlook = Process.Start(start))
+            {
+                outlook.OutputDataReceived += (s, e) => output.Enqueue(e.Data);
+                outlook.BeginOutputReadLine();
+                for (var i = 0; i < 30 && !output.Any(line => line != null && line.Contains("Memory dump process")); i++)
+                {
+                    outlook.StandardInput.WriteLine("wait 1");
+                    Thread.Sleep(1000);
+                }
+                outlook.StandardInput.WriteLine("quit");
+                outlook.WaitForExit();
+            }
+            // The tool ran its memory-dump suite and found no process named OUTLOOK (Mono lists the host as
+            // mono-sgen), so nothing was dumped (NotNecessary, 2); a tool that does not start gives -1.
+            Assert.Contains(output, line => line != null && line.Contains("Memory dump process exited with code 2"));
+        }
+
         // As the host example does it: Outlook with the user's account and an explorer on the Inbox,
         // then the add-in module started by the loader on a UI thread of its own, whose dispatcher
-        // ends with it; the add-in is shut down after the job.
-        internal static void Run(Action<ElviliaAddinModule, ExplorerClass> job)
+        // ends with it; the add-in is shut down after the job. What Outlook holds before the add-in
+        // starts is put there by prepare.
+        internal static void Run(Action<ElviliaAddinModule, ExplorerClass> job, Action<ApplicationClass> prepare = null)
         {
             Exception failure = null;
             var thread = new Thread(() =>
             {
                 try
                 {
-                    RunOnThisThread(job);
+                    RunOnThisThread(job, prepare);
                 }
                 catch (Exception e)
                 {
@@ -88,12 +170,13 @@ namespace Elvilia.Office.Outlook.Addin.Tests
                 ExceptionDispatchInfo.Capture(failure).Throw();
         }
 
-        private static void RunOnThisThread(Action<ElviliaAddinModule, ExplorerClass> job)
+        private static void RunOnThisThread(Action<ElviliaAddinModule, ExplorerClass> job, Action<ApplicationClass> prepare)
         {
             var outlook = new ApplicationClass();
             outlook.Session.AddAccount("User", SettingsManager.Instance.User?.Email ?? NewEmail(), OlAccountType.olExchange);
             var explorer = outlook.Session.GetDefaultFolder(OlDefaultFolders.olFolderInbox).GetExplorer();
             explorer.Display();
+            prepare?.Invoke(outlook);
             var module = new ElviliaAddinModule();
             module.Startup(outlook);
             try
@@ -109,6 +192,23 @@ namespace Elvilia.Office.Outlook.Addin.Tests
                 foreach (var form in Application.OpenForms.Cast<System.Windows.Forms.Form>().ToList())
                     form.Close();
                 BigBrother.Instance.Consumer?.Dispose();
+            }
+        }
+
+        // Runs the add-in while its log lines (Info and above, the message alone) are gathered, as the host
+        // example prints them.
+        private static void RunWatchingLog(Action<System.Collections.Generic.IList<string>> job)
+        {
+            var log = new MemoryTarget("watch") { Layout = "${message}" };
+            LogManager.Configuration.AddRule(LogLevel.Info, LogLevel.Fatal, log);
+            LogManager.ReconfigExistingLoggers();
+            try
+            {
+                Run((module, explorer) => job(log.Logs));
+            }
+            finally
+            {
+                LogManager.Configuration.RemoveTarget("watch");
             }
         }
 

@@ -170,6 +170,31 @@ namespace Elvilia.Office.Outlook.Addin.Tests
         }
 
         [Fact]
+        public void WithoutTheAgentTheAddinSyncsRepliesInOutlooksProcess()
+        {
+            var settings = SignIn();
+            Admin("users/" + settings.User.Email + "/availabilities", new { yfo_multi_process = false });
+            settings.UpdateUser(settings.User.OAuth);
+            MailItemClass reply = null;
+            Run((module, explorer) =>
+            {
+                AddinTests.WaitFor(() => Records("replies").Any(r => (string)r["mailstore_id"] == reply.ConversationIndex));
+            }, outlook =>
+            {
+                var sent = (MailItemClass)outlook.CreateItem(OlItemType.olMailItem);
+                sent.Subject = "Proposal " + Guid.NewGuid();
+                sent.Recipients.Add("ada@customer.example");
+                sent.Send();
+                reply = sent.Reply();
+                reply.Sender = sent.Session.ResolveAddress("ada@customer.example");
+                reply = reply.Deliver(sent.Session.GetDefaultFolder(OlDefaultFolders.olFolderInbox), DateTime.Now.AddMinutes(-1));
+                // The last sync, before this start, ended before the reply came in.
+                using (var file = new FileStream(Path.Combine(SettingsManager.FolderPath, "replysync"), FileMode.Create))
+                    new Elvilia.Office.Helpers.LastOperationTimeHelper(file).UpdateLastOperationTime(DateTime.Now.AddMinutes(-5));
+            });
+        }
+
+        [Fact]
         public void ASelectedMailIsLoggedToSalesforceInTheSidebar()
         {
             ConnectSalesforce(SignIn());

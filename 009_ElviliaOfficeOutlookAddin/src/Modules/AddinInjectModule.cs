@@ -6,6 +6,7 @@ using Ninject;
 using Ninject.Parameters;
 using PelvaBex;
 using Elvilia.Contexts;
+using Elvilia.Helpers;
 using Elvilia.Office.Helpers;
 using Elvilia.Office.Modules;
 using Elvilia.Office.Outlook.Addin.Contexts.Diagnostics;
@@ -101,6 +102,8 @@ namespace Elvilia.Office.Outlook.Addin.Modules
             Bind<RunUpdateContext>().ToSelf();
             Bind<MsiService>().ToSelf();
             Bind<AdxLoaderManifestContext>().ToSelf();
+            // The loader manifest is in the add-in's install folder, which the installer is handed too.
+            Bind<string>().ToConstant(AssemblyHelpers.ExecutingAssemblyDirectory()).WhenInjectedInto<AdxLoaderManifestContext>();
 
             Func<IObservable<long>> updateTimer = () => Observable.Timer(TimeSpan.FromHours(4));
             Func<IObservable<long>> updateFailTimer = () => Observable.Timer(TimeSpan.FromMinutes(30));
