@@ -888,7 +888,7 @@ namespace Elvilia.Office.Outlook.Addin
 
         #region GetSidebarForm
 
-        private UnifiedSidebarForm GetUnifiedSidebarForm()
+        internal UnifiedSidebarForm GetUnifiedSidebarForm()
         {
             if (!UnifiedSidebarItem.Enabled)
             {

@@ -482,6 +482,9 @@ namespace AddinExpress.OL
             AddinModule = item.FormsManager.AddinModule;
             ExplorerObj = window as Explorer;
             InspectorObj = window as Inspector;
+            // The host makes the form's window on Outlook's UI thread as it makes the form, so a form
+            // that checks InvokeRequired from another thread is marshalled back to this one.
+            CreateHandle();
         }
 
         internal void ShowInRegion()
@@ -500,8 +503,13 @@ namespace AddinExpress.OL
                 Show();
         }
 
+        /// <summary>The form's window goes: the host first takes the form out of its region (ADXAfterFormHide).</summary>
         internal void CloseInRegion()
         {
+            if (base.Visible)
+                Hide();
+            else
+                ADXAfterFormHide?.Invoke(this, new ADXAfterFormHideEventArgs());
             FormsManager = null;
             Close();
             Dispose();

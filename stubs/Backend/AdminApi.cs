@@ -19,13 +19,11 @@ namespace Elvilia.Stubs.Backend
 
             Change(r, s, user + "/paid", (u, b) => u.PaidAt = u.PaidAt ?? Store.Now);
 
-            // {"start_at": iso or null (no trial)} or {"days_ago": n}; optional "days" (length) and "retrial".
+            // {"start_at": iso or null (no trial)} or {"days_ago": n}.
             Change(r, s, user + "/trial", (u, b) =>
             {
                 if (b["days_ago"] != null) u.TrialStart = Store.Now.AddDays(-(double)b["days_ago"]);
                 else if (b.ContainsKey("start_at")) u.TrialStart = (DateTime?)b["start_at"];
-                if (b["days"] != null) u.TrialDays = (int)b["days"];
-                if (b["retrial"] != null) u.Retrial = (bool)b["retrial"];
             });
             Change(r, s, user + "/mailbox_type", (u, b) =>
             {

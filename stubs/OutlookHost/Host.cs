@@ -29,6 +29,7 @@ namespace Elvilia.Stubs.OutlookHost
         private const string Help =
             "explorer                      open the Inbox in an explorer\n" +
             "receive FROM | SUBJECT [| HTML]  a mail arrives in the Inbox\n" +
+            "answer [N]                    the N-th mail sent (1 = the last) is answered: the answer arrives in its conversation\n" +
             "signin CODE                   sign in with the code the sign-in page shows (in place of the onboarding window)\n" +
             "select N                      select the N-th mail of the Inbox (1 = newest) in the explorer\n" +
             "open N                        open the N-th mail of the Inbox in a window\n" +
@@ -105,6 +106,9 @@ namespace Elvilia.Stubs.OutlookHost
                     case "receive":
                         var parts = Parts(rest, 3);
                         Receive(parts[0], parts[1], parts[2]);
+                        break;
+                    case "answer":
+                        Answer(rest.Length > 0 ? int.Parse(rest) : 1);
                         break;
                     case "signin":
                         // Stands in for the onboarding window, a WPF window that does not run here: its
@@ -234,9 +238,15 @@ namespace Elvilia.Stubs.OutlookHost
                             _out.WriteLine("  window \"{0}\" ({1}){2}", form.Text, form.GetType().Name, form.Visible ? "" : " hidden");
                         break;
                     case "wait":
+                        // As Outlook's UI thread does while idle: it runs what is queued on its
+                        // dispatcher (what the add-in marshals to it) and its window messages.
                         var until = DateTime.Now.AddSeconds(double.Parse(rest));
                         while (DateTime.Now < until)
                         {
+                            var frame = new System.Windows.Threading.DispatcherFrame();
+                            System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background,
+                                new Action(() => frame.Continue = false));
+                            System.Windows.Threading.Dispatcher.PushFrame(frame);
                             Application.DoEvents();
                             System.Threading.Thread.Sleep(50);
                         }
@@ -271,6 +281,18 @@ namespace Elvilia.Stubs.OutlookHost
             mail.HTMLBody = "<html><body>" + (html ?? "") + "</body></html>";
             mail.Recipients.Add(_email);
             mail.Deliver(Inbox);
+        }
+
+        /// <summary>
+        /// The first recipient of the N-th mail sent (1 = the last) answers it; Outlook threads the answer
+        /// into that mail's conversation, one level deeper.
+        /// </summary>
+        private void Answer(int number)
+        {
+            var sent = _outlook.Session.GetDefaultFolder(OlDefaultFolders.olFolderSentMail).Items.Cast<MailItemClass>().Reverse().ElementAt(number - 1);
+            var answer = sent.Reply();
+            answer.Sender = ((RecipientsClass)sent.Recipients)[1].AddressEntry;
+            answer.Deliver(Inbox);
         }
 
         /// <summary>The parts of "a | b | c", trimmed; missing parts are empty.</summary>

@@ -114,31 +114,49 @@ namespace Elvilia.Office.Outlook.Addin.Tests
         {
             SettingsManager.Instance.Logout();
             // The host example with a large heap reserved from the start, so its private memory is over the
-            // add-in's limit; after each command it prints what the add-in logged.
-            var start = new ProcessStartInfo("mono", "OUTLOOK.exe " + NewEmail())
+            // add-in's limit.
+            using (var outlook = new OutlookProcess(HostFolder, start => start.EnvironmentVariables["MONO_GC_PARAMS"] = "nursery-size=1g"))
             {
-                WorkingDirectory = Path.Combine(SecondBackend.RepositoryRoot, "stubs", "OutlookHost", "bin", "Debug", "net48"),
-                UseShellExecute = false,
-                RedirectStandardInput = true,
-                RedirectStandardOutput = true
-            };
-            start.EnvironmentVariables["MONO_GC_PARAMS"] = "nursery-size=1g";
-            var output = new System.Collections.Concurrent.ConcurrentQueue<string>();
-            using (var outlook = Process.Start(start))
-            {
-                outlook.OutputDataReceived += (s, e) => output.Enqueue(e.Data);
-                outlook.BeginOutputReadLine();
-                for (var i = 0; i < 30 && !output.Any(line => line != null && line.Contains("Memory dump process")); i++)
-                {
-                    outlook.StandardInput.WriteLine("wait 1");
-                    Thread.Sleep(1000);
-                }
-                outlook.StandardInput.WriteLine("quit");
-                outlook.WaitForExit();
+                // The tool ran its memory-dump suite and found no process named OUTLOOK (Mono lists the host as
+                // mono-sgen), so nothing was dumped (NotNecessary, 2); a tool that does not start gives -1.
+                Assert.True(outlook.WaitFor(line => line.Contains("Memory dump process exited with code 2"), 30));
+                Assert.True(outlook.Quit());
             }
-            // The tool ran its memory-dump suite and found no process named OUTLOOK (Mono lists the host as
-            // mono-sgen), so nothing was dumped (NotNecessary, 2); a tool that does not start gives -1.
-            Assert.Contains(output, line => line != null && line.Contains("Memory dump process exited with code 2"));
+        }
+
+        [Fact]
+        public void WhileTheBackendIsAwayTheOfflineBarShowsAndWhenItIsBackTheBarHides()
+        {
+            SettingsManager.Instance.Logout();
+            var folder = PathHelper.GetUniqueTempFolder();
+            using (var backend = new SecondBackend())
+            {
+                backend.Start();
+                // The host example from a folder of its own, whose network checks go to this backend.
+                foreach (var file in Directory.GetFiles(HostFolder))
+                    File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+                var settings = Path.Combine(folder, "appSettings.config");
+                File.WriteAllText(settings, File.ReadAllText(settings).Replace("\"" + UrlConfig.AppSite + "\"", "\"http://127.0.0.1:" + backend.Port + "\""));
+                using (var outlook = new OutlookProcess(folder))
+                {
+                    outlook.Type("explorer");
+                    outlook.Type("compose bob@example.test | Hello");
+                    outlook.Type("close");
+                    outlook.WaitFor(line => line.Contains("OfflineNotificationBar"), 30, "windows");
+
+                    backend.Stop();
+                    Assert.True(outlook.WaitFor(line => line.Contains("Network status is now Offline"), 45));
+                    Assert.True(outlook.WaitFor(line => line.EndsWith("(OfflineNotificationBar)"), 10, "windows"));
+
+                    backend.Start();
+                    Assert.True(outlook.WaitFor(line => line.Contains("Network status is now Online"), 45));
+                    Assert.True(outlook.WaitFor(line => line.EndsWith("(OfflineNotificationBar) hidden"), 10, "windows"));
+                    Assert.True(outlook.Quit());
+                    // The closed compose window's bar stopped listening when the window went.
+                    Assert.DoesNotContain(outlook.Output, line => line.Contains("Cannot access a disposed object"));
+                }
+            }
+            Directory.Delete(folder, true);
         }
 
         // As the host example does it: Outlook with the user's account and an explorer on the Inbox,
@@ -230,6 +248,79 @@ namespace Elvilia.Office.Outlook.Addin.Tests
                 Dispatcher.PushFrame(frame);
                 Application.DoEvents();
                 System.Threading.Thread.Sleep(50);
+            }
+        }
+
+        private static string HostFolder
+        {
+            get { return Path.Combine(SecondBackend.RepositoryRoot, "stubs", "OutlookHost", "bin", "Debug", "net48"); }
+        }
+
+        /// <summary>
+        /// The host example as a process of its own, as Outlook is: commands are typed into it, and after each
+        /// it prints what the add-in logged and the windows.
+        /// </summary>
+        private sealed class OutlookProcess : IDisposable
+        {
+            private readonly Process _process;
+
+            public OutlookProcess(string folder, Action<ProcessStartInfo> prepare = null)
+            {
+                var start = new ProcessStartInfo("mono", "OUTLOOK.exe " + NewEmail())
+                {
+                    WorkingDirectory = folder,
+                    UseShellExecute = false,
+                    RedirectStandardInput = true,
+                    RedirectStandardOutput = true
+                };
+                prepare?.Invoke(start);
+                _process = Process.Start(start);
+                _process.OutputDataReceived += (s, e) =>
+                {
+                    if (e.Data != null)
+                        lock (Output) Output.Add(e.Data);
+                };
+                _process.BeginOutputReadLine();
+            }
+
+            public System.Collections.Generic.List<string> Output { get; } = new System.Collections.Generic.List<string>();
+
+            public void Type(string command)
+            {
+                _process.StandardInput.WriteLine(command);
+            }
+
+            /// <summary>
+            /// Gives the command once a second until a line printed after the call matches; false when none
+            /// did within the seconds given.
+            /// </summary>
+            public bool WaitFor(Func<string, bool> match, int seconds, string command = "wait 1")
+            {
+                int seen;
+                lock (Output) seen = Output.Count;
+                for (var i = 0; i < seconds; i++)
+                {
+                    Type(command);
+                    Thread.Sleep(1000);
+                    lock (Output)
+                        if (Output.Skip(seen).Any(match))
+                            return true;
+                }
+                return false;
+            }
+
+            /// <summary>Quits Outlook; false when the process has not ended 30 seconds later.</summary>
+            public bool Quit()
+            {
+                Type("quit");
+                return _process.WaitForExit(30000);
+            }
+
+            public void Dispose()
+            {
+                if (!_process.HasExited)
+                    _process.Kill();
+                _process.Dispose();
             }
         }
     }

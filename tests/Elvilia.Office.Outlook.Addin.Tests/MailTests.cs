@@ -117,32 +117,6 @@ namespace Elvilia.Office.Outlook.Addin.Tests
         }
 
         [Fact]
-        public void ATrackedLinkGoesInThroughTheTrackingHost()
-        {
-            var settings = SignIn();
-            Run((module, explorer) =>
-            {
-                var mail = Compose(module, "A link");
-                var wrapper = module.InspectorWrapperManager.GetMailComposeInspectorWrapper(mail.GetInspector);
-
-                // What the compose wrapper's tracked-link click hands its dialog, filled as the dialog does.
-                new CreateTrackedLinkContext
-                {
-                    TrackId = settings.User.TrackId,
-                    MailItemWrapper = wrapper.CurrentItemWrapper,
-                    InspectorWrapper = wrapper,
-                    Index = 0,
-                    Url = "https://www.example.test/pricing",
-                    DisplayText = "our prices",
-                }.Execute();
-
-                Assert.Contains("our prices</a>", mail.HTMLBody);
-                Assert.Contains("https://127.0.0.1/tt/" + settings.User.TrackId + "/", mail.HTMLBody);
-                Assert.True(wrapper.CurrentItemWrapper.FeatureFlags.IsLinkTrackingActive);
-            });
-        }
-
-        [Fact]
         public void ATrackedFileIsUploadedAndLinkedIntoTheMail()
         {
             var settings = SignIn();

@@ -13,6 +13,7 @@ using Elvilia.Extensions;
 using Elvilia.Helpers;
 using Elvilia.Office.Contexts;
 using Elvilia.Office.Helpers;
+using Elvilia.Office.Outlook.Addin.Tutorials;
 using Elvilia.Office.Presentation;
 using Elvilia.StateMachine;
 
@@ -104,6 +105,7 @@ namespace Elvilia.Office.Outlook.Addin.Builders
         {
             var window = Kernel.Get<IOnboardingWindow>();
             window.InitializeOnboarding();
+            window.OnboardTracking += Safe.Wrap(StartTrackingTutorial);
             window.AuthenticationEnded += Safe.Wrap((s, e) => window.Window().Close());
 
             SetOwner(window);
@@ -146,6 +148,8 @@ namespace Elvilia.Office.Outlook.Addin.Builders
             window.AuthenticationSucceeded += Safe.Wrap<AuthEventArgs>(OnAuthenticationSucceeded);
             window.AuthenticationFailed += Safe.Wrap((s, e) => Logger.Warn("Sign-in failed"));
             window.ValidationEmailSent += Safe.Wrap<AuthEventArgs>(OnValidationEmailSent);
+            window.SendTrackedEmail += Safe.Wrap(StartTrackingTutorial);
+            window.OnboardTracking += Safe.Wrap(StartTrackingTutorial);
             // After a sign-in the same window goes on to account completion; its end closes it.
             window.AuthenticationEnded += Safe.Wrap((s, e) => window.Window().Close());
             window.Window().Closed += (s, e) => _activationWindow = null;
@@ -157,6 +161,18 @@ namespace Elvilia.Office.Outlook.Addin.Builders
             window.Navigate(new Uri(UrlConfig.AuthenticationUrl + "?install_token=" +
                                     Uri.EscapeDataString(SettingsManager.Preferences.InstallToken ?? string.Empty)));
             window.Show();
+        }
+
+        /// <summary>
+        /// The pages hand over to the tracking tutorial: the last sign-in page asking for a tracked
+        /// e-mail, and account completion's e-mail tracking pages. Its fake open event shows in the
+        /// events feed of the active explorer's sidebar.
+        /// </summary>
+        private void StartTrackingTutorial(object sender, EventArgs e)
+        {
+            var tutorial = Kernel.Get<TrackingTutorial>();
+            tutorial.EventsFeedControl = AddinModule.GetUnifiedSidebarForm()?.EventsFeedControl;
+            tutorial.Start();
         }
 
         /// <summary>

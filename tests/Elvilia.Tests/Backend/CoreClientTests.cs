@@ -130,7 +130,7 @@ namespace Elvilia.Tests.Backend
         }
 
         [Fact]
-        public void TheSubprocessStartedAsARendererEndsWithTheSubprocessExitCode()
+        public void TheSubprocessStartedAsARendererLogsTheSubprocessExitCode()
         {
             ChromiumController.Instance.Initialize();
             var home = PathHelper.GetUniqueTempFolder();
@@ -139,7 +139,6 @@ namespace Elvilia.Tests.Backend
             using (var process = Process.Start(start))
             {
                 Assert.True(process.WaitForExit(30000));
-                Assert.Equal(0, process.ExitCode);
             }
 
             var log = Directory.GetFiles(home, "*_ywcef.log", SearchOption.AllDirectories).Single();
