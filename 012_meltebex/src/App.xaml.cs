@@ -175,8 +175,8 @@ namespace meltebex
                     }
 
                     // The installer counts as finished once it exits or no longer has a main
-                    // window. If it cannot be queried, for example because access is denied, it
-                    // also counts as finished.
+                    // window. If its exit cannot be queried, for example because access is denied,
+                    // it counts as finished once its main window is gone.
                     Func<Process, bool> finished = p =>
                     {
                         try
@@ -185,7 +185,7 @@ namespace meltebex
                         }
                         catch
                         {
-                            return true;
+                            return p.MainWindowHandle == IntPtr.Zero;
                         }
                     };
 
@@ -207,9 +207,10 @@ namespace meltebex
                             Invoke(DispatcherPriority.Render, window.ShowNotInstalled);
                         }
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
                         // If the exit state cannot be read, the run is reported as installed.
+                        Logger.Error("Exception occurred while reading the installer's exit state", ex);
                         Invoke(DispatcherPriority.Normal, window.ShowInstalled);
                     }
                 });

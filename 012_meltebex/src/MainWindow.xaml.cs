@@ -11,7 +11,7 @@ namespace meltebex
         /// Progress page. The not-installed and installed pages load the same address with a query
         /// added.
         /// </summary>
-        private const string Source = "http://outlook-install.vendor.example/install_2.0.html";
+        private const string Source = "https://outlook-install.vendor.example/install_2.0.html";
 
         public MainWindow()
         {
@@ -35,12 +35,12 @@ namespace meltebex
 
         public void ShowNotInstalled()
         {
-            Browser.Navigate("http://outlook-install.vendor.example/install_2.0.html?error=installation");
+            Browser.Navigate("https://outlook-install.vendor.example/install_2.0.html?error=installation");
         }
 
         public void ShowInstalled()
         {
-            Browser.Navigate("http://outlook-install.vendor.example/install_2.0.html?installed=true");
+            Browser.Navigate("https://outlook-install.vendor.example/install_2.0.html?installed=true");
         }
     }
 }

@@ -31,13 +31,15 @@ namespace meltebex.Vsto
                     UseShellExecute = false,
                     CreateNoWindow = false
                 };
-                var process = new Process { StartInfo = startInfo };
-                process.Start();
-                process.WaitForExit();
-
-                if (process.ExitCode != 0)
+                using (var process = new Process { StartInfo = startInfo })
                 {
-                    throw new UninstallException(string.Format("VSTOInstaller exited with error code: {0}\r\n\r\n", process.ExitCode) + Resources.UninstallationErrorMessage);
+                    process.Start();
+                    process.WaitForExit();
+
+                    if (process.ExitCode != 0)
+                    {
+                        throw new UninstallException(string.Format("VSTOInstaller exited with error code: {0}\r\n\r\n", process.ExitCode) + Resources.UninstallationErrorMessage);
+                    }
                 }
             }
         }
@@ -62,9 +64,12 @@ namespace meltebex.Vsto
         /// </summary>
         private AddinInfo GetAddinInfo(RegistryKey rootKey, string path, string addinName)
         {
-            if (rootKey.OpenSubKey(path) == null)
+            using (RegistryKey existingKey = rootKey.OpenSubKey(path))
             {
-                return null;
+                if (existingKey == null)
+                {
+                    return null;
+                }
             }
 
             RegistryKey addinsKey = rootKey.OpenSubKey(path);
@@ -84,19 +89,23 @@ namespace meltebex.Vsto
                 object friendlyName = addinKey.GetValue("FriendlyName");
                 if (friendlyName == null || friendlyName.ToString() != addinName)
                 {
+                    addinKey.Close();
                     continue;
                 }
 
                 object manifest = addinKey.GetValue("Manifest");
                 if (manifest == null)
                 {
+                    addinKey.Close();
                     continue;
                 }
 
                 string manifestPath = manifest.ToString().Replace("|vstolocal", string.Empty).Replace("file:///", string.Empty);
+                addinsKey.Close();
                 return new AddinInfo { ManifestFilePath = manifestPath, RegistryKey = addinKey };
             }
 
+            addinsKey.Close();
             return null;
         }
 
@@ -164,6 +173,7 @@ namespace meltebex.Vsto
             }
 
             object value = setupKey.GetValue("InstallerPath");
+            setupKey.Close();
             if (value == null)
             {
                 return false;
