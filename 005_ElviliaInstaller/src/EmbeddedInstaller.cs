@@ -125,6 +125,7 @@ namespace Elvilia.Installer
             }
             else
             {
+                _installedClickOnceVersion = GetInstalledClickOnceVersion();
                 InstalledVersion = _installedClickOnceVersion;
                 if (_installedClickOnceVersion != null)
                 {

@@ -87,30 +87,31 @@ namespace Elvilia.Installer
                     UseShellExecute = false
                 };
 
-                var process = Process.Start(psi);
-
-                if (process == null)
+                using (var process = Process.Start(psi))
                 {
-                    Logger.Error("Process was null");
-                    return InstallResult.OtherError;
-                }
+                    if (process == null)
+                    {
+                        Logger.Error("Process was null");
+                        return InstallResult.OtherError;
+                    }
 
-                if (_ui == InstallUI.Basic)
-                {
-                    HideInstallationWindow(process);
-                }
-                process.WaitForExit();
+                    if (_ui == InstallUI.Basic)
+                    {
+                        HideInstallationWindow(process);
+                    }
+                    process.WaitForExit();
 
-                ExitCode = process.ExitCode;
-                Result = DecodeExitCode(process.ExitCode);
+                    ExitCode = process.ExitCode;
+                    Result = DecodeExitCode(process.ExitCode);
 
-                if (Result != InstallResult.Success)
-                {
-                    Logger.Error("MSI installation failed. {0}. Error code: {1}", Result, process.ExitCode);
-                }
-                else
-                {
-                    Logger.Info("MSI installation succeeded.");
+                    if (Result != InstallResult.Success)
+                    {
+                        Logger.Error("MSI installation failed. {0}. Error code: {1}", Result, process.ExitCode);
+                    }
+                    else
+                    {
+                        Logger.Info("MSI installation succeeded.");
+                    }
                 }
             }
             catch (Exception e)
@@ -153,6 +154,7 @@ namespace Elvilia.Installer
             switch (msiExitCode)
             {
                 case MsiError.ERROR_SUCCESS:
+                case MsiError.ERROR_SUCCESS_REBOOT_REQUIRED:
                     return InstallResult.Success;
                 case MsiError.ERROR_INSTALL_ALREADY_RUNNING:
                 case MsiError.ERROR_PRODUCT_VERSION:

@@ -46,7 +46,7 @@ namespace Elvilia.Installer
             _inPlaceUpgrade = inPlaceUpgrade;
             _msiProperties = _manifest.MsiConfig.CustomProperties == null 
                         ? String.Empty 
-                        : String.Join(" ", _manifest.MsiConfig.CustomProperties.Select(p => String.Format("{0}={1}", p.Name, p.Value)));
+                        : String.Join(" ", _manifest.MsiConfig.CustomProperties.Select(p => String.Format("{0}=\"{1}\"", p.Name, p.Value)));
             _targetPath = Path.Combine(Path.GetTempPath(), _msiFileName);
 
             Application.EnableVisualStyles();

@@ -42,6 +42,23 @@ namespace Elvilia.Installer.Tests
             Assert.False(File.Exists(Path.Combine(Path.GetTempPath(), "Elvilia.msi")));
         }
 
+        [Fact]
+        public void AManifestPropertyWithSpacesReachesMsiexecAsOneProperty()
+        {
+            var manifest = Path.Combine(_machine.AppFolder, "adxloader.dll.manifest");
+            var original = File.ReadAllText(manifest);
+            File.WriteAllText(manifest, original.Replace("</customProperties>",
+                "<AdxLoaderMsiProperty name=\"ARPCOMMENTS\" value=\"Elvilia for Outlook\" /></customProperties>"));
+            try
+            {
+                Assert.Equal(0, Update("2.1.0", out _));
+            }
+            finally
+            {
+                File.WriteAllText(manifest, original);
+            }
+        }
+
         [Theory]
         [InlineData("9.9.9", null, 3)]   // the backend has no such MSI
         [InlineData("2.1.0", "87", 87)]  // msiexec fails with ERROR_INVALID_PARAMETER
@@ -55,6 +72,7 @@ namespace Elvilia.Installer.Tests
         // A Linux exit status keeps 8 bits, so the codes above 255 cannot come back from the msiexec stand-in.
         [Theory]
         [InlineData(0, InstallResult.Success)]
+        [InlineData(3010, InstallResult.Success)]   // installed, a restart completes it
         [InlineData(1618, InstallResult.AlreadyInstalled)]
         [InlineData(1638, InstallResult.AlreadyInstalled)]
         [InlineData(1625, InstallResult.PrivilegeError)]
@@ -95,10 +113,24 @@ namespace Elvilia.Installer.Tests
             Assert.Equal(1638, Program.Main(new[] { "install", _machine.Package, "2.1.0" }));
         }
 
+        [Fact]
+        public void TheUninstallTellsTheUserOfAClickOnceElviliaItCannotRemove()
+        {
+            SetValues(UninstallKey + "ElviliaTestEntry", "DisplayName", "Elvilia for Outlook", "DisplayVersion", "1.0.0.0");
+            Run(new[] { "uninstall", _machine.Package, "2.1.0" }, out var boxes);
+            Assert.Equal(1, boxes);
+        }
+
         // Runs the update as the add-in starts it, closing each message box it shows; returns the exit code.
         private int Update(string version, out int boxes)
         {
-            var run = Task.Run(() => Program.Main(new[] { "update", version, "Elvilia.msi", _machine.AppFolder, "True" }));
+            return Run(new[] { "update", version, "Elvilia.msi", _machine.AppFolder, "True" }, out boxes);
+        }
+
+        // Runs the installer with these arguments, closing each message box it shows; returns the exit code.
+        private static int Run(string[] args, out int boxes)
+        {
+            var run = Task.Run(() => Program.Main(args));
             var closed = new HashSet<Form>();
             var deadline = DateTime.Now.AddMinutes(1);
             while (!run.Wait(100))
