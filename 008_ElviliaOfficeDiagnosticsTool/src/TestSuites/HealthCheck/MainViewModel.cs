@@ -97,8 +97,10 @@ namespace Elvilia.Office.Diagnostics.Tool.TestSuites.HealthCheck
                         foreach (var test in Tests)
                         {
                             AddStatus(TestResult.Info, "Begin test {0}", test.GetType().Name);
-                            test.StatusChanged += (o, args) => AddStatus(args.NewStatus.Level, args.NewStatus.Message);
+                            EventHandler<StatusChangedEventArgs> onStatusChanged = (o, args) => AddStatus(args.NewStatus.Level, "{0}", args.NewStatus.Message);
+                            test.StatusChanged += onStatusChanged;
                             test.Run();
+                            test.StatusChanged -= onStatusChanged;
                             // The largest numeric TestResult wins, so the enum's value order
                             // decides which result counts as worst.
                             highestFailure = Math.Max(highestFailure, (int)test.Result);
@@ -166,9 +168,8 @@ namespace Elvilia.Office.Diagnostics.Tool.TestSuites.HealthCheck
 
         private void AddStatus(TestResult result, string messageFormat, params object[] args)
         {
-            // messageFormat goes through string.Format, including test status messages passed with
-            // no arguments. A literal brace in them must be doubled or this throws
-            // FormatException.
+            // messageFormat goes through string.Format; test status messages come in as an argument,
+            // so a brace in them stays literal.
             var message = string.Format(messageFormat, args);
             var tempString = string.Format("Level: {0} | Message: {1}", result, message);
             _testLog.AppendLine(tempString);
