@@ -80,6 +80,13 @@ namespace Elvilia.Office.Diagnostics.Tests
             test.Run();
             Assert.Equal(TestResult.Pass, test.Result);
             Assert.Equal("Addin is already active.", test.Status.Message);
+
+            // Without ForceSet an add-in on the disabled list is only reported, and the test fails.
+            using (var disabled = Registry.CurrentUser.CreateSubKey(Office + @"\15.0\Outlook\Resiliency\DisabledItems"))
+                disabled.SetValue(DisabledAddin, Encoding.Unicode.GetBytes(@"C:\Elvilia\" + ProgId.ToLower() + "\0"), RegistryValueKind.Binary);
+            var check = new AlwaysEnabledTest();
+            check.Run();
+            Assert.Equal(TestResult.Fail, check.Result);
         }
 
         private static void RemoveAddinValues()

@@ -58,11 +58,11 @@ namespace Elvilia.Office.Diagnostics.Tests
             Assert.Equal(TestResult.Fail, refused.Result);
             Assert.Contains("401", refused.Status.Message);
 
-            // Nothing listens on the discard port: the failure is reported, and the result is not a pass.
+            // Nothing listens on the discard port: the failure is reported, and the result is a failure.
             var closed = PingTest("GetPingTest", "http://127.0.0.1:9/ping");
             closed.Run();
             Assert.Equal(TestResult.Fail, closed.Status.Level);
-            Assert.NotEqual(TestResult.Pass, closed.Result);
+            Assert.Equal(TestResult.Fail, closed.Result);
         }
 
         [Fact]

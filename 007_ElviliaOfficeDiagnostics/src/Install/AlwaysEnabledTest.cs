@@ -87,8 +87,8 @@ namespace Elvilia.Office.Diagnostics.Install
                 }
             }
 
-            // if found in none of the disabled paths, don't fail
-            return noneDisabled ? result : true;
+            // if found in none of the disabled paths, don't fail; if found, fail unless it was removed
+            return noneDisabled ? ForceSet && result : true;
         }
 
         /// <summary>

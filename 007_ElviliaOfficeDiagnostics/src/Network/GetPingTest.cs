@@ -48,11 +48,10 @@ namespace Elvilia.Office.Diagnostics.Network
                 }
                 catch (Exception ex)
                 {
-                    // Result is not set on exception, so it keeps its previous value, Info by
-                    // default on first run.
                     UpdateStatus(TestResult.Fail, "ERROR: GET to {0} failed. Exception: {1}",
                         Uri,
                         ex);
+                    Result = TestResult.Fail;
                 }
             }
         }

@@ -45,7 +45,7 @@ namespace Elvilia.Office.Diagnostics.Network
             foreach (var ip in hostEntry.AddressList.Take(MaxIps))
             {
                 UpdateStatus("Pinging IP {0}", ip);
-                // Ping is disposable; each instance here is left for the garbage collector.
+                // Ping is disposable; each instance is disposed once its reply is read.
                 var ping = new Ping();
                 try
                 {
@@ -75,6 +75,10 @@ namespace Elvilia.Office.Diagnostics.Network
                         "ERROR: Could not ping IP {0}. Exception: {1}",
                         ip,
                         ex);
+                }
+                finally
+                {
+                    ping.Dispose();
                 }
             }
 

@@ -15,8 +15,8 @@ namespace Elvilia.Office.Diagnostics.Network
         };
 
         /// <summary>
-        /// Stops at the first host that answers; the handler is added again each time Run is called
-        /// on these shared static instances.
+        /// Stops at the first host that answers; these shared static instances forward their status
+        /// to this test only while it runs them.
         /// </summary>
         public override void Run()
         {
@@ -24,6 +24,7 @@ namespace Elvilia.Office.Diagnostics.Network
             {
                 pingTest.StatusChanged += UpdateStatus;
                 pingTest.Run();
+                pingTest.StatusChanged -= UpdateStatus;
                 if (pingTest.Result == TestResult.Pass)
                 {
                     Result = TestResult.Pass;
