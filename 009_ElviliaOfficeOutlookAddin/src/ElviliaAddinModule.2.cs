@@ -633,11 +633,16 @@ namespace Elvilia.Office.Outlook.Addin
 
                 // When updates are allowed, the sidebar is refreshed on every user model update
                 // and the update loop is started. Otherwise, one update event is raised at once so
-                // that its listeners still run.
+                // that its listeners still run. The sidebar handler is subscribed once, so a later
+                // sign-in does not add a second one.
                 if (!SettingsManager.User.DoNotUpdate)
                 {
-                    SettingsManager.UserModelUpdated += Safe.Wrap<UserModelUpdatedEventArgs>((s, args) =>
+                    if (_enableSidebarOnUserModelUpdated == null)
+                    {
+                        _enableSidebarOnUserModelUpdated = Safe.Wrap<UserModelUpdatedEventArgs>((s, args) =>
                                                                                              { EnableSidebar(); });
+                        SettingsManager.UserModelUpdated += _enableSidebarOnUserModelUpdated;
+                    }
                     StartUserUpdateLoop();
                 }
                 else
@@ -695,16 +700,17 @@ namespace Elvilia.Office.Outlook.Addin
 
         public virtual void ReinitializeUser()
 		{
-            // A handler that removes itself after its first run, so OnAuthenticated runs once per
-            // ReinitializeUser call even if UserModelUpdated fires again. It must be declared as
-            // null first so the lambda can refer to itself when unsubscribing.
+            // A handler that removes itself as its first run starts, so OnAuthenticated runs once
+            // per ReinitializeUser call even if UserModelUpdated fires again, also from within
+            // OnAuthenticated itself. It must be declared as null first so the lambda can refer to
+            // itself when unsubscribing.
             EventHandler<UserModelUpdatedEventArgs> runOnAuthenticatedOnce = null;
 
 			runOnAuthenticatedOnce += (s, args) =>
 			{
-                OnAuthenticated();
-
                 SettingsManager.UserModelUpdated -= runOnAuthenticatedOnce;
+
+                OnAuthenticated();
             };
 
             // Subscribe before UpdateUser so that an update raised during that call is not missed.

@@ -322,8 +322,10 @@ namespace Elvilia.Office.Outlook.Addin
                         // at 500 ms, the ribbon controls are invalidated. Once the body was
                         // tracked by hand and tracking elements are present, compose tracking is
                         // initialized. While elements are still absent, tracking is added by hand
-                        // and isBodyFormatChanged is set.
-                        EventHandler tickEventHandler = (o, args) =>
+                        // and isBodyFormatChanged is set. The first two end the polling. A tick that
+                        // fails (an inline reply has no compose window) is logged, not thrown on
+                        // the UI thread.
+                        EventHandler tickEventHandler = Safe.Wrap((o, args) =>
                         {
                             tries++;
 
@@ -334,6 +336,7 @@ namespace Elvilia.Office.Outlook.Addin
 
                                 // "Detect" a changed body after a certain amount of tries to detect.
                                 OnMessageFormatChanging();
+                                ((DispatcherTimer)o).Stop();
                             }
                             // Only detect new tracking elements if a body update already happened
                             else if (isBodyFormatChanged && mailItemWrapper.ContainsTrackingElements())
@@ -341,6 +344,7 @@ namespace Elvilia.Office.Outlook.Addin
                                 var trackedMailItemWrapper =
                                     InspectorWrapperManager.GetMailComposeInspectorWrapper(mailItem);
                                 trackedMailItemWrapper.InitializeTracking();
+                                ((DispatcherTimer)o).Stop();
                             }
                             // The tracking element has not been initialized, run the tracking function manually
                             else if (!mailItemWrapper.ContainsTrackingElements())
@@ -352,12 +356,11 @@ namespace Elvilia.Office.Outlook.Addin
                                 isBodyFormatChanged = true;
                                 Logger.Info("Manually updated mail item body with tracking elements");
                             }
-                        };
+                        });
 
-                        // Polls every 500 ms on the dispatcher from the kernel. The timer is never
-                        // stopped here, so the tick handler keeps running after tracking is added
-                        // or after the tenth try, and each later tick calls
-                        // OnMessageFormatChanging again.
+                        // Polls every 500 ms on the dispatcher from the kernel, until the tick
+                        // handler stops the timer (its sender) once compose tracking is
+                        // initialized or after the tenth try.
                         var timer = new DispatcherTimer(TimeSpan.FromMilliseconds(500), DispatcherPriority.Normal, 
                             tickEventHandler, Kernel.Get<Dispatcher>());
 

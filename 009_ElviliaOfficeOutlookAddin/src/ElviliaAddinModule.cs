@@ -79,6 +79,7 @@ public partial class ElviliaAddinModule : ADXAddinModule
     private ReplySyncInitializer _replySyncInitializer;
     private LoopedActionContext _logUploadLoop;
     private LoopedActionContext _userUpdateLoop;
+    private EventHandler<UserModelUpdatedEventArgs> _enableSidebarOnUserModelUpdated;
     private AgentManager _agentManager;
 
     private readonly object _kernelLock = new object();

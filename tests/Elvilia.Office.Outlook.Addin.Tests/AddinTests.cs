@@ -76,7 +76,7 @@ namespace Elvilia.Office.Outlook.Addin.Tests
                 key.SetValue("Elvilia.Office.Outlook.Addin.AddinModule", new[] { 0, 250, 1500 }.SelectMany(BitConverter.GetBytes).ToArray(), RegistryValueKind.Binary);
                 try
                 {
-                    RunWatchingLog(log => WaitFor(() => log.Contains("Add-in load time test result: Fail")));
+                    RunWatchingLog((module, explorer, log) => WaitFor(() => log.Contains("Add-in load time test result: Fail")));
                 }
                 finally
                 {
@@ -100,7 +100,7 @@ namespace Elvilia.Office.Outlook.Addin.Tests
                 {
                     // Here the add-in runs from its install folder, not from a shadow copy, so it leaves its
                     // own files alone and stops looking.
-                    RunWatchingLog(log => WaitFor(() => log.Contains("msg='update process failed permanently' exitcode='2'")));
+                    RunWatchingLog((module, explorer, log) => WaitFor(() => log.Contains("msg='update process failed permanently' exitcode='2'")));
                 }
                 finally
                 {
@@ -213,21 +213,27 @@ namespace Elvilia.Office.Outlook.Addin.Tests
             }
         }
 
-        // Runs the add-in while its log lines (Info and above, the message alone) are gathered, as the host
-        // example prints them.
-        private static void RunWatchingLog(Action<System.Collections.Generic.IList<string>> job)
+        // Runs the add-in while its log lines (Info and above, the message and an exception's message) are
+        // gathered, as the host example prints them.
+        internal static void RunWatchingLog(Action<ElviliaAddinModule, ExplorerClass, System.Collections.Generic.IList<string>> job)
         {
-            var log = new MemoryTarget("watch") { Layout = "${message}" };
+            var log = new MemoryTarget("watch") { Layout = "${message}${onexception:|${exception:format=message}}" };
             LogManager.Configuration.AddRule(LogLevel.Info, LogLevel.Fatal, log);
             LogManager.ReconfigExistingLoggers();
             try
             {
-                Run((module, explorer) => job(log.Logs));
+                Run((module, explorer) => job(module, explorer, log.Logs));
             }
             finally
             {
                 LogManager.Configuration.RemoveTarget("watch");
             }
+        }
+
+        // The lines gathered so far, read by index: the add-in's threads may add one meanwhile.
+        internal static string[] Lines(System.Collections.Generic.IList<string> log)
+        {
+            return Enumerable.Range(0, log.Count).Select(i => log[i]).ToArray();
         }
 
         internal static ADXRibbonCustomControl Control(ElviliaAddinModule module, string name)

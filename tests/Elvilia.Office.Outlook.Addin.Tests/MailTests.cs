@@ -1,8 +1,10 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using AddinExpress.MSO;
+using Elvilia.BigBrotherClient;
 using Elvilia.Data.Models;
 using Elvilia.Data.Models.Templates;
 using Elvilia.Data.Settings;
@@ -38,6 +40,14 @@ namespace Elvilia.Office.Outlook.Addin.Tests
                 Assert.Contains("<img", mail.HTMLBody);
                 Assert.Contains("/spacer.gif", mail.HTMLBody);
                 AddinTests.WaitFor(() => Records("messages").Any(m => (string)m["subject"] == mail.Subject));
+
+                // A window closed before it ever activated is left alone once it is closed.
+                var closed = (MailItemClass)module.OutlookApp.CreateItem(OlItemType.olMailItem);
+                closed.HTMLBody = "<html><body><p>Never mind</p></body></html>";
+                closed.GetInspector.Close(OlInspectorClose.olDiscard);
+                var watch = Stopwatch.StartNew();
+                AddinTests.WaitFor(() => watch.Elapsed > TimeSpan.FromSeconds(4));
+                Assert.DoesNotContain("spacer.gif", closed.HTMLBody);
             });
         }
 
@@ -67,9 +77,13 @@ namespace Elvilia.Office.Outlook.Addin.Tests
             Run((module, explorer) =>
             {
                 var reply = InlineReply(module, explorer);
+                ((ADXRibbonButton)Control(module, "LogToSalesforceInlineReplyToggleButton")).Click(explorer);
                 reply.Send();
 
                 AddinTests.WaitFor(() => reply.Sent);
+                Assert.True(BigBrother.Instance.Consumer.Flush());
+                Assert.Contains(Records("bigbrother_events"), e => (string)e["distinct_id"] == settings.User.Id.ToString()
+                    && (string)e["event"] == "UserActivatedInlineReplyLogToSalesforce");
                 Assert.Contains("/spacer.gif", reply.HTMLBody);
                 Assert.Contains(reply.Recipients.Cast<Recipient>(), r => r.Address == "crm@example.test" && r.Type == (int)OlMailRecipientType.olBCC);
                 AddinTests.WaitFor(() => Records("messages").Any(m => (string)m["subject"] == reply.Subject));
@@ -79,7 +93,7 @@ namespace Elvilia.Office.Outlook.Addin.Tests
         [Fact]
         public void ATemplatePickedGoesIntoTheComposedMailTheInlineReplyAndTheAppointment()
         {
-            SignIn();
+            var settings = SignIn();
             Run((module, explorer) =>
             {
                 var template = new Template { Id = 7, TemplateId = 501, Title = "Follow-up", Subject = "Following up",
@@ -89,6 +103,17 @@ namespace Elvilia.Office.Outlook.Addin.Tests
                 module.InspectorWrapperManager.GetMailComposeInspectorWrapper(mail.GetInspector).InsertTemplate(template);
                 Assert.Contains("Thanks for the demo", mail.HTMLBody);
 
+                // Without an inline reply the template goes into a new mail, whose tracking the
+                // template's tracked link turns on.
+                settings.Preferences.TrackTemplateLinks = true;
+                settings.Preferences.IsEmailTrackingEnabled = false;
+                module.ExplorerWrapperManager.GetExplorerWrapper(explorer).InsertTemplate(new Template { Id = 8, TemplateId = 502, Title = "Prices",
+                    Subject = "Our prices", Bodies = new Bodies { UnsafeHtml = "&lt;p&gt;See &lt;a href=\"https://www.example.test/pricing\"&gt;our prices&lt;/a&gt;&lt;/p&gt;" } });
+                MailItemClass created = null;
+                AddinTests.WaitFor(() => (created = module.OutlookApp.ActiveInspector()?.CurrentItem as MailItemClass)?.Subject == "Our prices");
+                Assert.True(((ADXRibbonButton)Control(module, "TrackToggleButton")).GetPressed(created.GetInspector));
+                settings.Preferences.IsEmailTrackingEnabled = true;
+
                 var reply = InlineReply(module, explorer);
                 module.ExplorerWrapperManager.GetExplorerWrapper(explorer).InsertTemplate(template);
                 Assert.Contains("Thanks for the demo", reply.HTMLBody);
@@ -97,6 +122,39 @@ namespace Elvilia.Office.Outlook.Addin.Tests
                 appointment.Display();
                 module.InspectorWrapperManager.GetAppointmentInspectorWrapper(appointment.GetInspector).InsertTemplate(template);
                 Assert.Contains("Thanks for the demo", appointment.HTMLBody);
+            });
+        }
+
+        [Fact]
+        public void AMailSwitchedToHtmlGetsItsTrackingOnceAndTheAddinThenStopsLooking()
+        {
+            SignIn();
+            RunWatchingLog((module, explorer, log) =>
+            {
+                // A plain-text mail whose window has not activated yet has no tracking elements. As
+                // in the ribbon, the add-in's command runs first, then the mail takes the format.
+                var mail = (MailItemClass)module.OutlookApp.CreateItem(OlItemType.olMailItem);
+                mail.Body = "Hello Bob";
+                mail.BodyFormat = OlBodyFormat.olFormatPlain;
+                Assert.False(((ADXRibbonCommand)Control(module, "MessageFormatHTMLCommand")).Execute(mail.GetInspector));
+                mail.BodyFormat = OlBodyFormat.olFormatHTML;
+
+                AddinTests.WaitFor(() => mail.HTMLBody.Contains("spacer.gif"));
+                var watch = Stopwatch.StartNew();
+                AddinTests.WaitFor(() => watch.Elapsed > TimeSpan.FromSeconds(6));
+                Assert.DoesNotContain(Lines(log), line => line.StartsWith("No tracking elements added manually"));
+
+                // An inline reply has no window of its own to look in; the add-in gives up after ten
+                // tries, and only once.
+                var reply = InlineReply(module, explorer);
+                reply.Body = "Thanks";
+                reply.BodyFormat = OlBodyFormat.olFormatPlain;
+                Assert.False(((ADXRibbonCommand)Control(module, "MessageFormatHTMLCommand")).Execute(explorer));
+                reply.BodyFormat = OlBodyFormat.olFormatHTML;
+                AddinTests.WaitFor(() => Lines(log).Any(line => line.StartsWith("No tracking elements added manually")));
+                watch.Restart();
+                AddinTests.WaitFor(() => watch.Elapsed > TimeSpan.FromSeconds(2));
+                Assert.Single(Lines(log), line => line.StartsWith("No tracking elements added manually"));
             });
         }
 
@@ -171,8 +229,9 @@ namespace Elvilia.Office.Outlook.Addin.Tests
         [Fact]
         public void ASelectedMailIsLoggedToSalesforceInTheSidebar()
         {
-            ConnectSalesforce(SignIn());
-            Run((module, explorer) =>
+            var settings = SignIn();
+            ConnectSalesforce(settings);
+            RunWatchingLog((module, explorer, log) =>
             {
                 // Once the sign-in work has shown the sidebar its browsers exist; offline it would show
                 // its offline state instead.
@@ -187,6 +246,11 @@ namespace Elvilia.Office.Outlook.Addin.Tests
                 // when it is loaded already (the selection's contact view may load after it).
                 AddinTests.WaitFor(() => addresses.Any(a => a.EndsWith("#create-message-task"))
                     || SidebarFrames().Any(f => f.ExecutedScripts.Any(js => js.StartsWith("postMessage(") && js.Contains("createTask"))));
+
+                // The sidebar goes with its explorer; a later update of the user reaches none of it.
+                explorer.Close();
+                settings.UpdateUser(settings.User.OAuth);
+                Assert.DoesNotContain(Lines(log), line => line.Contains("Cannot access a disposed object"));
             });
         }
 

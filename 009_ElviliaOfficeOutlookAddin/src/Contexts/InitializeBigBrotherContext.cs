@@ -239,8 +239,8 @@ namespace Elvilia.Office.Outlook.Addin.Contexts
                 // Null means COM add-in enumeration failed; the property is then left out.
                 if (addInDescriptions != null)
                 {
-                    // ToList forces the lazy query now, so COM errors while reading descriptions
-                    // land in the outer catch and drop the whole startup event.
+                    // The descriptions were read in GetAddInDescriptions, so a COM error while
+                    // reading one only leaves the property out.
                     startupEventProperties.Add("AddIns", addInDescriptions.ToList());
                 }
 
@@ -273,7 +273,7 @@ namespace Elvilia.Office.Outlook.Addin.Contexts
         {
             try
             {
-                return Application.COMAddIns.Cast<Microsoft.Office.Core.COMAddIn>().Select(addIn => addIn.Description);
+                return Application.COMAddIns.Cast<Microsoft.Office.Core.COMAddIn>().Select(addIn => addIn.Description).ToList();
             }
             catch
             {

@@ -137,14 +137,15 @@ namespace Elvilia.Office.Outlook.Addin.Managers
                 UseShellExecute = false
             };
 
-            // The window is hidden except in debug builds; with UseShellExecute false, the console
-            // window may still appear.
+            // The window is hidden except in debug builds; with UseShellExecute false, only
+            // CreateNoWindow keeps the console window from appearing.
             if (!SettingsManager.IsDebug)
             {
-                startInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                startInfo.CreateNoWindow = true;
             }
 
-            Process.Start(startInfo);
+            // Only the handle is released; the monitor watches the agent by its name.
+            Process.Start(startInfo).Dispose();
         }
 
         /// <summary>

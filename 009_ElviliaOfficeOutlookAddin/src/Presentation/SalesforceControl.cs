@@ -47,6 +47,7 @@ namespace Elvilia.Office.Outlook.Addin.Presentation
         private bool SalesforceLoaded;
 
         private readonly Dispatcher _dispatcher;
+        private readonly EventHandler<UserModelUpdatedEventArgs> _renderOnUserModelUpdated;
         private System.ComponentModel.IContainer components;
         public Measure Measure { get; set; }
 
@@ -70,11 +71,12 @@ namespace Elvilia.Office.Outlook.Addin.Presentation
             Controls.Add(SalesforceBrowser);
 
             // Any change to the user model re-renders the sidebar, for example after sign-in or a
-            // plan change.
-            SettingsManager.Instance.UserModelUpdated += Safe.Wrap<UserModelUpdatedEventArgs>((sender, args) =>
+            // plan change, until the control is disposed.
+            _renderOnUserModelUpdated = Safe.Wrap<UserModelUpdatedEventArgs>((sender, args) =>
             {
                 Render();
             });
+            SettingsManager.Instance.UserModelUpdated += _renderOnUserModelUpdated;
         }
 
         /// <summary>
@@ -182,6 +184,10 @@ namespace Elvilia.Office.Outlook.Addin.Presentation
                 if (disposing && (components != null))
                 {
                     components.Dispose();
+                }
+                if (disposing)
+                {
+                    SettingsManager.Instance.UserModelUpdated -= _renderOnUserModelUpdated;
                 }
                 base.Dispose(disposing);
             }

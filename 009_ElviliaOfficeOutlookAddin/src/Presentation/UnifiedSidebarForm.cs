@@ -264,17 +264,18 @@ namespace Elvilia.Office.Outlook.Addin.Presentation
             ADXSelectionChange += () =>
             {
                 // Each selection change cancels any refresh still pending, so quick changes lead
-                // to a single refresh after the last one.
+                // to a single refresh after the last one. The timers tick on the task pool, and the
+                // refresh reads Outlook's selection, so it runs on the form's UI thread.
                 if (_salesforceSubscription != null) _salesforceSubscription.Dispose();
                 if (unifiedTabControl.SelectedTab == salesforcePage)
                 {
                     // 300 ms delay while the CRM tab is visible, 3 s otherwise, so a hidden tab
                     // refreshes less eagerly.
-                    _salesforceSubscription = new CompositeDisposable(_salesforceTimerShort.Subscribe((_) => SalesforceControl.SalesforceExecute()));
+                    _salesforceSubscription = new CompositeDisposable(_salesforceTimerShort.Subscribe((_) => Safe.Invoke(_dispatcher, () => SalesforceControl.SalesforceExecute())));
                 }
                 else
                 {
-                    _salesforceSubscription = new CompositeDisposable(_salesforceTimerLong.Subscribe((_) => SalesforceControl.SalesforceExecute()));
+                    _salesforceSubscription = new CompositeDisposable(_salesforceTimerLong.Subscribe((_) => Safe.Invoke(_dispatcher, () => SalesforceControl.SalesforceExecute())));
                 }
             };
 
@@ -285,7 +286,7 @@ namespace Elvilia.Office.Outlook.Addin.Presentation
                 if (unifiedTabControl.SelectedTab == salesforcePage && (_salesforceSubscription == null || !_salesforceSubscription.IsDisposed))
                 {
                     if (_salesforceSubscription != null) _salesforceSubscription.Dispose();
-                    _salesforceSubscription = new CompositeDisposable(_salesforceTimerInstant.Subscribe((_) => SalesforceControl.SalesforceExecute()));
+                    _salesforceSubscription = new CompositeDisposable(_salesforceTimerInstant.Subscribe((_) => Safe.Invoke(_dispatcher, () => SalesforceControl.SalesforceExecute())));
                 }
             });
         }

@@ -175,7 +175,8 @@ namespace Elvilia.Office.Outlook.Addin.Tutorials
         private void AwaitCalloutDelay(TimeSpan dueTime)
         {
             // One-shot timer (period -1); it disposes itself in the callback before firing, and
-            // the callback runs on a thread-pool thread.
+            // the callback runs on a thread-pool thread. It is started only once the field holds
+            // it, since a due time of zero may run the callback at once.
             _showTimer = new System.Threading.Timer(o =>
             {
                 try
@@ -187,7 +188,8 @@ namespace Elvilia.Office.Outlook.Addin.Tutorials
                 {
                     Logger.Error(ex);
                 }
-            }, null, dueTime, TimeSpan.FromMilliseconds(-1));
+            }, null, TimeSpan.FromMilliseconds(-1), TimeSpan.FromMilliseconds(-1));
+            _showTimer.Change(dueTime, TimeSpan.FromMilliseconds(-1));
         }
 
         private void GetRecentTemplates()

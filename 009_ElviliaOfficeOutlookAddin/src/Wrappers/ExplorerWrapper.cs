@@ -390,7 +390,11 @@ namespace Elvilia.Office.Outlook.Addin.Wrappers
                 Preferences = SettingsManager.Preferences,
                 Template = template,
                 TrackId = userModel.TrackId,
-                EnableTracking = () => { IsTrackEmailToggleButtonPressed = true; }
+                EnableTracking = () =>
+                {
+                    if (mailItem == ActiveInlineResponse) IsTrackEmailToggleButtonPressed = true;
+                    else InspectorWrapperManager.GetMailComposeInspectorWrapper(mailItem).IsTrackEmailToggleButtonPressed = true;
+                }
             };
 
             context.Execute();
@@ -418,8 +422,8 @@ namespace Elvilia.Office.Outlook.Addin.Wrappers
 
             set
             {
-                // Ignored when no inline reply is open; in particular the EnableTracking callback
-                // from template insertion into a new compose window never changes this state.
+                // Ignored when no inline reply is open; template insertion into a new compose window
+                // turns on that window's toggle instead.
                 if (ActiveInlineResponse == null)
                 {
                     return;
@@ -486,7 +490,7 @@ namespace Elvilia.Office.Outlook.Addin.Wrappers
             {
                 // The events are logged before the state is applied, so they are recorded even if
                 // the setter throws.
-                BigBrother.Instance.LogEvent(isPressed ? Event.UserDeactivatedInlineReplyLogToSalesforce : Event.UserActivatedInlineReplyLogToSalesforce);
+                BigBrother.Instance.LogEvent(isPressed ? Event.UserActivatedInlineReplyLogToSalesforce : Event.UserDeactivatedInlineReplyLogToSalesforce);
                 BigBrother.Instance.LogEvent(isPressed ? Event.UserLoggedToSalesforceFromInlineReply : Event.UserDidntLogToSalesforceFromInlineReply);
 
                 IsLogToSalesforceToggleButtonPressed = isPressed;
@@ -550,11 +554,13 @@ namespace Elvilia.Office.Outlook.Addin.Wrappers
 
             var dialog = new OpenFileDialog();
             var result = dialog.ShowDialog();
+            var fileName = dialog.FileName;
+            dialog.Dispose();
 
             // Cancelling the dialog does nothing; the context built above is simply discarded.
             if (result == DialogResult.OK)
             {
-                context.FileInfo = new FileInfo(dialog.FileName);
+                context.FileInfo = new FileInfo(fileName);
 
                 // Presentations get an options window only when the user's capability set enables
                 // presentation tracking; otherwise they are attached like any other file.

@@ -95,6 +95,8 @@ namespace Elvilia.Office.Outlook.Addin.Wrappers
         private void UnwireEvents()
         {
             NetworkStatusManager.NetworkStatusChanged -= OnNetworkStatusChanged;
+            // A forced activation still pending must not reach the closed inspector.
+            if (_activateSubscription != null) _activateSubscription.Dispose();
         }
 
         private void InitializeRibbonState()
@@ -188,7 +190,8 @@ namespace Elvilia.Office.Outlook.Addin.Wrappers
             try
             {
                 // Detaches from the long-lived network manager so it holds no reference to this
-                // closed wrapper. Base cleanup runs afterwards even if unwiring fails.
+                // closed wrapper, and cancels the forced activation. Base cleanup runs afterwards
+                // even if unwiring fails.
                 UnwireEvents();
             }
             catch (Exception e)
@@ -399,11 +402,13 @@ namespace Elvilia.Office.Outlook.Addin.Wrappers
             // Prompt the user to open a file
             var dlg = new OpenFileDialog();
             var dialogResult = dlg.ShowDialog();
+            var fileName = dlg.FileName;
+            dlg.Dispose();
 
             // Cancelling the file dialog ends the click with no side effects.
             if (dialogResult == System.Windows.Forms.DialogResult.OK)
             {
-                context.FileInfo = new FileInfo(dlg.FileName);
+                context.FileInfo = new FileInfo(fileName);
 
                 // Show a dialog for presentations
                 if (user.CapabilitySet.IsPresentationTrackingEnabled() && context.IsPresentation() )

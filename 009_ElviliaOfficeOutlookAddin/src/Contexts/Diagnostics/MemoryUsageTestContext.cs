@@ -185,6 +185,7 @@ namespace Elvilia.Office.Outlook.Addin.Contexts.Diagnostics
                 process.WaitForExit();
 
                 id = process.ExitCode;
+                process.Dispose();
                 if (id != 0)
                 {
                     Logger.Error("Could not create memory dump. Memory dump process exited with code {0}", id);

@@ -195,15 +195,17 @@ namespace Elvilia.Office.Outlook.Addin.Contexts.Update
                 // its root.
                 return path;
             }
-            // For example, "C:\dir\" becomes "C:\dir".
-            return path.Trim('\\');
+            // For example, "C:\dir\" becomes "C:\dir"; the leading backslashes of a share path stay.
+            return path.TrimEnd('\\');
         }
 
-        // Embedded quotes (and the backslashes before them) are escaped so an argument cannot split into several.
+        // Embedded quotes (and the backslashes before them) and trailing backslashes are escaped so an argument cannot
+        // split into several or swallow its closing quote.
         private string EscapeCmdArg(string arg)
         {
-            // Examples: a"b becomes "a\"b", a\"b becomes "a\\\"b", and null becomes "".
+            // Examples: a"b becomes "a\"b", a\"b becomes "a\\\"b", C:\ becomes "C:\\", and null becomes "".
             var escaped = Regex.Replace(arg ?? string.Empty, @"(\\*)""", @"$1$1\""");
+            escaped = Regex.Replace(escaped, @"(\\+)$", "$1$1");
             return string.Format("\"{0}\"", escaped);
         }
     }
