@@ -119,6 +119,24 @@ namespace Elvilia.Office.Tests
         }
 
         [Fact]
+        public void ARunWhoseSessionCannotBeHadDoesNotStopTheNext()
+        {
+            var settings = SignIn();
+            var outlook = Outlook(settings.User.Email, OlAccountType.olExchange);
+            ReplyFrom(Send(outlook, "Proposal", "ada@customer.example"), "ada@customer.example");
+            var seen = new SeenReplies();
+            var context = ReplySync(settings, seen, DateTime.Now.AddMinutes(-10));
+            var factory = context.RDOSessionFactory;
+            context.RDOSessionFactory = () => throw new COMException("The profile is not available.");
+
+            Assert.Throws<COMException>(() => context.Execute());
+            context.RDOSessionFactory = factory;
+            context.Execute();
+
+            Assert.Equal(new[] { "RE: Proposal" }, seen.Subjects);
+        }
+
+        [Fact]
         public void ABacklogLargerThanABatchIsSyncedOldestFirstOverSeveralRuns()
         {
             var settings = SignIn();

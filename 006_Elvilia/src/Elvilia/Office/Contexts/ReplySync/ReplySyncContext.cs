@@ -110,9 +110,6 @@ namespace Elvilia.Office.Contexts.ReplySync
 				return;
 			}
 
-			// The provider is created before the try block, so an exception from the factory
-			// propagates before _isExecuting is reset, and later runs are then skipped.
-			IRDOSessionProvider rdoSessionProvider = RDOSessionFactory();
 			// This stays MinValue unless SyncReplies returns, so any failure leaves the stored
 			// last sync time unchanged and the same window is scanned again.
 			var lastSuccessfulScanTime = DateTime.MinValue;
@@ -120,6 +117,9 @@ namespace Elvilia.Office.Contexts.ReplySync
 			// wrap everything in a try/finally to ensure _isExecuting always set to 0
 			try
 			{
+				// An exception from the factory propagates after _isExecuting is reset below.
+				IRDOSessionProvider rdoSessionProvider = RDOSessionFactory();
+
 				// wrap everything in a try/catch to bail on indeterminate state;
 				// exceptions in the foreach loop will be logged and then bail out
 				// MAPI errors or indeterminate states will result in an abort
