@@ -95,44 +95,47 @@ namespace Elvilia.Office.Contexts
                 return;
             }
 
-            SetSendingAccount();
-
-            Helpers.ProgressWindowHelper.Dispatcher = Dispatcher;
-
-            // Dispose closes the progress window even when processing throws.
-            using (ProgressWindow = ProgressWindowProvider())
+            try
             {
-                ProgressWindow.Title = "Elvilia Mail Merge";
-                ProgressWindow.DisableTitleBarControls();
-                ProgressWindow.BeginShowDialog();
+                SetSendingAccount();
 
-                try
-                {
-                    Logger.Info("Processing next mail merge stage id='{0}'", nextStage.CampaignStageId);
-                    Measure.Time(() => ProcessNextStage(nextStage));
-                    Logger.Info("Finished processing next mail merge stage");
-                }
-                catch (AggregateException e)
-                {
-                    // AggregateException comes from blocking on .Result; each inner cause is
-                    // logged separately.
-                    MessageBox.Show(Elvilia.Office.Properties.Resources.GenericErrorMessage, "Elvilia");
+                Helpers.ProgressWindowHelper.Dispatcher = Dispatcher;
 
-                    foreach (var exception in e.Flatten().InnerExceptions)
+                // Dispose closes the progress window even when processing throws.
+                using (ProgressWindow = ProgressWindowProvider())
+                {
+                    ProgressWindow.Title = "Elvilia Mail Merge";
+                    ProgressWindow.DisableTitleBarControls();
+                    ProgressWindow.BeginShowDialog();
+
+                    try
                     {
-                        Logger.Warn(exception);
+                        Logger.Info("Processing next mail merge stage id='{0}'", nextStage.CampaignStageId);
+                        Measure.Time(() => ProcessNextStage(nextStage));
+                        Logger.Info("Finished processing next mail merge stage");
+                    }
+                    catch (AggregateException e)
+                    {
+                        // AggregateException comes from blocking on .Result; each inner cause is
+                        // logged separately.
+                        MessageBox.Show(Elvilia.Office.Properties.Resources.GenericErrorMessage, "Elvilia");
+
+                        foreach (var exception in e.Flatten().InnerExceptions)
+                        {
+                            Logger.Warn(exception);
+                        }
+                    }
+                    catch (Exception e)
+                    {
+                        MessageBox.Show(Elvilia.Office.Properties.Resources.GenericErrorMessage, "Elvilia");
+
+                        Logger.Warn(e);
                     }
                 }
-                catch (Exception e)
-                {
-                    MessageBox.Show(Elvilia.Office.Properties.Resources.GenericErrorMessage, "Elvilia");
-
-                    Logger.Warn(e);
-                }
-                finally
-                {
-                    _isAlreadyProcessing = false;
-                }
+            }
+            finally
+            {
+                _isAlreadyProcessing = false;
             }
         }
 
