@@ -157,14 +157,14 @@ namespace Elvilia.Office.Presentation.Preferences
         /// </summary>
         public bool UpdatePreferencesModel()
         {
-            if (HasChanged)
+            // A server update that failed is owed until it succeeds, though the in-memory
+            // preferences already hold the new values.
+            if (HasChanged || _serverUpdatePending)
             {
+                _serverUpdatePending = true;
                 var pref = SettingsManager.User.Preferences;
 
                 pref.EventNotifications = EventNotifications;
-                // A local value set inside the server branch; HasLocalChanges also covers it, so
-                // it still reaches LocalPreferences.Save.
-                SettingsManager.Preferences.TrackTemplateLinks = TrackTemplateLinks;
                 pref.SenderEvents = SenderEvents;
                 pref.ColleagueEvents = ColleagueEvents;
                 pref.IncludeBcc = IncludeBcc;
@@ -181,17 +181,18 @@ namespace Elvilia.Office.Presentation.Preferences
                     return false;
                 }
 
-                // Reading Result blocks the UI thread until the server replies.
-                if (!UserPreferencesService.Update(SettingsManager.User.Preferences).Result)
+                // Reading Result blocks the UI thread until the server replies; a request that
+                // cannot reach the server faults the task and counts as a failed update.
+                if (!UserPreferencesService.Update(SettingsManager.User.Preferences).ContinueWith(t => !t.IsFaulted && t.Result).Result)
                 {
                     Logger.Info("Network exception when saving preferences");
                     MessageBox.Show(Resources.NetworkErrorMessage, "Elvilia");
                     return false;
                 }
+                _serverUpdatePending = false;
             }
 
-            // Checked after the server branch, which may already have changed TrackTemplateLinks;
-            // the other local fields still make this true on their own.
+            // Checked after the server branch, which leaves the local preferences untouched.
             if (HasLocalChanges)
             {
                 SettingsManager.Preferences.TrackTemplateLinks = TrackTemplateLinks;
@@ -221,6 +222,7 @@ namespace Elvilia.Office.Presentation.Preferences
 
         static Logger _logger;
         ICommand _saveCommand;
+        bool _serverUpdatePending;
 
         #endregion
 
