@@ -200,6 +200,23 @@ namespace Elvilia.Office.Tests
         }
 
         [Fact]
+        public void EastOfUtcTheCalendarIsReadOverTheCallersDays()
+        {
+            InTimeZone("Asia/Tokyo", () =>
+            {
+                var outlook = Outlook(NewEmail(), OlAccountType.olExchange);
+                var today = DateTime.Today;
+                Appointment(outlook, "Late yesterday", today.AddHours(-2), today.AddHours(-1));
+                Appointment(outlook, "Standup", today.AddHours(9), today.AddHours(9.25));
+                var context = new GetAppointmentsInRangeContext { Measure = new Measure(), RangeStart = today, RangeEnd = today };
+
+                context.Execute();
+
+                Assert.Equal("Standup", Assert.Single(context.FoundAppointments).Subject);
+            });
+        }
+
+        [Fact]
         public void EachRunOpensASessionOnTheProfileOutlookHasOpenThen()
         {
             var today = DateTime.Today;
@@ -233,6 +250,23 @@ namespace Elvilia.Office.Tests
 
             var error = Assert.Throws<InvalidOperationException>(() => new GetAppointmentsInRangeContext { Measure = new Measure() }.Execute());
             Assert.Contains("RangeStart", error.Message);
+        }
+
+        /// <summary>Runs the action with the machine's local time zone set to that one, as a user's clock has it.</summary>
+        private static void InTimeZone(string name, Action action)
+        {
+            var before = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", name);
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", before);
+                TimeZoneInfo.ClearCachedData();
+            }
         }
 
         private static ApplicationClass Outlook(string email, OlAccountType accountType)

@@ -42,18 +42,18 @@ namespace Elvilia.Office.Contexts
             {
                 Measure.Time(() =>
                 {
-                    // Make sure Start and End are in UTC - Redemption's RDOSession expects UTC.
-                    if (RangeStart.Kind != DateTimeKind.Utc)
-                        RangeStart = RangeStart.ToUniversalTime();
-                    if (RangeEnd.Kind != DateTimeKind.Utc)
-                        RangeEnd = RangeEnd.ToUniversalTime();
-
                     // Assume RangeStart/RangeEnd are inclusive dates - RDO requires exact datetimes for exact column access.
                     RangeStart = RangeStart.Date;
 
                     // Example: RangeEnd 2:00 on a given day becomes 23:59:59.999 that same day,
                     // making the end date inclusive.
                     RangeEnd = RangeEnd.Date.AddDays(1).AddMilliseconds(-1);
+
+                    // Make sure Start and End are in UTC - Redemption's RDOSession expects UTC.
+                    if (RangeStart.Kind != DateTimeKind.Utc)
+                        RangeStart = RangeStart.ToUniversalTime();
+                    if (RangeEnd.Kind != DateTimeKind.Utc)
+                        RangeEnd = RangeEnd.ToUniversalTime();
 
                     var defaultCalendar = RDOSession.GetDefaultFolder(rdoDefaultFolders.olFolderCalendar) as RDOFolder2;
                     if (defaultCalendar == null)
