@@ -80,6 +80,7 @@ namespace Elvilia.Office.Tests
             Assert.Equal(UrlConfig.SalesforceSidebarUrl + "?hasTelephony=true", request.Url);
             Assert.Equal("POST", request.Method);
             Assert.Equal("Bearer " + settings.User.OAuth.AccessToken, request.GetHeaderMap()["Authorization"]);
+            Assert.Equal("application/x-www-form-urlencoded", request.GetHeaderMap()["Content-Type"]);
             var form = HttpUtility.ParseQueryString(Body(request));
             Assert.Equal(new[] { "ada@customer.example", settings.User.Email, "grace@customer.example" },
                 JArray.Parse(Uri.UnescapeDataString(form["from"])).Select(p => (string)p["email"]));

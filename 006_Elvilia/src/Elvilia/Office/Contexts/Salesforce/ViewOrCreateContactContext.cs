@@ -92,7 +92,7 @@ namespace Elvilia.Office.Contexts.Salesforce
 				var headers = new System.Collections.Specialized.NameValueCollection
 					{
 						{ System.Net.HttpRequestHeader.Authorization.ToString(), string.Format("Bearer {0}", AccessToken) },
-						{ System.Net.HttpRequestHeader.ContentType.ToString(), "application/x-www-form-urlencoded" }
+						{ "Content-Type", "application/x-www-form-urlencoded" }
 					};
 
 				// The LoadApp path does not catch exceptions; only the postMessage path logs them.
