@@ -182,7 +182,7 @@ namespace Elvilia.Office.Contexts
         private void ProcessNextStage(ClaimNextStage nextStage)
         {
             var page = MailMergeService.GetNextMessages(nextStage.CampaignStageId).Result;
-            UpdateProgress(page.MessagesTotal, 0, nextStage.CampaignName);
+            UpdateProgress(page == null ? 0 : page.MessagesTotal, 0, nextStage.CampaignName);
 
             // Pages are fetched until the server returns an empty or null page, so each reported
             // message must drop out of later pages.
