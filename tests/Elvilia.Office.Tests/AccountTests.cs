@@ -62,6 +62,9 @@ namespace Elvilia.Office.Tests
             Exchange(session, "hal@proxied.test", folder, "mail.proxied.test").ProxyServer = "outlook.office365.com";
             Exchange(session, "fay@hosted.test", folder, "mail.hosted.test");
             Exchange(session, "gus@onpremises.test", folder, "mail.onpremises.test");
+            // A mailbox used online has no OST file; another's folder has gone.
+            Exchange(session, "ivy@online.test", folder, "mail.online.test").DeliveryStore.FilePath = "";
+            Exchange(session, "jo@moved.test", Path.Combine(folder, "gone"), "mail.moved.test");
             File.WriteAllText(Path.Combine(folder, "5f1c - Autodiscover.xml"),
                 "<Autodiscover xmlns=\"http://schemas.microsoft.com/exchange/autodiscover/responseschema/2006\">" +
                 "<Response xmlns=\"http://schemas.microsoft.com/exchange/autodiscover/outlook/responseschema/2006a\">" +
@@ -72,7 +75,8 @@ namespace Elvilia.Office.Tests
 
             Assert.Equal(new Dictionary<string, string>
             {
-                { "hal@proxied.test", "exchange" }, { "fay@hosted.test", "exchange" }, { "gus@onpremises.test", "other" }
+                { "hal@proxied.test", "exchange" }, { "fay@hosted.test", "exchange" }, { "gus@onpremises.test", "other" },
+                { "ivy@online.test", "other" }, { "jo@moved.test", "other" }
             }, accounts);
         }
 

@@ -31,8 +31,9 @@ namespace Elvilia.Office.Contexts.AccountDiscovery
                 var ms = store as IRDOExchangeMailboxStore;
                 if (ms != null)
                 {
-                    string directory = Path.GetDirectoryName(ms.OstPath);
-                    if (directory != null)
+                    // A mailbox used online has no OST path, and a cached one's folder may be gone.
+                    string directory = string.IsNullOrEmpty(ms.OstPath) ? null : Path.GetDirectoryName(ms.OstPath);
+                    if (!string.IsNullOrEmpty(directory) && Directory.Exists(directory))
                     {
                         var files = Directory.GetFiles(directory);
                         foreach (string file in files.Where(f => f.EndsWith("Autodiscover.xml")))
