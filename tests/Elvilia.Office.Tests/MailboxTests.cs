@@ -7,10 +7,12 @@ using System.Net.Http;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
+using System.Threading.Tasks;
 using Elvilia.Config;
 using Elvilia.Data;
 using Elvilia.Data.Models;
 using Elvilia.Data.Settings;
+using Elvilia.Exceptions;
 using Elvilia.Instrumentation.Metrics;
 using Elvilia.Net;
 using Elvilia.Office.Contexts;
@@ -20,6 +22,8 @@ using Elvilia.Office.Manager;
 using Elvilia.Office.Services;
 using Elvilia.Services;
 using Microsoft.Office.Interop.Outlook;
+using NLog;
+using NLog.Targets;
 using Redemption;
 using Xunit;
 using static Elvilia.Tests.Backend.BackendStandIn;
@@ -53,6 +57,25 @@ namespace Elvilia.Office.Tests
             Assert.Equal("ada@customer.example or 1 others opened", toast.FirstLine);
             Assert.Equal("Quarterly numbers", toast.Subject);
             Assert.Equal("open", toast.Icon);
+        }
+
+        [Fact]
+        public void AnEventsRequestThatTimesOutIsOnlyAWarning()
+        {
+            var context = new ProcessEventNotificationsContext { MessageEventsService = new TimedOutEvents() };
+            var log = new MemoryTarget("events") { Layout = "${level}" };
+            LogManager.Configuration.AddRule(LogLevel.Warn, LogLevel.Fatal, log, context.Logger.Name);
+            LogManager.ReconfigExistingLoggers();
+            try
+            {
+                context.Execute();
+            }
+            finally
+            {
+                LogManager.Configuration.RemoveTarget("events");
+            }
+
+            Assert.Equal(new[] { "Warn" }, log.Logs);
         }
 
         [Fact]
@@ -347,6 +370,17 @@ namespace Elvilia.Office.Tests
         private static void Open(string trackId, string trackKey)
         {
             Http.GetAsync(string.Format("http://{0}/t/{1}/{2}/spacer.gif", UrlConfig.TrackingHost, trackId, trackKey)).Result.EnsureSuccessStatusCode();
+        }
+
+        /// <summary>
+        /// The events request as it fails when the server answers 408 Request Timeout.
+        /// </summary>
+        private class TimedOutEvents : MessageEventsService
+        {
+            public override Task<MessageEventDigestModel> GetMessageEvents()
+            {
+                return Task.FromException<MessageEventDigestModel>(new ElviliaHttpException("Get message events failed", 408));
+            }
         }
 
         /// <summary>

@@ -97,9 +97,9 @@ namespace Elvilia.Office.Contexts
 
             try
             {
-                // Blocks on the async call; any failure surfaces here and is logged by the catch
-                // blocks below.
-                var result = MessageEventsService.GetMessageEvents().Result;
+                // Blocks on the async call; any failure surfaces here unwrapped and is logged by
+                // the catch blocks below.
+                var result = MessageEventsService.GetMessageEvents().GetAwaiter().GetResult();
 
                 // Prevent processing messages that were sent or opened before the last
                 // 24 hours. This would only happen if Elvilia was running for a while
