@@ -8,8 +8,8 @@ namespace Elvilia.Office.Contexts
 {
     /// <summary>
     /// Opens a Redemption session on the current Outlook profile, runs OperateOnRdoSession, and
-    /// always drops the session, utilities and ExchangeConnected afterwards, so each Execute starts
-    /// from fresh references unless they are set again.
+    /// always releases the session and utilities and drops ExchangeConnected afterwards, so each
+    /// Execute starts from fresh references unless they are set again.
     /// </summary>
     public abstract class RdoSessionContext : ContextBase
     {
@@ -77,6 +77,10 @@ namespace Elvilia.Office.Contexts
             }
             finally
             {
+                // Releases the session and utilities of this run; a managed session has nothing to
+                // release.
+                if (RDOSession != null && Marshal.IsComObject(RDOSession)) Marshal.FinalReleaseComObject(RDOSession);
+                if (MapiUtils != null && Marshal.IsComObject(MapiUtils)) Marshal.FinalReleaseComObject(MapiUtils);
                 RDOSession = null;
                 ExchangeConnected = null;
                 MapiUtils = null;
