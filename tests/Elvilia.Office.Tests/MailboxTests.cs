@@ -7,10 +7,12 @@ using System.Net.Http;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
+using System.Threading.Tasks;
 using Elvilia.Config;
 using Elvilia.Data;
 using Elvilia.Data.Models;
 using Elvilia.Data.Settings;
+using Elvilia.Exceptions;
 using Elvilia.Instrumentation.Metrics;
 using Elvilia.Net;
 using Elvilia.Office.Contexts;
@@ -20,6 +22,8 @@ using Elvilia.Office.Manager;
 using Elvilia.Office.Services;
 using Elvilia.Services;
 using Microsoft.Office.Interop.Outlook;
+using NLog;
+using NLog.Targets;
 using Redemption;
 using Xunit;
 using static Elvilia.Tests.Backend.BackendStandIn;
@@ -53,6 +57,25 @@ namespace Elvilia.Office.Tests
             Assert.Equal("ada@customer.example or 1 others opened", toast.FirstLine);
             Assert.Equal("Quarterly numbers", toast.Subject);
             Assert.Equal("open", toast.Icon);
+        }
+
+        [Fact]
+        public void AnEventsRequestThatTimesOutIsOnlyAWarning()
+        {
+            var context = new ProcessEventNotificationsContext { MessageEventsService = new TimedOutEvents() };
+            var log = new MemoryTarget("events") { Layout = "${level}" };
+            LogManager.Configuration.AddRule(LogLevel.Warn, LogLevel.Fatal, log, context.Logger.Name);
+            LogManager.ReconfigExistingLoggers();
+            try
+            {
+                context.Execute();
+            }
+            finally
+            {
+                LogManager.Configuration.RemoveTarget("events");
+            }
+
+            Assert.Equal(new[] { "Warn" }, log.Logs);
         }
 
         [Fact]
@@ -115,6 +138,24 @@ namespace Elvilia.Office.Tests
 
             outlook.Session.Offline = false;
             context.Execute();
+            Assert.Equal(new[] { "RE: Proposal" }, seen.Subjects);
+        }
+
+        [Fact]
+        public void ARunWhoseSessionCannotBeHadDoesNotStopTheNext()
+        {
+            var settings = SignIn();
+            var outlook = Outlook(settings.User.Email, OlAccountType.olExchange);
+            ReplyFrom(Send(outlook, "Proposal", "ada@customer.example"), "ada@customer.example");
+            var seen = new SeenReplies();
+            var context = ReplySync(settings, seen, DateTime.Now.AddMinutes(-10));
+            var factory = context.RDOSessionFactory;
+            context.RDOSessionFactory = () => throw new COMException("The profile is not available.");
+
+            Assert.Throws<COMException>(() => context.Execute());
+            context.RDOSessionFactory = factory;
+            context.Execute();
+
             Assert.Equal(new[] { "RE: Proposal" }, seen.Subjects);
         }
 
@@ -182,6 +223,23 @@ namespace Elvilia.Office.Tests
         }
 
         [Fact]
+        public void EastOfUtcTheCalendarIsReadOverTheCallersDays()
+        {
+            InTimeZone("Asia/Tokyo", () =>
+            {
+                var outlook = Outlook(NewEmail(), OlAccountType.olExchange);
+                var today = DateTime.Today;
+                Appointment(outlook, "Late yesterday", today.AddHours(-2), today.AddHours(-1));
+                Appointment(outlook, "Standup", today.AddHours(9), today.AddHours(9.25));
+                var context = new GetAppointmentsInRangeContext { Measure = new Measure(), RangeStart = today, RangeEnd = today };
+
+                context.Execute();
+
+                Assert.Equal("Standup", Assert.Single(context.FoundAppointments).Subject);
+            });
+        }
+
+        [Fact]
         public void EachRunOpensASessionOnTheProfileOutlookHasOpenThen()
         {
             var today = DateTime.Today;
@@ -215,6 +273,23 @@ namespace Elvilia.Office.Tests
 
             var error = Assert.Throws<InvalidOperationException>(() => new GetAppointmentsInRangeContext { Measure = new Measure() }.Execute());
             Assert.Contains("RangeStart", error.Message);
+        }
+
+        /// <summary>Runs the action with the machine's local time zone set to that one, as a user's clock has it.</summary>
+        private static void InTimeZone(string name, Action action)
+        {
+            var before = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", name);
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", before);
+                TimeZoneInfo.ClearCachedData();
+            }
         }
 
         private static ApplicationClass Outlook(string email, OlAccountType accountType)
@@ -295,6 +370,17 @@ namespace Elvilia.Office.Tests
         private static void Open(string trackId, string trackKey)
         {
             Http.GetAsync(string.Format("http://{0}/t/{1}/{2}/spacer.gif", UrlConfig.TrackingHost, trackId, trackKey)).Result.EnsureSuccessStatusCode();
+        }
+
+        /// <summary>
+        /// The events request as it fails when the server answers 408 Request Timeout.
+        /// </summary>
+        private class TimedOutEvents : MessageEventsService
+        {
+            public override Task<MessageEventDigestModel> GetMessageEvents()
+            {
+                return Task.FromException<MessageEventDigestModel>(new ElviliaHttpException("Get message events failed", 408));
+            }
         }
 
         /// <summary>
