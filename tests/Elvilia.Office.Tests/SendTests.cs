@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Configuration;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Threading;
@@ -215,6 +216,42 @@ namespace Elvilia.Office.Tests
             Assert.All(requests, request => Assert.Single(request.Recipients.Cast<Recipient>(), r => r.Address == sync));
             Assert.Single(appointment.Recipients.Cast<Recipient>(), r => r.Address == sync);
             Assert.Equal("4711", new AppointmentItemWrapper(appointment).CalendarSyncEventMapId);
+        }
+
+        [Fact]
+        public void AnAttendeeWhoseAddressMerelyContainsTheSyncAliasOrDomainIsNoSyncAddress()
+        {
+            var domain = ConfigurationManager.AppSettings["CalendarSync.Domain"];
+            var appointment = (AppointmentItemClass)new ApplicationClass().CreateItem(OlItemType.olAppointmentItem);
+            appointment.Recipients.Add("sync+4711@" + domain + ".customer.example");
+            appointment.Recipients.Add("bo.sync@" + domain);
+            appointment.Recipients.Add("sync+4711@" + new Regex(@"\.").Replace(domain, "-", 1));
+
+            var wrapper = new AppointmentItemWrapper(appointment);
+
+            Assert.Null(wrapper.CalendarSyncEventMapId);
+            Assert.False(wrapper.IsCalendarSyncEnabled);
+        }
+
+        [Fact]
+        public void AnAddressEntryOutlookFailsToReadHasNoAddress()
+        {
+            Assert.Null(new UnreadableEntry().GetEmailAddress());
+        }
+
+        /// <summary>
+        /// An address entry whose every property fails with a COM error, as Outlook's do when their
+        /// address book cannot be reached.
+        /// </summary>
+        private class UnreadableEntry : AddressEntry
+        {
+            public string Type => throw new COMException();
+            public string Name => throw new COMException();
+            public string Address => throw new COMException();
+            public OlAddressEntryUserType AddressEntryUserType => throw new COMException();
+            public PropertyAccessor PropertyAccessor => throw new COMException();
+            public ExchangeUser GetExchangeUser() => throw new COMException();
+            public ExchangeDistributionList GetExchangeDistributionList() => throw new COMException();
         }
     }
 }

@@ -81,7 +81,8 @@ namespace Elvilia.Office.Extensions
             }
             catch (Exception ex)
             {
-                Logger.Error("Error retrieving email address from address entry with user type {0} and address {1}", addressEntry.Type, addressEntry.Address, ex);
+                // The entry's properties are not read again here, as reading them may be what failed.
+                Logger.Error("Error retrieving email address from address entry", ex);
             }
             return emailAddress;
         }
@@ -98,11 +99,10 @@ namespace Elvilia.Office.Extensions
             if (emailAddress == null)
                 return false;
 
-            // The domain is inserted into the regex unescaped, so its dots match any character.
             string syncDomain = ConfigurationManager.AppSettings["CalendarSync.Domain"];
 
-            // The calendar sync alias is sync+id at the configured sync domain
-            return Regex.IsMatch(emailAddress, string.Format(@"sync.*?@{0}", syncDomain), RegexOptions.IgnoreCase);
+            // The whole address is the calendar sync alias: sync+id at the configured sync domain
+            return Regex.IsMatch(emailAddress, string.Format(@"^sync.*?@{0}$", Regex.Escape(syncDomain ?? string.Empty)), RegexOptions.IgnoreCase);
         }
 
         public static string GetCalendarSyncEventMapId(this AddressEntry addressEntry)
@@ -117,7 +117,7 @@ namespace Elvilia.Office.Extensions
             // The expected format is sync+id at the configured sync domain
             MatchCollection matches = Regex.Matches(
                 emailAddress,
-                string.Format(@"sync\+(.+)@{0}", syncDomain),
+                string.Format(@"^sync\+(.+)@{0}$", Regex.Escape(syncDomain ?? string.Empty)),
                 RegexOptions.IgnoreCase);
 
             // Requires exactly one match with one capture group; an address with no "+" after
