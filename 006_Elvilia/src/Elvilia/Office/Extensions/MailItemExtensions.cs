@@ -166,18 +166,21 @@ namespace Elvilia.Office.Extensions
                                               Path.Combine(Path.GetTempPath(),
                                                            Path.GetFileName(filesToAttach.First()) + ".zip")
                                       };
-            // Compression errors are ignored; the output file check below decides the fallback.
+            // A compression error falls back to attaching the files singly, so a zip left over or
+            // partly written is never attached.
+            var zipped = false;
             try
             {
                 // A zip left by an earlier run of the same name must not stand in for this one.
                 File.Delete(compressContext.OutputPath);
                 compressContext.Execute();
+                zipped = true;
             }
             catch
             {
             }
 
-            if (File.Exists(compressContext.OutputPath))
+            if (zipped)
             {
                 mailItem.Attachments.Add(compressContext.OutputPath, OlAttachmentType.olByValue, 1,
                                          compressContext.OutputPath);
