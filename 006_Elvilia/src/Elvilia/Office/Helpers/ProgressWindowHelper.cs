@@ -112,7 +112,7 @@ namespace Elvilia.Office.Helpers
         /// </summary>
         public void ClearMessageInlines()
         {
-            _window.MessageInlines.Clear();
+            _window.Invoke(() => _window.MessageInlines.Clear());
         }
 
         /// <summary>
@@ -121,7 +121,7 @@ namespace Elvilia.Office.Helpers
         /// <param name="item">Item to add to the inline collection.</param>
         public void AddMessageInline(System.Windows.Documents.Inline item)
         {
-            _window.MessageInlines.Add(item);
+            _window.Invoke(() => _window.MessageInlines.Add(item));
         }
 
         /// <summary>
