@@ -47,6 +47,9 @@ namespace Elvilia.Office.Presentation
 
         private EventHandler<AddressChangedEventArgs> ActivationAddressChangedHandler;
 
+        // Set once the activation pages have handed this window over to account completion.
+        private bool _isCompletingAccount;
+
         /// <summary>
         /// Call once after this OnboardingWindow instance has been created. This wires up the Closing event and the
         /// Browser AddressChanged event to proccess the onboarding activation flow.
@@ -82,8 +85,14 @@ namespace Elvilia.Office.Presentation
 
                 // The new control has no subscribers, so the activation handlers are attached
                 // again. This also replaces ActivationAddressChangedHandler, so the later
-                // unsubscribe detaches from the new browser.
+                // unsubscribe detaches from the new browser. After the hand-over to account
+                // completion, its handler takes the place of the activation one.
                 WireBrowserEvents();
+                if (_isCompletingAccount)
+                {
+                    OnboardingBrowser.AddressChanged -= ActivationAddressChangedHandler;
+                    OnboardingBrowser.AddressChanged += OnboardingBrowser_AccountCompletionAddressChanged;
+                }
                 WindowsFormsHost.Child = OnboardingBrowser;
 
                 // Replays the most recent Navigate call on the new browser, including its uri,
@@ -224,7 +233,7 @@ namespace Elvilia.Office.Presentation
                 var copy = AuthenticationFailed;
                 if (copy != null) copy(this, null);
             }
-            else if (ShouldCompleteValidationEmailSent(uri))
+            else if (ShouldCompleteValidationEmailSent(uri) && !String.IsNullOrEmpty(uri.Fragment))
             {
                 var copy = ValidationEmailSent;
                 if (copy != null) copy(this, new AuthEventArgs { SuccessTokens = HttpUtility.ParseQueryString(uri.Fragment.Substring(1)) });
@@ -254,22 +263,27 @@ namespace Elvilia.Office.Presentation
                      // next updated, and the header is then read afresh.
                      if (authHeader != null)
                     {
-                        OnboardingBrowser.Navigate(Config.UrlConfig.AccountCompletionUrl, null, authHeader);
+                        Navigate(new Uri(Config.UrlConfig.AccountCompletionUrl), null, authHeader);
                     }
                     else
                     {
-                        SettingsManager.Instance.UserModelUpdated += Safe.Wrap<UserModelUpdatedEventArgs>((s, args) =>
+                        EventHandler<UserModelUpdatedEventArgs> navigateOnUpdate = null;
+                        navigateOnUpdate = Safe.Wrap<UserModelUpdatedEventArgs>((s, args) =>
                         {
-                            OnboardingBrowser.Navigate(Config.UrlConfig.AccountCompletionUrl,
-                                                       null,
-                                                       SettingsManager.Instance.AuthorizationHeader);
+                            // Only the first update navigates; the singleton lets go of this window.
+                            SettingsManager.Instance.UserModelUpdated -= navigateOnUpdate;
+                            Navigate(new Uri(Config.UrlConfig.AccountCompletionUrl),
+                                     null,
+                                     SettingsManager.Instance.AuthorizationHeader);
                         });
+                        SettingsManager.Instance.UserModelUpdated += navigateOnUpdate;
                     }
 
 
                     // InitializeOnboarding attaches the same handler. If both run, OnboardTracking
                     // is raised twice for each matching page.
                     OnboardingBrowser.AddressChanged += OnboardingBrowser_AccountCompletionAddressChanged;
+                    _isCompletingAccount = true;
                 }
 
                 // Close!
