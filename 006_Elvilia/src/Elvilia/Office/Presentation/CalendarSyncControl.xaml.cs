@@ -222,9 +222,16 @@ namespace Elvilia.Office.Presentation
         private void CreateEventMap()
         {
             // Until this completes, EventMapId stays null. That keeps Search disabled and stops
-            // selections from being written to the event map.
+            // selections from being written to the event map. The id is set on the UI thread; a
+            // failed create is logged and leaves it null.
             CalendarSyncService.CreateEventMap().ContinueWith(
-                    task => EventMapId = task.Result);
+                    task =>
+                    {
+                        if (task.Status == System.Threading.Tasks.TaskStatus.RanToCompletion)
+                            Elvilia.Helpers.Safe.Invoke(Dispatcher, () => EventMapId = task.Result);
+                        else
+                            Logger.Error(task.Exception);
+                    });
         }
 
         private void UpdateSelections(EventMapModel eventMap)
