@@ -117,9 +117,10 @@ namespace Elvilia.Office.Wrappers
         #region Public Methods
         public void Dispose()
         {
-            // Unregistering with the event means the wait callback is not queued again after
-            // disposal; the AutoResetEvent itself is not closed here.
-            _closeAndSendHandle.Unregister(_closeAndSendEvent);
+            // Unregistering means the wait callback is not queued again after disposal; the event
+            // is not handed to Unregister to be signalled later, as it is closed here.
+            _closeAndSendHandle.Unregister(null);
+            _closeAndSendEvent.Dispose();
         }
 
         /// <summary>
