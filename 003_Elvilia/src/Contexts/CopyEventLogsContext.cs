@@ -99,6 +99,7 @@ namespace Elvilia.Contexts
                         }
                         
                         TryToWrite(() => record.ToXml(), "Raw XML", stream);
+                        record.Dispose();
                     }
                 }
             }

@@ -25,6 +25,7 @@ namespace Elvilia.Contexts
         /// </summary>
         private static readonly List<string> _startedLoops = new List<string>();
         private IDisposable _currentSubscription;
+        private bool _stopped;
 
         internal LoopedActionContext(Action action, Func<IObservable<long>> timerInterval, string name)
         {
@@ -48,14 +49,19 @@ namespace Elvilia.Contexts
         /// </summary>
         public override void Execute()
         {
-            // A duplicate name does not run the action even once.
-            if (_startedLoops.Contains(Name))
+            // A duplicate name does not run the action even once. The list is locked, since loops
+            // start on pool threads.
+            lock (_startedLoops)
             {
-                Logger.Warn("Loop name='{0}' has already been started", Name);
-                return;
-            }
+                if (_startedLoops.Contains(Name))
+                {
+                    Logger.Warn("Loop name='{0}' has already been started", Name);
+                    return;
+                }
 
-            _startedLoops.Add(Name);
+                _startedLoops.Add(Name);
+                _stopped = false;
+            }
 
             Logger.Info("Start loop name='{0}'", Name);
 
@@ -76,7 +82,9 @@ namespace Elvilia.Contexts
                 {
                     InvokeAndSubscribe(timerCallbackAction);
                 };
-                _currentSubscription = TimerInterval().Subscribe(timerCallbackAction);
+                lock (_startedLoops)
+                    if (!_stopped)
+                        _currentSubscription = TimerInterval().Subscribe(timerCallbackAction);
             }
         }
 
@@ -94,10 +102,11 @@ namespace Elvilia.Contexts
             }
 
             // The timer is subscribed again even after a failed run, which keeps the loop going,
-            // unless Stop freed the name while the action ran. Only the newest subscription is kept
-            // for Stop to dispose.
-            if (_startedLoops.Contains(Name))
-                _currentSubscription = TimerInterval().Subscribe(timerCallbackAction);
+            // unless Stop was called while the action ran, even if a new loop has taken the name
+            // since. Only the newest subscription is kept for Stop to dispose.
+            lock (_startedLoops)
+                if (!_stopped)
+                    _currentSubscription = TimerInterval().Subscribe(timerCallbackAction);
         }
 
         private void LogActionException(Exception e)
@@ -110,11 +119,15 @@ namespace Elvilia.Contexts
 
         public void Stop()
         {
-            if (_currentSubscription != null)
-                _currentSubscription.Dispose();
+            lock (_startedLoops)
+            {
+                _stopped = true;
+                if (_currentSubscription != null)
+                    _currentSubscription.Dispose();
 
-            // Freeing the name lets a later Execute with the same name start again.
-            _startedLoops.Remove(Name);
+                // Freeing the name lets a later Execute with the same name start again.
+                _startedLoops.Remove(Name);
+            }
         }
     }
 }

@@ -109,8 +109,15 @@ namespace Elvilia.Contexts
                                             MessageHandlerContext.PubnubMessages.FirstOrDefault()));
 
                 // The first poll runs immediately when the error state begins; later ones wait for
-                // the timer.
-                MessageHandlerContext.Execute();
+                // the timer. A failed poll is logged, and the next one is still scheduled.
+                try
+                {
+                    MessageHandlerContext.Execute();
+                }
+                catch (Exception e)
+                {
+                    Logger.Error("Exception at pubnub poll", e);
+                }
 
                 PollingCallback = (time) =>
                 {

@@ -66,6 +66,7 @@ namespace Elvilia.Contexts
 
             lock (UploadLock)
             {
+                Success = false;
                 try
                 {
                     // Clearing first removes leftovers from an earlier run that failed before its
@@ -81,8 +82,8 @@ namespace Elvilia.Contexts
                                      .Select(UploadLogFile)
                                      .ToArray());
                     CleanupTempFolder();
-                    // Success is only set when every step finished; any exception leaves it at its
-                    // previous value and is logged, not rethrown.
+                    // Success is only set when every step finished, every file included; any
+                    // exception leaves it false and is logged, not rethrown.
                     Success = true;
                 }
                 catch (Exception ex)
@@ -243,8 +244,8 @@ namespace Elvilia.Contexts
 
         private void CreateUploadParametersCallback(Task<Dictionary<string, string>> task, FileInfo logFile)
         {
-            // Reading Result rethrows any fault from creating the parameters, which surfaces in
-            // Task.WaitAll in Execute.
+            // Reading Result rethrows any fault from creating the parameters, and a failed upload
+            // is rethrown; both surface in Task.WaitAll in Execute.
             if (task != null && task.Result != null)
             {
                 try
@@ -259,20 +260,23 @@ namespace Elvilia.Contexts
                 catch (Exception ex)
                 {
                     Logger.Error(ex);
+                    throw;
                 }
             }
             else
             {
                 Logger.Error("Failed to create upload parameters");
+                throw new InvalidOperationException("Failed to create upload parameters");
             }
         }
 
         private void UploadCallback(Task<System.Net.Http.HttpResponseMessage> task)
         {
-            // A non-success status is only logged; it does not clear Success on the context.
+            // A non-success status is logged and fails the upload, so Success stays false.
             if (!task.Result.IsSuccessStatusCode)
             {
                 Logger.Error("Upload to S3 returned status code {0}", task.Result.StatusCode);
+                throw new InvalidOperationException("Upload to S3 returned status code " + task.Result.StatusCode);
             }
         }
 

@@ -48,6 +48,12 @@ namespace Elvilia.Helpers
         private bool _backgroundWorkerStarted;
 
         /// <summary>
+        /// Counts the chains started, so a timer left from a chain that Stop ended does not go on
+        /// beside a newer one.
+        /// </summary>
+        private int _chain;
+
+        /// <summary>
         /// Does nothing when Interval is null. Calling it again while the worker is running only
         /// clears the stopped state.
         /// </summary>
@@ -66,7 +72,8 @@ namespace Elvilia.Helpers
                 if (!_backgroundWorkerStarted)
                 {
                     // The first run waits a full interval; it does not fire at once.
-                    Observable.Timer(Interval.Value).Subscribe(time => DoProcess());
+                    var chain = ++_chain;
+                    Observable.Timer(Interval.Value).Subscribe(time => DoProcess(chain));
 
                     // Guards against starting a second timer chain.
                     _backgroundWorkerStarted = true;
@@ -74,25 +81,34 @@ namespace Elvilia.Helpers
             }
         }
 
-        private void DoProcess()
+        private void DoProcess(int chain)
         {
-            // Checked before each run; once stopped, no further timer is scheduled.
-            if (!IsStopped)
+            // Checked before each run; once stopped or restarted, no further timer is scheduled.
+            if (!IsStopped && chain == _chain)
             {
-                Process();
+                // A failed run is logged, and the next one is still scheduled.
+                try
+                {
+                    Process();
+                }
+                catch (Exception ex)
+                {
+                    Logger.Error(ex);
+                }
                 // Interval is read again here, so a subclass that changes it during Process sets
                 // the next delay. A null value ends the chain.
                 if (Interval.HasValue)
                 {
-                    Observable.Timer(Interval.Value).Subscribe(time => DoProcess());    
+                    Observable.Timer(Interval.Value).Subscribe(time => DoProcess(chain));    
                 }
             }
             
         }
 
         /// <summary>
-        /// A timer that is already pending still fires, but it sees IsStopped and does nothing.
-        /// Clearing the started flag lets StartBackgroundWorker begin a new chain.
+        /// A timer that is already pending still fires, but it sees IsStopped, or after a restart
+        /// that its chain is no longer the newest, and does nothing. Clearing the started flag lets
+        /// StartBackgroundWorker begin a new chain.
         /// </summary>
         public void Stop()
         {

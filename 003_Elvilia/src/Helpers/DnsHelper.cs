@@ -32,8 +32,8 @@ namespace Elvilia.Helpers
         {
             // use dictionary for uniqueness
             var mxRecs = new Dictionary<string, MxRecord>();
-            // Never throws. If one server fails, the remaining servers are skipped, and records
-            // already gathered are still returned.
+            // Never throws. A server that fails is passed over, and the remaining servers are
+            // still asked.
             try
             {
                 var dnsServers = GetDnsServers();
@@ -43,14 +43,25 @@ namespace Elvilia.Helpers
                 }
                 foreach (var dnsServer in dnsServers)
                 {
-                    foreach (var result in Bdev.Net.Dns.Resolver.MXLookup(host, dnsServer))
+                    try
                     {
-                        // A name returned by several servers is kept once, with the preference
-                        // from the first server that returned it.
-                        if (!mxRecs.ContainsKey(result.DomainName))
+                        foreach (var result in Bdev.Net.Dns.Resolver.MXLookup(host, dnsServer))
                         {
-                            mxRecs.Add(result.DomainName, new MxRecord(result.DomainName, result.Preference));
+                            // A name returned by several servers is kept once, with the preference
+                            // from the first server that returned it.
+                            if (!mxRecs.ContainsKey(result.DomainName))
+                            {
+                                mxRecs.Add(result.DomainName, new MxRecord(result.DomainName, result.Preference));
+                            }
                         }
+                    }
+                    catch (SocketException e) when (e.SocketErrorCode == SocketError.AddressFamilyNotSupported)
+                    {
+                        // Passed over without a log entry, as below.
+                    }
+                    catch (System.Exception e)
+                    {
+                        Logger.Warn(string.Format("Could not retrieve MX records for host {0} from {1}", host, dnsServer), e);
                     }
                 }
 

@@ -12,12 +12,12 @@ namespace Elvilia.Helpers {
             while (true) {
                 // Once a value exceeds max, every later element is max; with max 10 the tail reads
                 // 8, 13 once, then 10 repeatedly, so the first value above max is still returned
-                // once.
-                if (current > max) {
+                // once. A sum past int.MaxValue stops there instead of wrapping to a negative.
+                if (current >= max) {
                     current = max;
                 } else {
                     //Adding previous value with current to get next element of sequence                
-                    int next = current + previous;
+                    int next = (int)System.Math.Min((long)current + previous, int.MaxValue);
                     //Replacing previous with current value
                     previous = current;
                     //Replacing current with next value

@@ -93,22 +93,28 @@ namespace PelvaBex
         {
             try
             {
-                _currentChecks++;
+                bool? lastCheckResult;
+                bool checkResult;
 
-                // Captured before the new check so the comparison below sees the previous result.
-                // The first check has nothing to compare against and raises no event.
-                bool? lastCheckResult = _processOpenOnLastCheck;
-
+                // The count and both results are taken under the lock, so a check on another
+                // thread sees this one whole and each change raises its event once.
                 lock (_processLock)
-                    _processOpenOnLastCheck = _checkProcessOpen();
+                {
+                    _currentChecks++;
+
+                    // Captured before the new check so the comparison below sees the previous
+                    // result. The first check has nothing to compare against and raises no event.
+                    lastCheckResult = _processOpenOnLastCheck;
+                    _processOpenOnLastCheck = checkResult = _checkProcessOpen();
+                }
 
                 // Check if we have a previous result
                 if (lastCheckResult != null)
                 {
-                    if (lastCheckResult.Value && !_processOpenOnLastCheck.Value)
+                    if (lastCheckResult.Value && !checkResult)
                         // process was open and is now closed
                         ProcessClosed.Fire(this, EventArgs.Empty);
-                    else if (!lastCheckResult.Value && _processOpenOnLastCheck.Value) 
+                    else if (!lastCheckResult.Value && checkResult) 
                         // process was closed and is now open
                         ProcessOpened.Fire(this, EventArgs.Empty);
                 }

@@ -2,7 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
+using System.Reactive.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using Elvilia.Config;
 using Elvilia.Contexts;
 using Elvilia.Data;
@@ -82,8 +85,10 @@ namespace Elvilia.Tests.Backend
             var settings = SignIn();
             var push = settings.User.Push;
             var client = new PubnubClient(new ElviliaModel.PushModel { SubscribeKey = "wrong-key", Channel = push.Channel, CipherKey = push.CipherKey });
-            var handler = new Handler("events.changed") { Polls = true };
-            new PubnubListenerContext { PubnubClient = client, MessageHandlerContext = handler }.Execute();
+            // The first poll fails; polling goes on.
+            var handler = new Handler("events.changed") { Polls = true, FailsFirst = true };
+            new PubnubListenerContext { PubnubClient = client, MessageHandlerContext = handler,
+                                        PollingTimerProvider = () => Observable.Timer(TimeSpan.FromMilliseconds(100)) }.Execute();
 
             client.Initialize();
 
@@ -104,6 +109,19 @@ namespace Elvilia.Tests.Backend
 
             Assert.True(context.Success);
             Assert.Contains(Get("/_admin/uploads"), u => (string)u["bucket"] == "logs" && ((string)u["key"]).EndsWith(Path.GetFileName(logPath)));
+
+            // The next upload goes to an endpoint that does not take it.
+            context.UploadService = new MisdirectedUpload { Preferences = context.UploadService.Preferences };
+            context.Execute();
+            Assert.False(context.Success);
+        }
+
+        private class MisdirectedUpload : UploadService
+        {
+            public override Task<HttpResponseMessage> PostUpload(string url, Dictionary<string, string> postParameters, FileInfo fileInfo)
+            {
+                return base.PostUpload(url + "/none", postParameters, fileInfo);
+            }
         }
 
         private class Handler : PubnubMessageHandlerContext
@@ -118,6 +136,7 @@ namespace Elvilia.Tests.Backend
             public readonly ManualResetEventSlim Ran = new ManualResetEventSlim();
             public int Runs;
             public bool Polls;
+            public bool FailsFirst;
 
             public override HashSet<string> PubnubMessages { get { return _messages; } }
             public override bool IsAlreadyProcessing { get { return false; } }
@@ -125,7 +144,8 @@ namespace Elvilia.Tests.Backend
 
             public override void Execute()
             {
-                Interlocked.Increment(ref Runs);
+                if (Interlocked.Increment(ref Runs) == 1 && FailsFirst)
+                    throw new InvalidOperationException("the first run fails");
                 Ran.Set();
             }
         }

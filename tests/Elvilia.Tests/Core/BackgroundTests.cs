@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using Elvilia.Contexts;
+using Elvilia.Helpers;
 using PelvaBex;
 using Xunit;
 
@@ -34,6 +35,42 @@ namespace Elvilia.Tests.Core
         }
 
         [Fact]
+        public void ALoopStoppedDuringARunEndsThoughANewLoopTakesItsName()
+        {
+            var runs = 0;
+            var running = new ManualResetEventSlim();
+            var release = new ManualResetEventSlim();
+            var loop = new LoopedActionContext(() => { if (Interlocked.Increment(ref runs) == 2) { running.Set(); release.Wait(); } },
+                TimeSpan.FromMilliseconds(50), "RestartedLoop");
+            loop.Execute();
+            Assert.True(running.Wait(TimeSpan.FromSeconds(5)));
+
+            // Stopped in its second run and replaced at once, as the add-in restarts a loop.
+            loop.Stop();
+            var successor = new LoopedActionContext(() => { }, TimeSpan.FromMilliseconds(50), "RestartedLoop");
+            successor.Execute();
+            release.Set();
+            Thread.Sleep(500);
+            successor.Stop();
+
+            Assert.Equal(2, runs);
+        }
+
+        [Fact]
+        public void AWorkerStoppedAndStartedAgainRunsOneChainThatOutlivesAFailedRun()
+        {
+            // The stopped chain's timer is still pending when the new chain makes both its runs.
+            var worker = new TwoRuns { Delay = TimeSpan.FromMilliseconds(300) };
+            worker.StartBackgroundWorker();
+            worker.Stop();
+            worker.Delay = TimeSpan.FromMilliseconds(100);
+            worker.StartBackgroundWorker();
+
+            Thread.Sleep(1000);
+            Assert.Equal(2, worker.Runs);
+        }
+
+        [Fact]
         public void TheMonitorReportsAProcessOpeningAndClosing()
         {
             // A copy of sleep under a name of its own, so no other process answers to it.
@@ -58,6 +95,26 @@ namespace Elvilia.Tests.Core
 
             Assert.True(closed.Wait(TimeSpan.FromSeconds(5)));
             monitor.Stop();
+        }
+
+        /// <summary>
+        /// Runs twice, Delay apart, and the first run fails.
+        /// </summary>
+        private class TwoRuns : BackgroundProcessor
+        {
+            public int Runs;
+            public TimeSpan Delay;
+
+            public override TimeSpan? Interval
+            {
+                get { return Runs < 2 ? Delay : (TimeSpan?)null; }
+            }
+
+            public override void Process()
+            {
+                if (Interlocked.Increment(ref Runs) == 1)
+                    throw new InvalidOperationException("first run fails");
+            }
         }
     }
 }

@@ -1,8 +1,12 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Elvilia.Contexts;
+using Elvilia.Data.Models;
+using Elvilia.Data.Models.Templates;
 using Elvilia.Extensions;
 using Elvilia.Helpers;
+using Newtonsoft.Json;
 using Xunit;
 
 namespace Elvilia.Tests.Core
@@ -58,12 +62,36 @@ namespace Elvilia.Tests.Core
                 var appointment = new Elvilia.Data.Models.AppointmentModel { StartTimeUtc = start, EndTimeUtc = start.AddHours(1) };
 
                 Assert.Equal("Monday March 2, 10:00 AM - 11:00 AM (EST)", appointment.GetRangeDisplayText());
+
+                // All-day dates are shown as they are, not moved to the day before.
+                var allDay = new Elvilia.Data.Models.AppointmentModel { StartTimeUtc = start.Date, EndTimeUtc = start.Date.AddDays(2), AllDayEvent = true };
+                Assert.Equal("Monday March 2 - Wednesday March 4", allDay.GetRangeDisplayText());
             }
             finally
             {
                 System.Environment.SetEnvironmentVariable("TZ", zone);
                 System.TimeZoneInfo.ClearCachedData();
             }
+        }
+
+        [Fact]
+        public void ACappedSequenceStaysAtItsCapAndNeverWraps()
+        {
+            Assert.Equal(new[] { 0, 1, 1, 2, 3, 5, 8, 13, 10, 10, 10 }, SequenceGenerator.Fibonacci(10).Take(11));
+            Assert.Equal(new[] { 1836311903, int.MaxValue, int.MaxValue }, SequenceGenerator.Fibonacci().Skip(46).Take(3));
+        }
+
+        [Fact]
+        public void ModelsCompareByTheirKeysAndReadAMissingCapabilityAsOff()
+        {
+            var capabilities = JsonConvert.DeserializeObject<ElviliaModel.CapabilitySetModel>("{\"capabilities\":{\"crm_api_integration\":{\"enabled\":true}}}");
+            Assert.False(capabilities.IsAttachmentTrackingEnabled());
+            Assert.False(capabilities.IsPresentationTrackingEnabled());
+            Assert.False(capabilities.HasMailMergeCapability());
+
+            Assert.False(new OutlookAccount().Equals(new OutlookAccount { SmtpAddress = "pat@example.test" }));
+            Assert.Equal(2, new[] { new OutlookAccount(), new OutlookAccount(), new OutlookAccount { SmtpAddress = "pat@example.test" } }.Distinct().Count());
+            Assert.Single(new[] { new Team { TeamId = 7, TeamName = "Sales" }, new Team { TeamId = 7 } }.Distinct());
         }
     }
 }

@@ -42,9 +42,9 @@ namespace Elvilia.Data.Models
             TimeZoneValues tzValues;
 
             // ToLocalTime treats Unspecified kinds as UTC and converts them; a Local kind is
-            // returned unchanged.
-            localStartTime = StartTimeUtc.ToLocalTime();
-            localEndTime = EndTimeUtc.ToLocalTime();
+            // returned unchanged. All-day dates carry no offset, so they are not converted.
+            localStartTime = AllDayEvent ? StartTimeUtc : StartTimeUtc.ToLocalTime();
+            localEndTime = AllDayEvent ? EndTimeUtc : EndTimeUtc.ToLocalTime();
 
             // All-day events show dates only, and the end date only when it falls on a different
             // local day.

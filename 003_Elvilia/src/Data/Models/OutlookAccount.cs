@@ -33,9 +33,8 @@ namespace Elvilia.Data.Models
         /// </summary>
         public bool Equals(OutlookAccount other)
         {
-            // Throws NullReferenceException when this account's SmtpAddress is null and other is
-            // not null.
-            return other != null && SmtpAddress.Equals(other.SmtpAddress, StringComparison.OrdinalIgnoreCase);
+            // Two unset addresses are equal; an unset one equals no set one.
+            return other != null && string.Equals(SmtpAddress, other.SmtpAddress, StringComparison.OrdinalIgnoreCase);
         }
 
         public override int GetHashCode()

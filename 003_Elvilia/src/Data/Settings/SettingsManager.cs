@@ -439,11 +439,10 @@ namespace Elvilia.Data.Settings
                 bool useLocalDb;
                 bool.TryParse(ConfigurationManager.AppSettings["UseLocalDbDirectory"], out useLocalDb);
                 // When the config flag is set, a marker file is created, and from then on the
-                // local database stays selected even if the flag is later removed. File.Create
-                // returns an open stream that is never disposed here.
+                // local database stays selected even if the flag is later removed.
                 if (useLocalDb && !File.Exists(UseLocalDbFile))
                 {
-                    File.Create(UseLocalDbFile);
+                    File.Create(UseLocalDbFile).Dispose();
                 }
                 return useLocalDb || File.Exists(UseLocalDbFile);
             }
@@ -613,7 +612,7 @@ namespace Elvilia.Data.Settings
             {
                 DeprecateLocalNotificationsPreference();
                 // Only the user record is encrypted with the salt; availabilities are stored
-                // without it. If AvailabilitiesModel is null, this throws inside the task.
+                // without it. A null AvailabilitiesModel is stored as JSON null.
                 var userTask = ElviliaModel.SerializeToDatabase(UserDatabaseKey, Salt);
                 var availabilitiesTask = AvailabilitiesModel.SerializeToDatabase(AvailabilitiesDatabaseKey);
                 Task.WaitAll(userTask, availabilitiesTask);

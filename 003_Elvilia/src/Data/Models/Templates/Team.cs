@@ -19,9 +19,8 @@ namespace Elvilia.Data.Models.Templates
 
         /// <summary>
         /// Matches on TeamId alone, so two teams with different names but the same id are equal.
-        /// This hides object.Equals and does not override it.
         /// </summary>
-        public bool Equals(object obj)
+        public override bool Equals(object obj)
         {
             var other = obj as Team;
 
@@ -29,9 +28,9 @@ namespace Elvilia.Data.Models.Templates
         }
 
         /// <summary>
-        /// Hides object.GetHashCode and does not override it.
+        /// The id, so teams that are equal hash the same.
         /// </summary>
-        public int GetHashCode()
+        public override int GetHashCode()
         {
             return TeamId;
         }
