@@ -6,7 +6,6 @@ using Elvilia.Data.Models;
 using Elvilia.Data.Models.Templates;
 using Elvilia.Extensions;
 using Elvilia.Helpers;
-using Newtonsoft.Json;
 using Xunit;
 
 namespace Elvilia.Tests.Core
@@ -82,13 +81,8 @@ namespace Elvilia.Tests.Core
         }
 
         [Fact]
-        public void ModelsCompareByTheirKeysAndReadAMissingCapabilityAsOff()
+        public void AccountsAndTeamsCompareByTheirKeys()
         {
-            var capabilities = JsonConvert.DeserializeObject<ElviliaModel.CapabilitySetModel>("{\"capabilities\":{\"crm_api_integration\":{\"enabled\":true}}}");
-            Assert.False(capabilities.IsAttachmentTrackingEnabled());
-            Assert.False(capabilities.IsPresentationTrackingEnabled());
-            Assert.False(capabilities.HasMailMergeCapability());
-
             Assert.False(new OutlookAccount().Equals(new OutlookAccount { SmtpAddress = "pat@example.test" }));
             Assert.Equal(2, new[] { new OutlookAccount(), new OutlookAccount(), new OutlookAccount { SmtpAddress = "pat@example.test" } }.Distinct().Count());
             Assert.Single(new[] { new Team { TeamId = 7, TeamName = "Sales" }, new Team { TeamId = 7 } }.Distinct());

@@ -170,20 +170,21 @@ namespace Elvilia.Data.Models
 
             public bool IsAttachmentTrackingEnabled()
             {
-                // False when capabilities or their attachment_tracking entry were omitted.
-                return Capabilities != null && Capabilities.AttachmentTracking != null ? Capabilities.AttachmentTracking.Enabled : false;
+                // Throws NullReferenceException when capabilities exist but attachment_tracking
+                // was omitted.
+                return Capabilities != null ? Capabilities.AttachmentTracking.Enabled : false;
             }
 
             public bool IsPresentationTrackingEnabled()
             {
-                // False when presentation_tracking was omitted.
-                return Capabilities != null && Capabilities.PresentationTracking != null ? Capabilities.PresentationTracking.Enabled : false;
+                // Throws NullReferenceException when presentation_tracking was omitted.
+                return Capabilities != null ? Capabilities.PresentationTracking.Enabled : false;
             }
 
             public bool HasMailMergeCapability()
             {
-                // False when campaign was omitted.
-                return Capabilities != null && Capabilities.Campaign != null ? Capabilities.Campaign.Enabled : false;
+                // Throws NullReferenceException when campaign was omitted.
+                return Capabilities != null ? Capabilities.Campaign.Enabled : false;
             }
         }
 
