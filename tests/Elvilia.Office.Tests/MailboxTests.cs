@@ -21,6 +21,7 @@ using Elvilia.Office.Helpers;
 using Elvilia.Office.Manager;
 using Elvilia.Office.Services;
 using Elvilia.Services;
+using Elvilia.Tests;
 using Microsoft.Office.Interop.Outlook;
 using NLog;
 using NLog.Targets;
@@ -225,7 +226,7 @@ namespace Elvilia.Office.Tests
         [Fact]
         public void EastOfUtcTheCalendarIsReadOverTheCallersDays()
         {
-            InTimeZone("Asia/Tokyo", () =>
+            Clock.InTimeZone("Asia/Tokyo", () =>
             {
                 var outlook = Outlook(NewEmail(), OlAccountType.olExchange);
                 var today = DateTime.Today;
@@ -273,23 +274,6 @@ namespace Elvilia.Office.Tests
 
             var error = Assert.Throws<InvalidOperationException>(() => new GetAppointmentsInRangeContext { Measure = new Measure() }.Execute());
             Assert.Contains("RangeStart", error.Message);
-        }
-
-        /// <summary>Runs the action with the machine's local time zone set to that one, as a user's clock has it.</summary>
-        private static void InTimeZone(string name, Action action)
-        {
-            var before = Environment.GetEnvironmentVariable("TZ");
-            Environment.SetEnvironmentVariable("TZ", name);
-            TimeZoneInfo.ClearCachedData();
-            try
-            {
-                action();
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("TZ", before);
-                TimeZoneInfo.ClearCachedData();
-            }
         }
 
         private static ApplicationClass Outlook(string email, OlAccountType accountType)

@@ -52,10 +52,7 @@ namespace Elvilia.Tests.Core
         [Fact]
         public void AnAppointmentShowsItsRangeWithTheZonesAbbreviation()
         {
-            var zone = System.Environment.GetEnvironmentVariable("TZ");
-            System.Environment.SetEnvironmentVariable("TZ", "America/New_York");
-            System.TimeZoneInfo.ClearCachedData();
-            try
+            Clock.InTimeZone("America/New_York", () =>
             {
                 var start = new System.DateTime(2026, 3, 2, 15, 0, 0, System.DateTimeKind.Utc);
                 var appointment = new Elvilia.Data.Models.AppointmentModel { StartTimeUtc = start, EndTimeUtc = start.AddHours(1) };
@@ -65,12 +62,7 @@ namespace Elvilia.Tests.Core
                 // All-day dates are shown as they are, not moved to the day before.
                 var allDay = new Elvilia.Data.Models.AppointmentModel { StartTimeUtc = start.Date, EndTimeUtc = start.Date.AddDays(2), AllDayEvent = true };
                 Assert.Equal("Monday March 2 - Wednesday March 4", allDay.GetRangeDisplayText());
-            }
-            finally
-            {
-                System.Environment.SetEnvironmentVariable("TZ", zone);
-                System.TimeZoneInfo.ClearCachedData();
-            }
+            });
         }
 
         [Fact]
