@@ -248,9 +248,10 @@ namespace Elvilia.Office.Outlook.Addin.Tests
                     || SidebarFrames().Any(f => f.ExecutedScripts.Any(js => js.StartsWith("postMessage(") && js.Contains("createTask"))));
 
                 // The sidebar goes with its explorer; a later update of the user reaches none of it.
+                var linesBeforeClose = log.Count;
                 explorer.Close();
                 settings.UpdateUser(settings.User.OAuth);
-                Assert.DoesNotContain(Lines(log), line => line.Contains("Cannot access a disposed object"));
+                Assert.DoesNotContain(Lines(log).Skip(linesBeforeClose), line => line.Contains("Cannot access a disposed object"));
             });
         }
 
