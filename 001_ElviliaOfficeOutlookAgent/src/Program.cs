@@ -14,11 +14,9 @@ namespace Elvilia.Office.Outlook.Agent
         [STAThread]
         static int Main(string[] args)
         {
-            Agent a = new Agent();
             // The agent's run result becomes the process exit code, so callers see its value
             // unchanged.
-            int r = a.Run();
-            return r;
+            return new Agent().Run();
         }
         
     }
