@@ -17,7 +17,7 @@ namespace Elvilia.Office.Outlook.Agent.Tests
 {
     public class AgentTests
     {
-        private static readonly string AgentExe = Path.Combine(SecondBackend.RepositoryRoot, "001_ElviliaOfficeOutlookAgent/bin/Debug/net48/PelvaBex.exe");
+        private static readonly string AgentExe = Path.Combine(SecondBackend.RepositoryRoot, "Elvilia.Office.Outlook.Agent/bin/Debug/net48/PelvaBex.exe");
 
         [Fact]
         public void TheAgentReplaysTheRetryQueueAndEndsWithZeroWhenOutlookCloses()
