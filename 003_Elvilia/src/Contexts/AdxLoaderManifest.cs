@@ -111,11 +111,9 @@ namespace Elvilia.Contexts
             {
                 var serializer = new XmlSerializer(typeof(AdxLoaderManifest));
 
-                using (var streamReader = XmlReader.Create(Path.Combine(ManifestFolder, FileName)))
+                using (var xmlReader = XmlReader.Create(Path.Combine(ManifestFolder, FileName)))
                 {
-                    var manifest = (AdxLoaderManifest)serializer.Deserialize(streamReader);
-
-                    return manifest;
+                    return (AdxLoaderManifest)serializer.Deserialize(xmlReader);
                 }
             }
             catch (Exception ex)
@@ -139,8 +137,8 @@ namespace Elvilia.Contexts
 
                 // XmlWriter.Create truncates the file, so a failure while serializing can leave it
                 // partly written. The catch below copies the backup back.
-                using (var streamWriter = XmlWriter.Create(Path.Combine(ManifestFolder, FileName), writerSettings))
-                    serializer.Serialize(streamWriter, newManifest);
+                using (var xmlWriter = XmlWriter.Create(Path.Combine(ManifestFolder, FileName), writerSettings))
+                    serializer.Serialize(xmlWriter, newManifest);
 
                 return true;
             }
@@ -184,10 +182,10 @@ namespace Elvilia.Contexts
             try
             {
                 // Here the source is the .bak file and the destination is the live manifest.
-                var manifestSourcePath = Path.Combine(ManifestFolder, FileName + BackupSuffix);
-                var manifestBackupPath = Path.Combine(ManifestFolder, FileName);
+                var backupPath = Path.Combine(ManifestFolder, FileName + BackupSuffix);
+                var manifestPath = Path.Combine(ManifestFolder, FileName);
 
-                File.Copy(manifestSourcePath, manifestBackupPath, true);
+                File.Copy(backupPath, manifestPath, true);
                 return true;
             }
             catch (Exception ex)

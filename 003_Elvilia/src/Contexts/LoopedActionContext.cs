@@ -111,10 +111,10 @@ namespace Elvilia.Contexts
 
         private void LogActionException(Exception e)
         {
-            var fieldValueOrDefault = String.Format("Exception executing name='{0}'; retry_time='{1}", Name ?? "unnamed action",
+            var message = String.Format("Exception executing name='{0}'; retry_time='{1}", Name ?? "unnamed action",
                 RetryTimeLoop.HasValue ? RetryTimeLoop.ToString() : "unknown");
 
-            Logger.Error(fieldValueOrDefault, e);
+            Logger.Error(message, e);
         }
 
         public void Stop()

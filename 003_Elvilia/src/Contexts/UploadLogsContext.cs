@@ -129,7 +129,7 @@ namespace Elvilia.Contexts
                                                                                   .Where(d => d != null && d.Exists)
                                                                                   .Distinct();
 
-            DirectoryInfo[] nativeXesLogFileDirectories = { PathHelper.GetAdxLogsDirectory() };
+            DirectoryInfo[] adxLogDirectories = { PathHelper.GetAdxLogsDirectory() };
 
             // The first existing log directory is where the event log export is written; with none
             // it falls back to the temp folder.
@@ -170,7 +170,7 @@ namespace Elvilia.Contexts
                 }
             }
 
-            foreach (var directory in nativeXesLogFileDirectories)
+            foreach (var directory in adxLogDirectories)
             {
                 try
                 {

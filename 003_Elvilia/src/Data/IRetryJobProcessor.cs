@@ -9,7 +9,7 @@ namespace Elvilia.Data
     /// <summary>
     /// Takes a batch of requests in one call and returns a bool result.
     /// </summary>
-    bool AddRequest(RequestData[] request);
+    bool AddRequest(RequestData[] requests);
     void ClearQueue();
     void StartBackgroundWorker();
   }

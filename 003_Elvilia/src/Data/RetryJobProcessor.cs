@@ -365,8 +365,7 @@ namespace Elvilia.Data
             }
             for (var i = 0; i < reqCount; i++)
             {
-                var task = httpTasks[i];
-                var result = task.Result;
+                var result = httpTasks[i].Result;
                 if (result != null && !result.IsSuccessStatusCode)
                 {
                     var uri = uris[i];

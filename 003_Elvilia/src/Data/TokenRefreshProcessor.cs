@@ -46,7 +46,7 @@ namespace Elvilia.Data
                         }
                     }
                 }
-                return _currentInterval != null ? TimeSpan.FromSeconds(_currentInterval.Value) : (TimeSpan?) null;
+                return _currentInterval != null ? TimeSpan.FromSeconds(_currentInterval.Value) : null;
             }
         }
 
@@ -62,7 +62,7 @@ namespace Elvilia.Data
                     success = true;
                     // A new token without an expiry sets the interval to null, which ends the
                     // timer chain after this run.
-                    _currentInterval = newOAuth.ExpiresIn == null ? (int?) null : newOAuth.ExpiresIn.Value/2;
+                    _currentInterval = newOAuth.ExpiresIn == null ? null : newOAuth.ExpiresIn.Value/2;
                 }
             }
             catch (Exception ex)

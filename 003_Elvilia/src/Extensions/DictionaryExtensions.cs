@@ -54,8 +54,7 @@ namespace Elvilia.Extensions
             {
                 if (entry.Value is IDictionary<string, object>)
                 {
-                    var item = ((IDictionary<String, object>) entry.Value).ToExpandoObject();
-                    expandoDictionary.Add(entry.Key, item);
+                    expandoDictionary.Add(entry.Key, ((IDictionary<String, object>) entry.Value).ToExpandoObject());
                 }
                 else if (entry.Value is System.Collections.ICollection)
                 {
@@ -66,8 +65,7 @@ namespace Elvilia.Extensions
                         // are kept as they are.
                         if (item is IDictionary<string, object>)
                         {
-                            var itemExpando = ((IDictionary<string, object>) item).ToExpandoObject();
-                            itemList.Add(itemExpando);
+                            itemList.Add(((IDictionary<string, object>) item).ToExpandoObject());
                         }
                         else
                             itemList.Add(item);

@@ -13,20 +13,19 @@ namespace Elvilia.Extensions {
         /// Serialize to database.
         ///             This serializes the entire object (or list) onto the database as a JSON encoded UTF8 string.
         /// </summary>
-        /// <param name="obj">the object to be serialized. It must be serializable by Newton.JSON</param>
+        /// <param name="obj">the object to be serialized. It must be serializable by Newtonsoft.Json</param>
         /// <param name="databasekey">The name the object should be stored under in the database.</param>
         public static Task SerializeToDatabase<T>(this T obj, string databasekey) where T : class {
             // The message text is passed as the parameter name of the ArgumentNullException.
             databasekey.ThrowArgumentNullIfNull("databasekey cannot be null");
-            var result = JsonConvert.SerializeObject(obj);
-            return SQLite.Instance.Set(databasekey, result);
+            return SQLite.Instance.Set(databasekey, JsonConvert.SerializeObject(obj));
         }
 
         /// <summary>
         /// Serialize to database.
         /// This serializes the entire object (or list) onto the database as a JSON encoded, encrypted UTF8 string (with the provided binary salt).
         /// </summary>
-        /// <param name="obj">the object to be serialized. It must be serializable by Newton.JSON</param>
+        /// <param name="obj">the object to be serialized. It must be serializable by Newtonsoft.Json</param>
         /// <param name="databasekey">The name the object should be stored under in the database.</param>
         /// <param name="salt">The binary salt to be used to encrypt the data before saving.</param>
         public static Task SerializeToDatabase<T>(this T obj, string databasekey, byte[] salt) where T : class {
@@ -35,13 +34,13 @@ namespace Elvilia.Extensions {
             var result = JsonConvert.SerializeObject(obj);
 
             //encrypt result
-            byte[] encodedString;
-            encodedString = Encoding.UTF8.GetBytes(result);
+            byte[] bytes;
+            bytes = Encoding.UTF8.GetBytes(result);
             // CurrentUser scope means only the same Windows user can decrypt; the salt acts as
             // extra entropy and must match on read.
-            encodedString = ProtectedData.Protect(encodedString, salt, DataProtectionScope.CurrentUser);
+            bytes = ProtectedData.Protect(bytes, salt, DataProtectionScope.CurrentUser);
 
-            return SQLite.Instance.Set(databasekey, encodedString);
+            return SQLite.Instance.Set(databasekey, bytes);
         }
 
         /// <summary>
@@ -94,8 +93,7 @@ namespace Elvilia.Extensions {
             result = ProtectedData.Unprotect(result, salt, DataProtectionScope.CurrentUser);
             var decodedString = Encoding.UTF8.GetString(result);
 
-            var resultObj = JsonConvert.DeserializeObject<T>(decodedString);
-            return resultObj;
+            return JsonConvert.DeserializeObject<T>(decodedString);
         }
 
         /// <summary>
@@ -119,8 +117,7 @@ namespace Elvilia.Extensions {
             }
             var decodedString = Encoding.UTF8.GetString(result);
 
-            var resultObj = JsonConvert.DeserializeObject<T>(decodedString);
-            return resultObj;
+            return JsonConvert.DeserializeObject<T>(decodedString);
         }
 
 

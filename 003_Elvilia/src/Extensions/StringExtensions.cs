@@ -36,9 +36,9 @@ namespace Elvilia.Extensions
             {
                 return string.Empty;
             }
-            char[] a = s.ToCharArray();
-            a[0] = char.ToUpper(a[0]);
-            return new string(a);
+            char[] chars = s.ToCharArray();
+            chars[0] = char.ToUpper(chars[0]);
+            return new string(chars);
         }
 
         public static bool IsValidEmailAddress(this string s)

@@ -58,18 +58,18 @@ namespace Elvilia.Extensions {
         public static Task<T> StartNew<T>(
         this TaskFactory factory,
         string description,
-        Func<T> action,
+        Func<T> func,
         CancellationToken cancellationToken,
         TaskCreationOptions creationOptions,
         TaskScheduler scheduler) {
             // Same pattern as the overload above, with the caller choosing cancellation, options
             // and scheduler.
             return factory.StartNew(() => {
-                T rewult;
+                T result;
                 using (new TaskHelper(description)) {
-                    rewult = action();
+                    result = func();
                 }
-                return rewult;
+                return result;
             }, cancellationToken, creationOptions, scheduler);
         }
 

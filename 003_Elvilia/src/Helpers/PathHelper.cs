@@ -67,17 +67,17 @@ namespace Elvilia.Helpers
             FileInfo[] files = dir.GetFiles();
             foreach (FileInfo file in files)
             {
-                string tempPath = Path.Combine(destDirName, file.Name);
+                string destFilePath = Path.Combine(destDirName, file.Name);
                 // Files already in the destination are overwritten.
-                file.CopyTo(tempPath, true);
+                file.CopyTo(destFilePath, true);
             }
 
             if (copySubDirs)
             {
                 foreach (DirectoryInfo subdir in subDirs)
                 {
-                    string tempPath = Path.Combine(destDirName, subdir.Name);
-                    CopyDirectory(subdir.FullName, tempPath, true);
+                    string destSubDirPath = Path.Combine(destDirName, subdir.Name);
+                    CopyDirectory(subdir.FullName, destSubDirPath, true);
                 }
             }
         }

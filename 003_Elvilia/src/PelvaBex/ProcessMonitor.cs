@@ -19,7 +19,7 @@ namespace PelvaBex
         private readonly object _processLock = new object();
         private readonly AutoResetEvent _stopSignal = new AutoResetEvent(false);
 
-        private readonly IObservable<long> _checkObserable;
+        private readonly IObservable<long> _checkObservable;
         private readonly Func<bool> _checkProcessOpen;
         private readonly string _processName;
         private readonly int? _maxChecks;
@@ -52,7 +52,7 @@ namespace PelvaBex
         /// </summary>
         internal ProcessMonitor(IObservable<long> observable, Func<bool> checkProcessOpen, string processName, int? maxChecks)
         {
-            _checkObserable = observable;
+            _checkObservable = observable;
             _checkProcessOpen = checkProcessOpen;
             _processName = processName;
             _maxChecks = maxChecks;
@@ -129,7 +129,7 @@ namespace PelvaBex
             // Reconfigure timer if we're not stopped and still under the check count
             if (!force && (_maxChecks == null || (_currentChecks < _maxChecks.Value)) &&
                 _stopSignal.WaitOne(0) == false)
-                _checkObserable.Subscribe(o => { CheckProcess(); });
+                _checkObservable.Subscribe(o => { CheckProcess(); });
         }
 
         /// <summary>

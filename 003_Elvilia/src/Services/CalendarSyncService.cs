@@ -64,14 +64,14 @@ namespace Elvilia.Services
                 {
                     using (var client = CreateAuthorizedClient())
                     {
-                        var postUri = new Uri(CalendarSyncPath + "/" + id, UriKind.Relative);
+                        var putUri = new Uri(CalendarSyncPath + "/" + id, UriKind.Relative);
 
                         // The model is wrapped under a "gcal_event_map" key, the same key
                         // GetEventMap unwraps from the response.
                         var content = new JsonContent(
                             new Dictionary<string, object> {{"gcal_event_map", eventMap}});
 
-                        var response = client.PutAsync(postUri, content).Result;
+                        var response = client.PutAsync(putUri, content).Result;
 
                         if (response.IsSuccessStatusCode)
                         {

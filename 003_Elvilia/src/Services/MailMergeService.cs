@@ -43,7 +43,7 @@ namespace Elvilia.Services
         {
             var message = string.Format("getting next messages for campaign <{0}>", campaignId);
 
-            var task = Task.Factory.StartNew(message,
+            return Task.Factory.StartNew(message,
                 () =>
                 {
                     HttpResponseMessage response;
@@ -65,8 +65,6 @@ namespace Elvilia.Services
                         "Get next_messages failed",
                         (int) response.StatusCode);
                 });
-
-            return task;
         }
 
         /// <summary>

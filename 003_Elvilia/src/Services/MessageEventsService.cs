@@ -17,7 +17,7 @@ namespace Elvilia.Services
 
         public virtual Task<MessageEventDigestModel> GetMessageEvents()
         {
-            var task = Task.Factory.StartNew("getting message events",
+            return Task.Factory.StartNew("getting message events",
             () => {
                 HttpResponseMessage response;
                 // Only the request sits inside the using; the content is read after the client is
@@ -29,7 +29,6 @@ namespace Elvilia.Services
                     return response.Content.ReadAsAsync<MessageEventDigestModel>().Result;
                 throw new ElviliaHttpException("Get message events failed", (int)response.StatusCode);
             });
-            return task;
         }
     }
 }

@@ -19,7 +19,7 @@ namespace Elvilia.Services
         /// </summary>
         public virtual Task<HttpResponseMessage> CreatePresentation(string fileUrl, string fileName, string presentationKey, bool downloadable, bool collectNames)
         {
-            var task = Task<HttpResponseMessage>.Factory.StartNew("create presentation", () =>
+            return Task<HttpResponseMessage>.Factory.StartNew("create presentation", () =>
             {
                 using (var client = CreateAuthorizedClient())
                 {
@@ -39,8 +39,6 @@ namespace Elvilia.Services
                         }).Result;
                 }
             });
-
-            return task;
         }
     }
 }

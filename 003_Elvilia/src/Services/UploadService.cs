@@ -58,9 +58,9 @@ namespace Elvilia.Services
               const string loggingFolder = "outlook_log";
               // A null User gives "unknown" as the user part. Id 7 and Email x give "7_x/", then
               // the install token, then "/".
-              var userToken = (User == null) ? "unknown" : string.Format("{0}_{1}", User.Id, User.Email);
-              var installToken = string.Format("{0}/{1}/", userToken, Preferences.InstallToken);
-              data = new { directory = loggingFolder, filename = fileInfo.Name, size = fileInfo.Length, content_type = installToken };
+              var userPart = (User == null) ? "unknown" : string.Format("{0}_{1}", User.Id, User.Email);
+              var keyPrefix = string.Format("{0}/{1}/", userPart, Preferences.InstallToken);
+              data = new { directory = loggingFolder, filename = fileInfo.Name, size = fileInfo.Length, content_type = keyPrefix };
               break;
 
             default:

@@ -26,17 +26,17 @@ namespace Elvilia.Services
         using (var client = CreateAuthorizedClient())
         {
           // Sent as {"preferences": ...}. Null properties are left out of the JSON.
-          var postData = new { preferences };
+          var putData = new { preferences };
           // Relative path with no leading slash: it keeps the base address's path only up to its
           // last '/'.
-          var postUri = new Uri(client.BaseAddress, UserPreferencesPath);
+          var putUri = new Uri(client.BaseAddress, UserPreferencesPath);
           var formatter = new JsonMediaTypeFormatter()
                           {
                             SerializerSettings = { NullValueHandling = NullValueHandling.Ignore }
                           };
-          var content = new ObjectContent<object>(postData, formatter);
+          var content = new ObjectContent<object>(putData, formatter);
 
-          response = client.PutAsync(postUri, content).Result;
+          response = client.PutAsync(putUri, content).Result;
         }
 
         var success = response.IsSuccessStatusCode;

@@ -88,9 +88,7 @@ namespace Elvilia.Services
           throw new ElviliaHttpException("Service call to validate user failed", (int)response.StatusCode);
         }
 
-        var attributes = response.Content.ReadAsAsync<OAuthModel>().Result;
-
-        return attributes;
+        return response.Content.ReadAsAsync<OAuthModel>().Result;
       }
     }
 

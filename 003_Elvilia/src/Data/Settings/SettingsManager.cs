@@ -68,10 +68,10 @@ namespace Elvilia.Data.Settings
         private static void InitializeDirectory()
         {
             // Ensure the folder exists
-            var directoryInfo = new FileInfo(SaltFile);
-            if (directoryInfo.Directory != null)
+            var saltFileInfo = new FileInfo(SaltFile);
+            if (saltFileInfo.Directory != null)
             {
-                directoryInfo.Directory.Create();
+                saltFileInfo.Directory.Create();
             }
         }
 
@@ -608,7 +608,7 @@ namespace Elvilia.Data.Settings
 
         public Task Save()
         {
-            var task = Task.Factory.StartNew(() =>  
+            return Task.Factory.StartNew(() =>  
             {
                 DeprecateLocalNotificationsPreference();
                 // Only the user record is encrypted with the salt; availabilities are stored
@@ -617,8 +617,6 @@ namespace Elvilia.Data.Settings
                 var availabilitiesTask = AvailabilitiesModel.SerializeToDatabase(AvailabilitiesDatabaseKey);
                 Task.WaitAll(userTask, availabilitiesTask);
             });
-
-            return task;
         }
 
         private void DeprecateLocalNotificationsPreference()
@@ -657,9 +655,9 @@ namespace Elvilia.Data.Settings
         private byte[] GenerateEntropy()
         {
             // 128 bits
-            var iv = new byte[16];
-            new RNGCryptoServiceProvider().GetBytes(iv);
-            return iv;
+            var entropy = new byte[16];
+            new RNGCryptoServiceProvider().GetBytes(entropy);
+            return entropy;
         }
 
         /// <summary>
@@ -671,7 +669,7 @@ namespace Elvilia.Data.Settings
             // with the old salt can no longer be read; loading it then fails and is only logged.
             if (Salt == null && File.Exists(SaltFile))
             {
-                UpdateSalt();
+                LoadSalt();
                 return;
             }
             // Need a random salt.
@@ -680,7 +678,7 @@ namespace Elvilia.Data.Settings
             File.WriteAllBytes(SaltFile, Salt);
         }
 
-        private void UpdateSalt()
+        private void LoadSalt()
         {
             Salt = File.ReadAllBytes(SaltFile);
             Logger.Info("Retrieved user salt");
