@@ -102,8 +102,7 @@ namespace Elvilia.Coachmarks.Presentation
         /// </summary>
         public void AttachToControl(IntPtr windowHandle, SearchCriteria searchCriteria)
         {
-            var windowFactory = new Win32WindowFactory();
-            var window = windowFactory.GetWindow(windowHandle);
+            var window = new Win32WindowFactory().GetWindow(windowHandle);
 
             var control = window.Get(searchCriteria);
             if (control == null)
@@ -120,7 +119,7 @@ namespace Elvilia.Coachmarks.Presentation
                                             Top = position.Y;
                                             Left = position.X;
 
-                                            var helper = new WindowInteropHelper(this) {Owner = windowHandle};
+                                            new WindowInteropHelper(this) {Owner = windowHandle};
 
                                             _windowHook = Win32Helper.SetWinEventHook(
                                                 windowHandle,
