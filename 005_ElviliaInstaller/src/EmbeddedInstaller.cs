@@ -55,7 +55,7 @@ namespace Elvilia.Installer
 
             if (!WaitForOutlookToClose())
             {
-                ExitCode = 1603;
+                ExitCode = (int) MsiError.ERROR_INSTALL_FAILURE;
                 Result = InstallResult.Cancelled;
                 return Result;
             }

@@ -97,7 +97,7 @@ namespace Elvilia.Installer
 
                     if (_ui == InstallUI.Basic)
                     {
-                        HideInstallationWindow(process);
+                        MinimizeInstallationWindows(process);
                     }
                     process.WaitForExit();
 
@@ -125,7 +125,7 @@ namespace Elvilia.Installer
         [DllImport("user32.dll", EntryPoint = "ShowWindow")]
         private static extern bool ShowWindow(IntPtr hWnd, int nCmdShow);
 
-        private void HideInstallationWindow(Process installerProc)
+        private void MinimizeInstallationWindows(Process installerProc)
         {
             try
             {
@@ -133,8 +133,7 @@ namespace Elvilia.Installer
                 var processes = Process.GetProcessesByName("msiexec");
                 for (var i = 0; i < processes.Length; i++)
                 {
-                    var installerProcess = processes[i];
-                    ShowWindow(installerProcess.MainWindowHandle, SW_MINIMIZE);
+                    ShowWindow(processes[i].MainWindowHandle, SW_MINIMIZE);
                 }
             }
             catch (Exception e)

@@ -195,10 +195,10 @@ namespace Elvilia.Installer
         private void HandleFailedDownload(Exception error)
         {
             // Custom network error from WebClient wrapping the socket error
-            var socketError = error.InnerException as System.Net.Sockets.SocketException;
-            if (socketError != null)
+            var socketException = error.InnerException as System.Net.Sockets.SocketException;
+            if (socketException != null)
             {
-                var code = socketError.SocketErrorCode;
+                var code = socketException.SocketErrorCode;
                 if (code == System.Net.Sockets.SocketError.AccessDenied)
                 {
                     // Custom error code
