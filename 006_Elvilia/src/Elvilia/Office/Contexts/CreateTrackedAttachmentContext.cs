@@ -69,7 +69,7 @@ namespace Elvilia.Office.Contexts
                 // Reuses a supplied service, otherwise builds one from the current settings.
                 UploadService = UploadService ?? new UploadService
                 {
-                    Preferences = (LocalPreferencesModel)SettingsManager.Instance.Preferences,
+                    Preferences = SettingsManager.Instance.Preferences,
                     User = SettingsManager.Instance.User
                 };
 

@@ -93,8 +93,8 @@ namespace Elvilia.Office.Contexts
             }
 
             // With no display text the raw Url is shown, encoded the same way as the title.
-            var output = string.IsNullOrEmpty(DisplayText) ? Url : DisplayText;
-            linkMarkup.AppendFormat(">{0}</a>", HttpUtility.HtmlEncode(output));
+            var linkText = string.IsNullOrEmpty(DisplayText) ? Url : DisplayText;
+            linkMarkup.AppendFormat(">{0}</a>", HttpUtility.HtmlEncode(linkText));
             return linkMarkup.ToString();
         }
 

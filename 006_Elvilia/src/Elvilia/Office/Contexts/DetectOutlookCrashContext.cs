@@ -56,7 +56,7 @@ namespace Elvilia.Office.Contexts
             {
                 var lastOperationTimeHelper = new LastOperationTimeHelper(fileStream);
                 // Converted to local time because it is compared with EventRecord.TimeCreated.
-                var lastCrashEvent = lastOperationTimeHelper.CalculateLastOperationTime().ToLocalTime();
+                var lastCrashTime = lastOperationTimeHelper.CalculateLastOperationTime().ToLocalTime();
                 using (var eventLogHelper = new EventLogHelper())
                 {
                     var levels = new[] {
@@ -67,7 +67,7 @@ namespace Elvilia.Office.Contexts
                     // With no StartTime the window is the last 24 hours. Events at or before
                     // the last recorded crash are skipped, so a crash is reported only once.
                     var crashedEvents = eventLogHelper.QueryEventLog(StartTime ?? DateTime.UtcNow.AddHours(-24), DateTime.UtcNow, levels)
-                        .Where(r => r.TimeCreated != null && r.TimeCreated.Value > lastCrashEvent && IsOutlookCrash(r));
+                        .Where(r => r.TimeCreated != null && r.TimeCreated.Value > lastCrashTime && IsOutlookCrash(r));
 
                     // Keeps the time of the last enumerated match, which is saved as the new
                     // watermark.
@@ -117,11 +117,11 @@ namespace Elvilia.Office.Contexts
                 PropertiesContains(eventRecord, "The process was terminated due to an unhandled exception");
         }
 
-        private static bool PropertiesContains(EventRecord eventRecord, string s)
+        private static bool PropertiesContains(EventRecord eventRecord, string text)
         {
             // Case-insensitive substring match over string-valued properties only. Non-string
             // values are ignored.
-            return eventRecord.Properties.Any(p => (p.Value is string) && ((string)p.Value).ToLowerInvariant().Contains(s.ToLowerInvariant()));
+            return eventRecord.Properties.Any(p => (p.Value is string) && ((string)p.Value).ToLowerInvariant().Contains(text.ToLowerInvariant()));
         }
     }
 }

@@ -59,7 +59,7 @@ namespace Elvilia.Office.Contexts
             document.LoadHtml(html);
 
             ConvertEmptyMarkupToBreaks(document);
-            ApplyTrackingStyling(document, font);
+            ApplyFontStyling(document, font);
 
             return document.DocumentNode.InnerHtml;
         }
@@ -78,7 +78,7 @@ namespace Elvilia.Office.Contexts
             }
         }
 
-        private void ApplyTrackingStyling(HtmlDocument document, Font font)
+        private void ApplyFontStyling(HtmlDocument document, Font font)
         {
             var fontStyle = GetFontStyle(font);
 

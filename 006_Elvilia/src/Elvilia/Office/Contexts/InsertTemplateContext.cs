@@ -91,7 +91,7 @@ namespace Elvilia.Office.Contexts
             // Must run before styling: replacing a root-level empty div with a br removes it from
             // the set of root nodes that receive the font style.
             ConvertEmptyMarkupToBreaks(document);
-            ApplyTrackingStyling(document, font);
+            ApplyFontStyling(document, font);
 
             return document.DocumentNode.InnerHtml;
         }
@@ -108,7 +108,7 @@ namespace Elvilia.Office.Contexts
             }
         }
 
-        private void ApplyTrackingStyling(HtmlDocument document, Font font)
+        private void ApplyFontStyling(HtmlDocument document, Font font)
         {
             var style = GetFontStyle(font);
 

@@ -121,8 +121,7 @@ namespace Elvilia.Office.Contexts
                     {
                         if (messageEvent.CreatedAt.HasValue)
                         {
-                            var es = messageEvent.CreatedAt.Value.ToUniversalTime();
-                            return es > LastNotificationAt;
+                            return messageEvent.CreatedAt.Value.ToUniversalTime() > LastNotificationAt;
                         }
                         return false;
                     });
@@ -145,9 +144,7 @@ namespace Elvilia.Office.Contexts
                 {
                     Logger.Debug("Event notification with icon \"{0}\" and subject \"{1}\" received.", notification.Icon, notification.Subject);
 
-                    EventNotification n = notification;
-
-                    Safe.Invoke(Dispatcher, () => ShowEventNotification(n));
+                    Safe.Invoke(Dispatcher, () => ShowEventNotification(notification));
                 }
 
                 // The server's LastEventAt takes priority; otherwise the newest shown event is
@@ -205,7 +202,7 @@ namespace Elvilia.Office.Contexts
 
             person = person + " " + details.Action;
 
-            var notification = new EventNotification
+            return new EventNotification
             {
                 FirstLine = person,
                 SecondLine = !String.IsNullOrEmpty(details.EventLinkText) ? details.EventLinkText + " in" : null,
@@ -213,8 +210,6 @@ namespace Elvilia.Office.Contexts
                 Location = (!String.IsNullOrEmpty(messageEvent.GeolocSummary)) ? (messageEvent.GeolocSummary) : messageEvent.ClientDevicePlatform,
                 Icon = details.EventType
             };
-
-            return notification;
         }
 
         private EventDetails GetEventDetails(MessageEventModel messageEvent)
@@ -222,10 +217,10 @@ namespace Elvilia.Office.Contexts
             var details = new EventDetails();
             // "owner-click" splits into person "owner" and action "click"; a single word such as
             // "open" is treated as a recipient event.
-            var strings = messageEvent.Event.Split('-');
+            var eventParts = messageEvent.Event.Split('-');
 
             string person, action;
-            if (strings.Length < 2)
+            if (eventParts.Length < 2)
             {
                 person = "";
                 action = messageEvent.Event;
@@ -234,8 +229,8 @@ namespace Elvilia.Office.Contexts
             }
             else
             {
-                person = strings[0];
-                action = strings[1];
+                person = eventParts[0];
+                action = eventParts[1];
                 details.EventType = action;
             }
 

@@ -319,7 +319,7 @@ namespace Elvilia.Office.Contexts
             return true;
         }
 
-        private void UpdateProgress(int totalMessages, int currentMessageIndex, string name)
+        private void UpdateProgress(int totalMessages, int currentMessageIndex, string campaignName)
         {
             // E.g. 100 total at row 40 shows 60 remaining and a value of 0.4.
             var messagesRemaining = totalMessages - currentMessageIndex;
@@ -330,10 +330,9 @@ namespace Elvilia.Office.Contexts
             {
                 ProgressWindow.ClearMessageInlines();
                 ProgressWindow.AddMessageInline(new Run("Mail Merge: "));
-                ProgressWindow.AddMessageInline(new Bold(new Run(name)));
+                ProgressWindow.AddMessageInline(new Bold(new Run(campaignName)));
                 ProgressWindow.AddMessageInline(new LineBreak());
-                var remainingString = String.Format("{0} Emails remaining", messagesRemaining);
-                ProgressWindow.AddMessageInline(new Run(remainingString));
+                ProgressWindow.AddMessageInline(new Run(String.Format("{0} Emails remaining", messagesRemaining)));
             });
 
             var currentMessageNumber = totalMessages - messagesRemaining;
@@ -341,7 +340,7 @@ namespace Elvilia.Office.Contexts
             // Zero total is guarded to avoid NaN from dividing by zero.
             ProgressWindow.Value = totalMessages == 0
                 ? 0
-                : (double)currentMessageNumber/(double) totalMessages;
+                : (double)currentMessageNumber/totalMessages;
         }
     }
 }

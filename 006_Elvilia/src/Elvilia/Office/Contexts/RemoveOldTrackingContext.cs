@@ -105,26 +105,23 @@ namespace Elvilia.Office.Contexts
 		private bool IsOldTrackingBookmark(HtmlAgilityPack.HtmlNode node)
 		{
 			var name = node.GetAttributeValue("name", "");
-			var isOldTrackingBookmark = !String.IsNullOrEmpty(name) && Regex.IsMatch(name, _bookmarkPattern);
-			return isOldTrackingBookmark;
+			return !String.IsNullOrEmpty(name) && Regex.IsMatch(name, _bookmarkPattern);
 		}
 
 		private bool IsOldTrackingLineBreak(HtmlAgilityPack.HtmlNode node)
 		{
 			// A line break id can hold either a feature-flags marker or a tracking URL, so both
 			// patterns are tried.
-			var isOldTrackingLineBreak =
+			return
 				!String.IsNullOrEmpty(node.Id) &&
 				(Regex.IsMatch(node.Id, _featureFlagsPattern) ||
 				 Regex.IsMatch(node.Id, _trackingImagePattern, RegexOptions.IgnoreCase));
-			return isOldTrackingLineBreak;
 		}
 
 		private bool IsOldTrackingImage(HtmlAgilityPack.HtmlNode node)
 		{
 			var src = node.GetAttributeValue("src", "");
-			var isOldTrackingImage = !String.IsNullOrEmpty(src) && Regex.IsMatch(src, _trackingImagePattern, RegexOptions.IgnoreCase);
-			return isOldTrackingImage;
+			return !String.IsNullOrEmpty(src) && Regex.IsMatch(src, _trackingImagePattern, RegexOptions.IgnoreCase);
 		}
 	}
 }

@@ -102,8 +102,8 @@ namespace Elvilia.Office.Contexts
         {
             if (addresses != null && addresses.Any())
             {
-                Array recipientAdds = addresses.Select(address => (object)address).ToArray();
-                mail.Recipients.AddMultiple(ref recipientAdds, type);
+                Array recipientAddresses = addresses.Select(address => (object)address).ToArray();
+                mail.Recipients.AddMultiple(ref recipientAddresses, type);
             }
         }
 

@@ -81,10 +81,10 @@ namespace Elvilia.Office.Contexts
         {
             // Runs the wait off the calling thread; failures are dealt with in the continuation.
             Task.Factory.StartNew("complete email validation", () => WaitForValidationEmail(validationToken))
-                .ContinueWith(ValidateActivation());
+                .ContinueWith(ReportValidationErrors());
         }
 
-        private Action<Task> ValidateActivation()
+        private Action<Task> ReportValidationErrors()
         {
             return task =>
             {
@@ -102,8 +102,7 @@ namespace Elvilia.Office.Contexts
                             var status = httpException.GetHttpCode();
                             if (status != (int)HttpStatusCode.Forbidden)
                             {
-                                var message = string.Format(Resources.WebErrorMessageFormat, status);
-                                MessageBoxPresenter.Show(message);
+                                MessageBoxPresenter.Show(string.Format(Resources.WebErrorMessageFormat, status));
                             }
                         }
 

@@ -56,8 +56,8 @@ namespace Elvilia.Office.Contexts
         // In a method of its own, as the WPF types it names are needed only when the dialog shows.
         private void SetOwner()
         {
-            var irefHandle = new OutlookWin32Window(ActiveWindow);
-            HwndSource hwndSource = HwndSource.FromHwnd(irefHandle.Handle);
+            var outlookWindow = new OutlookWin32Window(ActiveWindow);
+            HwndSource hwndSource = HwndSource.FromHwnd(outlookWindow.Handle);
 
             if (hwndSource != null)
             {

@@ -40,15 +40,15 @@ namespace Elvilia.Office.Extensions
             // The conversation index is made up of 22 bytes and 
             // 5 bytes for each "child". This appears to be a rough
             // estimate of the depth of the email in the conversation.
-            int headerLength = (mail.ConversationIndex.Length - 44) / 10;
+            int childBlockCount = (mail.ConversationIndex.Length - 44) / 10;
 
             // If the Conversation Index has a single "child" block and everything after the
             // first 44 characters is zero, then this is actually a top-level message even
             // though the conversation index is, technically, a single "child"
-            if (headerLength == 1 && Regex.IsMatch(mail.ConversationIndex.Substring(44), "^0*$"))
+            if (childBlockCount == 1 && Regex.IsMatch(mail.ConversationIndex.Substring(44), "^0*$"))
                 return 0;
 
-            return headerLength;
+            return childBlockCount;
         }
 
         /// <summary>

@@ -179,18 +179,18 @@ namespace Elvilia.Office.Extensions
         {
             // The URL is encoded once and the same encoded form is used for the digest and the yta
             // parameter.
-            string encUrl = HttpUtility.UrlEncode(url);
+            string encodedUrl = HttpUtility.UrlEncode(url);
 
             // The digest covers the encoded URL, the track id and a trailing "0", in that order.
-            string md = (encUrl + trackId + "0").ToHexDigest();
+            string digest = (encodedUrl + trackId + "0").ToHexDigest();
 
             return string.Format("https://{0}/ta/{1}/{2}/{3}?n={4}&yta={5}",
                                  ConfigurationManager.AppSettings["TrackingHost"],
                                  trackId,
                                  trackKey,
-                                 md,
+                                 digest,
                                  HttpUtility.UrlEncode(attachmentName),
-                                 encUrl);
+                                 encodedUrl);
         }
 
         /// <summary>

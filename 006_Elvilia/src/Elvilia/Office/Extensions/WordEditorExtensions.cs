@@ -14,8 +14,7 @@ namespace Elvilia.Office.Extensions
         /// </summary>
         public static bool ContainsBookmark(this Document wordEditor, string trackKey)
         {
-            var tag = trackKey.ToBookmarkName();
-            return wordEditor.Bookmarks.Exists(tag);
+            return wordEditor.Bookmarks.Exists(trackKey.ToBookmarkName());
         }
     }
 

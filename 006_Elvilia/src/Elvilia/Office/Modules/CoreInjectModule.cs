@@ -74,8 +74,7 @@ namespace Elvilia.Office.Modules
 
         private void PrepareBigBrotherClient()
         {
-            BigBrother instance = BigBrother.Instance;
-            Bind<BigBrother>().ToConstant(instance);
+            Bind<BigBrother>().ToConstant(BigBrother.Instance);
         }
 
         private void PrepareMetrics()
@@ -136,8 +135,7 @@ namespace Elvilia.Office.Modules
 
         private void PrepareNetworkStatusManager()
         {
-            NetworkStatusManager networkStatusManager = NetworkStatusManager.Instance;
-            Bind<INetworkStatusManager>().ToConstant(networkStatusManager);
+            Bind<INetworkStatusManager>().ToConstant(NetworkStatusManager.Instance);
         }
 
         private void PrepareHelpers()

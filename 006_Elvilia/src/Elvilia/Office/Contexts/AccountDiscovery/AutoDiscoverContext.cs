@@ -18,7 +18,7 @@ namespace Elvilia.Office.Contexts.AccountDiscovery
 
         public IRDOExchangeAccount Account { get; set; }
         public virtual XmlDocument AutoDiscoverXml { get; set; }
-        public XmlNamespaceManager XmlNM { get; set; }
+        public XmlNamespaceManager NamespaceManager { get; set; }
 
 
         public override void Execute()
@@ -28,11 +28,11 @@ namespace Elvilia.Office.Contexts.AccountDiscovery
             AutoDiscoverXml = null;
             foreach (object store in Account.AllStores)
             {
-                var ms = store as IRDOExchangeMailboxStore;
-                if (ms != null)
+                var mailboxStore = store as IRDOExchangeMailboxStore;
+                if (mailboxStore != null)
                 {
                     // A mailbox used online has no OST path, and a cached one's folder may be gone.
-                    string directory = string.IsNullOrEmpty(ms.OstPath) ? null : Path.GetDirectoryName(ms.OstPath);
+                    string directory = string.IsNullOrEmpty(mailboxStore.OstPath) ? null : Path.GetDirectoryName(mailboxStore.OstPath);
                     if (!string.IsNullOrEmpty(directory) && Directory.Exists(directory))
                     {
                         var files = Directory.GetFiles(directory);
@@ -46,13 +46,13 @@ namespace Elvilia.Office.Contexts.AccountDiscovery
                             {
                                 xmlDoc.Load(file);
 
-                                var xnsm = new XmlNamespaceManager(xmlDoc.NameTable);
-                                xnsm.AddNamespace("autoD", "http://schemas.microsoft.com/exchange/autodiscover/outlook/responseschema/2006a");
+                                var namespaceManager = new XmlNamespaceManager(xmlDoc.NameTable);
+                                namespaceManager.AddNamespace("autoD", "http://schemas.microsoft.com/exchange/autodiscover/outlook/responseschema/2006a");
                                 // Set for every file that loads, so after a failed search it
                                 // refers to the last loaded file, not a match.
-                                XmlNM = xnsm;
+                                NamespaceManager = namespaceManager;
 
-                                if (IsAutoDiscoverForUser(xmlDoc, xnsm, Account.CurrentUser.SMTPAddress))
+                                if (IsAutoDiscoverForUser(xmlDoc, namespaceManager, Account.CurrentUser.SMTPAddress))
                                 {
                                     AutoDiscoverXml = xmlDoc;
                                     return;
@@ -74,10 +74,10 @@ namespace Elvilia.Office.Contexts.AccountDiscovery
         /// Matches only when the response names the user's SMTP address, compared without regard to
         /// case.
         /// </summary>
-        bool IsAutoDiscoverForUser(XmlDocument autoDXml, XmlNamespaceManager xnsm, string smtpAddress)
+        bool IsAutoDiscoverForUser(XmlDocument autoDXml, XmlNamespaceManager namespaceManager, string smtpAddress)
         {
-            var adSmtpAddress = autoDXml.SelectSingleNode("//autoD:AutoDiscoverSMTPAddress", xnsm);
-            return adSmtpAddress != null && adSmtpAddress.InnerText.Equals(smtpAddress, StringComparison.OrdinalIgnoreCase);
+            var smtpAddressNode = autoDXml.SelectSingleNode("//autoD:AutoDiscoverSMTPAddress", namespaceManager);
+            return smtpAddressNode != null && smtpAddressNode.InnerText.Equals(smtpAddress, StringComparison.OrdinalIgnoreCase);
         }
     }
 }

@@ -247,8 +247,7 @@ namespace Elvilia.Office.Contexts.AccountDiscovery
                 return autoDAccount;
             }
 
-            var proxyAccount = GetExchangeAccountWithProxy(account);
-            return proxyAccount;
+            return GetExchangeAccountWithProxy(account);
         }
 
         /// <summary>
@@ -262,7 +261,7 @@ namespace Elvilia.Office.Contexts.AccountDiscovery
 
             var autoDXml = AutoDContext.AutoDiscoverXml;
 
-            if (autoDXml != null && IsAutoDMicrosoftOnline(autoDXml, AutoDContext.XmlNM))
+            if (autoDXml != null && IsAutoDMicrosoftOnline(autoDXml, AutoDContext.NamespaceManager))
             {
                 return new OutlookAccount
                 {
@@ -286,8 +285,8 @@ namespace Elvilia.Office.Contexts.AccountDiscovery
 
                 if (exStore != null)
                 {
-                    var proxyServer = RDOSession.ExchangeConnectionProperties.ROH_ProxyServer as string;
-                    var serverName = RDOSession.ExchangeConnectionProperties.ServerName as string;
+                    var proxyServer = RDOSession.ExchangeConnectionProperties.ROH_ProxyServer;
+                    var serverName = RDOSession.ExchangeConnectionProperties.ServerName;
 
                     if (proxyServer != null &&
                         O365SmtpSuffixes.Any(s => proxyServer.EndsWith(s, StringComparison.OrdinalIgnoreCase)) &&
@@ -325,9 +324,9 @@ namespace Elvilia.Office.Contexts.AccountDiscovery
         /// True only when a MicrosoftOnline element exists and its text parses as true. A missing
         /// node or unparseable text gives false.
         /// </summary>
-        private bool IsAutoDMicrosoftOnline(XmlDocument autoDXml, XmlNamespaceManager xnsm)
+        private bool IsAutoDMicrosoftOnline(XmlDocument autoDXml, XmlNamespaceManager namespaceManager)
         {
-            var checkMicrosoftOnlineNode = autoDXml.SelectSingleNode("//autoD:MicrosoftOnline", xnsm);
+            var checkMicrosoftOnlineNode = autoDXml.SelectSingleNode("//autoD:MicrosoftOnline", namespaceManager);
             if (checkMicrosoftOnlineNode != null)
             {
                 var checkMicrosoftOnlineValue = checkMicrosoftOnlineNode.InnerText;

@@ -235,11 +235,11 @@ namespace Elvilia.Office.Contexts.ReplySync
 			OperateOnExchangeStores(store =>
 			{
 				// populate EntryIDs of any default folders we'd like to skip in scan
-				foreach (var folderDeftype in DefaultFoldersToSkip)
+				foreach (var defaultFolderType in DefaultFoldersToSkip)
 				{
 					try
 					{
-						var defaultFolder = store.GetDefaultFolder(folderDeftype);
+						var defaultFolder = store.GetDefaultFolder(defaultFolderType);
 						if (defaultFolder != null)
 						{
 							// EntryIDs are collected from every Exchange store, so each mailbox's
@@ -249,7 +249,7 @@ namespace Elvilia.Office.Contexts.ReplySync
 					}
 					catch (Exception)
 					{
-						Logger.Info("Exception thrown when looking for default folder: " + folderDeftype);
+						Logger.Info("Exception thrown when looking for default folder: " + defaultFolderType);
 					}
 				}
 			});
@@ -371,11 +371,11 @@ namespace Elvilia.Office.Contexts.ReplySync
 			Logger.Info(string.Format("Syncing {0} replies", candidateCount));
 			// Items are sorted oldest first so that a truncated batch leaves only newer items for
 			// the next run.
-			foreach (var replyKeyNPair in _replyCandidatesToSync.OrderBy(r => r.Key).Take(MaxBatchSize))
+			foreach (var replyCandidate in _replyCandidatesToSync.OrderBy(r => r.Key).Take(MaxBatchSize))
 			{
 				try
 				{
-					SyncReplyService.SyncReply(replyKeyNPair.Value);
+					SyncReplyService.SyncReply(replyCandidate.Value);
 				}
 				catch (COMException ex)
 				{
@@ -401,7 +401,7 @@ namespace Elvilia.Office.Contexts.ReplySync
 
 				// If the loop stops early, this holds the last processed item; the next Restrict
 				// uses ">=", so that item is scanned again.
-				lastProcessedReplyReceivedTime = replyKeyNPair.Key;
+				lastProcessedReplyReceivedTime = replyCandidate.Key;
 			}
 
 			// setting beginScanTime as lastSuccessfulScanTime is optimistic; we've fetched

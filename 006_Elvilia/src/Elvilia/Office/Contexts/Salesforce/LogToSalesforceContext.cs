@@ -76,8 +76,7 @@ namespace Elvilia.Office.Contexts.Salesforce
 			// decoding.
 			var postVariables = "createTask=" + Uri.EscapeDataString(Uri.EscapeDataString(JsonConvert.SerializeObject(createTask)));
 
-			var postData = System.Text.Encoding.UTF8.GetBytes(postVariables);
-			return postData;
+			return System.Text.Encoding.UTF8.GetBytes(postVariables);
 		}
 
 		public string GetPostDataToPostMessage()

@@ -56,14 +56,13 @@ namespace Elvilia.Office.Contexts.Salesforce
 			// on that extension.
 			fromJson = System.Uri.EscapeDataString(fromJson);
 			const string pushySidebarEnabled = "true";
-			var headers = new System.Collections.Specialized.NameValueCollection
+			var formFields = new System.Collections.Specialized.NameValueCollection
 				{
 					{ From, fromJson },
 					{ StartTime, CurrentDateTime.UnixTimestampMillis().ToString() },
 					{ PushySidebarEnabled, pushySidebarEnabled }
 				};
-			var stringData = headers.ToQueryString();
-			return System.Text.Encoding.UTF8.GetBytes(stringData);
+			return System.Text.Encoding.UTF8.GetBytes(formFields.ToQueryString());
 		}
 
 		public string GetPostDataToPostMessage()
@@ -79,8 +78,7 @@ namespace Elvilia.Office.Contexts.Salesforce
 					StringEscapeHandling = StringEscapeHandling.EscapeHtml
 				};
 
-			var json = JsonConvert.SerializeObject(messageData, Formatting.None, jsonSettings);
-			return json;
+			return JsonConvert.SerializeObject(messageData, Formatting.None, jsonSettings);
 		}
 
 		public void LoadContactPage()
