@@ -70,12 +70,12 @@ namespace Elvilia.Office.Diagnostics.Install
             UpdateStatus("Load times found: {0} ms", string.Join(",", loadTimes));
             // FirstOrDefault returns 0 when nothing crosses the threshold; this works as a
             // sentinel only because the threshold is above zero.
-            var actualMaxLoadTime = loadTimes.FirstOrDefault(t => t >= DisableThreshold);
-            if (actualMaxLoadTime != default(int))
+            var firstSlowLoadTime = loadTimes.FirstOrDefault(t => t >= DisableThreshold);
+            if (firstSlowLoadTime != default(int))
             {
                 UpdateStatus(TestResult.Fail, 
                     "Found a load time greater than theshold time: {0} ms. Theshold is {1} ms",
-                    actualMaxLoadTime,
+                    firstSlowLoadTime,
                     DisableThreshold);
                 Result = TestResult.Fail;
                 return;
@@ -93,7 +93,7 @@ namespace Elvilia.Office.Diagnostics.Install
         {
             // load times are array of ints. bytes were interleaved in case of ucs-2 chars
             // so we seek i*4 and read 4 bytes
-            byte[] tmp = new byte[4];
+            byte[] intBytes = new byte[4];
             for (var i = 1; i < registryValue.Length/4; i++)
             {
                 // if we are little endian, we are ok, else i*4+3,2,1,0
@@ -101,17 +101,17 @@ namespace Elvilia.Office.Diagnostics.Install
                 {
                     for (var j = 0; j < 4; j++)
                     {
-                        tmp[j] = registryValue[i*4 + j];
+                        intBytes[j] = registryValue[i*4 + j];
                     }
                 }
                 else
                 {
                     for (var j = 0; j < 4; j++)
                     {
-                        tmp[3-j] = registryValue[i * 4 + j];
+                        intBytes[3-j] = registryValue[i * 4 + j];
                     }
                 }
-                yield return BitConverter.ToInt32(tmp, 0);
+                yield return BitConverter.ToInt32(intBytes, 0);
             }
         }
     }

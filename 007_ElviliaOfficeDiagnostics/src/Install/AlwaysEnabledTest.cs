@@ -57,9 +57,7 @@ namespace Elvilia.Office.Diagnostics.Install
         private bool EnsureNotDisabled()
         {
             var result = true;
-            // Despite its name this becomes true when any disabled entry for the add-in was found
-            // in any version's key.
-            var noneDisabled = false;
+            var anyDisabled = false;
             // if found, delete all addin paths
             foreach (var baseReg in RegistryPaths)
             {
@@ -71,7 +69,7 @@ namespace Elvilia.Office.Diagnostics.Install
                     select kv;
                 // The query is re-evaluated on each enumeration, so the registry is read again for
                 // the Any call and for the removal loop.
-                noneDisabled |= relevantDisabledItems.Any();
+                anyDisabled |= relevantDisabledItems.Any();
 
                 // try to remove if requested
                 if (ForceSet)
@@ -88,7 +86,7 @@ namespace Elvilia.Office.Diagnostics.Install
             }
 
             // if found in none of the disabled paths, don't fail; if found, fail unless it was removed
-            return noneDisabled ? ForceSet && result : true;
+            return anyDisabled ? ForceSet && result : true;
         }
 
         /// <summary>
@@ -188,9 +186,9 @@ namespace Elvilia.Office.Diagnostics.Install
                     {
                         // A missing or non-DWORD LoadBehavior makes this cast throw, which is
                         // logged and treated as not active.
-                        var val = (int)regKey.GetValue(LoadBehaviorName);
-                        UpdateStatus("Found LoadBehavior of {0}", val);
-                        if (val == 3)
+                        var loadBehavior = (int)regKey.GetValue(LoadBehaviorName);
+                        UpdateStatus("Found LoadBehavior of {0}", loadBehavior);
+                        if (loadBehavior == 3)
                         {
                             UpdateStatus("Addin is already active.");
                             return true;
@@ -264,8 +262,8 @@ namespace Elvilia.Office.Diagnostics.Install
                     {
                         // A missing value yields null here; a value of a different type throws and
                         // is logged as not enabled.
-                        var val = (int?)regKey.GetValue(RegistryValueName);
-                        if (val.HasValue && val == 1 && val != null)
+                        var alwaysEnable = (int?)regKey.GetValue(RegistryValueName);
+                        if (alwaysEnable.HasValue && alwaysEnable == 1 && alwaysEnable != null)
                         {
                             UpdateStatus(@"Always enable already true for {0}\{1}",
                                 registryPath,

@@ -28,12 +28,12 @@ namespace Elvilia.Office.Diagnostics.Install
             {
                 // Process.Start can return null when no new process is started; Result is then
                 // left unchanged.
-                using (var p = Process.Start(startInfo))
+                using (var process = Process.Start(startInfo))
                 {
-                    if (p != null)
+                    if (process != null)
                     {
-                        p.WaitForExit();
-                        if (p.ExitCode == 0)
+                        process.WaitForExit();
+                        if (process.ExitCode == 0)
                         {
                             Result = TestResult.Pass;
                         }
@@ -43,7 +43,7 @@ namespace Elvilia.Office.Diagnostics.Install
                                 "The command {0} {1} returned exited with code {2}",
                                 startInfo.FileName,
                                 startInfo.Arguments,
-                                p.ExitCode);
+                                process.ExitCode);
                             Result = TestResult.Fail;
                         }
                     }

@@ -22,7 +22,7 @@ namespace Elvilia.Office.Diagnostics.Memory
             MINIDUMP_TYPE DumpType,
             IntPtr ExceptionParam,
             IntPtr UserStreamParam,
-            IntPtr CallackParam);
+            IntPtr CallbackParam);
 
         public override void Run()
         {

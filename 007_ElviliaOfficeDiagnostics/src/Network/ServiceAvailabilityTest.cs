@@ -30,11 +30,11 @@ namespace Elvilia.Office.Diagnostics.Network
 
             var result = true;
             // Every service is tried even after a failure, so the log lists each unreachable one.
-            foreach (var t in _pingTests)
+            foreach (var serviceTest in _pingTests)
             {
-                t.StatusChanged += UpdateStatus;
-                t.Run();
-                result &= t.Result == TestResult.Pass;
+                serviceTest.StatusChanged += UpdateStatus;
+                serviceTest.Run();
+                result &= serviceTest.Result == TestResult.Pass;
             }
 
             Result = result ? TestResult.Pass : TestResult.Fail;
