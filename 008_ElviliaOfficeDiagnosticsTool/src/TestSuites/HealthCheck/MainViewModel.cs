@@ -92,8 +92,8 @@ namespace Elvilia.Office.Diagnostics.Tool.TestSuites.HealthCheck
             Task.Factory.StartNew(
                 () =>
                     {
-                        // Tests execute in order, so highestFailure holds the severity of the worst test.
-                        int highestFailure = 0;
+                        // Tests execute in order, so worstResult holds the severity of the worst test.
+                        int worstResult = 0;
                         foreach (var test in Tests)
                         {
                             AddStatus(TestResult.Info, "Begin test {0}", test.GetType().Name);
@@ -103,11 +103,11 @@ namespace Elvilia.Office.Diagnostics.Tool.TestSuites.HealthCheck
                             test.StatusChanged -= onStatusChanged;
                             // The largest numeric TestResult wins, so the enum's value order
                             // decides which result counts as worst.
-                            highestFailure = Math.Max(highestFailure, (int)test.Result);
+                            worstResult = Math.Max(worstResult, (int)test.Result);
                             AddStatus(test.Result, "Completed test {0}. Result: {1}", test.GetType().Name, test.Result);
                         }
 
-                        EndDiagnostic((TestResult)highestFailure);
+                        EndDiagnostic((TestResult)worstResult);
                     });
         }
 
@@ -171,10 +171,10 @@ namespace Elvilia.Office.Diagnostics.Tool.TestSuites.HealthCheck
             // messageFormat goes through string.Format; test status messages come in as an argument,
             // so a brace in them stays literal.
             var message = string.Format(messageFormat, args);
-            var tempString = string.Format("Level: {0} | Message: {1}", result, message);
-            _testLog.AppendLine(tempString);
+            var logLine = string.Format("Level: {0} | Message: {1}", result, message);
+            _testLog.AppendLine(logLine);
             // Failures log at Error and everything else at Trace.
-            Logger.Log(result == TestResult.Fail ? LogLevel.Error : LogLevel.Trace, tempString);
+            Logger.Log(result == TestResult.Fail ? LogLevel.Error : LogLevel.Trace, logLine);
 
             // The ObservableCollection has a few problems:
             // - It can only be updated on the dispatch thread.
