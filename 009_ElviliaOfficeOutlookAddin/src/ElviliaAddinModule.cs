@@ -260,7 +260,7 @@ public partial class ElviliaAddinModule : ADXAddinModule
                 {
                     if (_kernelInstance == null)
                     {
-                        _kernelInstance = new NinjectKernel(new NinjectSettings { AllowNullInjection = true },
+                        _kernelInstance = new StandardKernel(new NinjectSettings { AllowNullInjection = true },
                                                             new NinjectModules.AddinInjectModule(CurrentInstance, OutlookApp));
                     }
                 }

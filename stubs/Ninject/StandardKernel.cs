@@ -36,7 +36,7 @@ namespace Ninject
         {
         }
 
-        protected StandardKernel(NinjectSettings settings, INinjectModule[] modules)
+        public StandardKernel(NinjectSettings settings, params INinjectModule[] modules)
         {
             _settings = settings ?? new NinjectSettings();
             foreach (var module in modules ?? new INinjectModule[0])
