@@ -127,9 +127,9 @@ namespace Elvilia.Office.Outlook.Addin
                 // callback.
                 Invoke(() =>
                 {
-                    var obw = Kernel.Get<OnboardingWindowBuilder>();
+                    var onboardingWindowBuilder = Kernel.Get<OnboardingWindowBuilder>();
 
-                    obw.ShowAccountCompletionWindow();
+                    onboardingWindowBuilder.ShowAccountCompletionWindow();
                 });
             }
             catch (Exception e)
@@ -376,16 +376,16 @@ namespace Elvilia.Office.Outlook.Addin
                 // path does nothing.
                 if (SettingsManager.IsUserOnFreePlan)
                 {
-                    var outlookUi = GetUnifiedSidebarForm();
-                    if (outlookUi != null)
+                    var sidebarForm = GetUnifiedSidebarForm();
+                    if (sidebarForm != null)
                     {
-                        outlookUi.ShowSalesforce();
+                        sidebarForm.ShowSalesforce();
                     }
                 }
                 else
                 {
-                    var obw = Kernel.Get<OnboardingWindowBuilder>();
-                    obw.ShowSalesforceAuthenticationWindow();
+                    var onboardingWindowBuilder = Kernel.Get<OnboardingWindowBuilder>();
+                    onboardingWindowBuilder.ShowSalesforceAuthenticationWindow();
                 }
                 
             }
@@ -407,10 +407,10 @@ namespace Elvilia.Office.Outlook.Addin
             {
                 // GetUnifiedSidebarForm may return null, for example when no sidebar exists for
                 // the current window. In that case the click is a no-op.
-                var outlookUi = GetUnifiedSidebarForm();
-                if (outlookUi != null)
+                var sidebarForm = GetUnifiedSidebarForm();
+                if (sidebarForm != null)
                 {
-                    outlookUi.ToggleSidebar();
+                    sidebarForm.ToggleSidebar();
                 }
             }
             catch (Exception e)
@@ -760,9 +760,9 @@ namespace Elvilia.Office.Outlook.Addin
             {
                 // Only ADXRibbonCustomControl senders are handled. For any other sender nothing
                 // happens and nothing is logged.
-                var buttonId = sender as AddinExpress.MSO.ADXRibbonCustomControl;
+                var campaignButton = sender as AddinExpress.MSO.ADXRibbonCustomControl;
 
-                if (buttonId != null)
+                if (campaignButton != null)
                 {
                     BigBrother.LogEvent(Event.MailMergeButtonClick,
                         new Dictionary<string, object> 
@@ -778,7 +778,7 @@ namespace Elvilia.Office.Outlook.Addin
 
                     // The control's Tag is passed as the campaign argument to the details URL. It
                     // is set when the dynamic menu is built.
-                    browserWindow.Navigate(UrlConfig.MailMergeDetailsUrl(SettingsManager.User.OAuth.AccessToken, buttonId.Tag, _currentVersion));
+                    browserWindow.Navigate(UrlConfig.MailMergeDetailsUrl(SettingsManager.User.OAuth.AccessToken, campaignButton.Tag, _currentVersion));
                     browserWindow.Show();
                 }
 
@@ -796,15 +796,15 @@ namespace Elvilia.Office.Outlook.Addin
                 // The context is either the explorer or the compose inspector hosting the button.
                 // Anything that is not an Explorer is cast to Inspector, and that cast yields null
                 // for any other type.
-                var message = control.Context;
+                var context = control.Context;
 
-                if (message is Explorer)
+                if (context is Explorer)
                 {
-                    ExplorerWrapperManager.GetExplorerWrapper(message as Explorer).OnTrackEmailToggleButtonClick(isPressed);
+                    ExplorerWrapperManager.GetExplorerWrapper(context as Explorer).OnTrackEmailToggleButtonClick(isPressed);
                 }
                 else
                 {
-                    InspectorWrapperManager.GetMailComposeInspectorWrapper(message as Inspector).OnTrackEmailToggleButtonClick(isPressed);
+                    InspectorWrapperManager.GetMailComposeInspectorWrapper(context as Inspector).OnTrackEmailToggleButtonClick(isPressed);
                 }
             }
             catch (Exception exception)
@@ -858,12 +858,12 @@ namespace Elvilia.Office.Outlook.Addin
             }
         }
 
-        private static void UpdateToggleGlyph(AddinExpress.MSO.ADXRibbonButton btn, bool isPressed, object unpressedGlyph)
+        private static void UpdateToggleGlyph(AddinExpress.MSO.ADXRibbonButton button, bool isPressed, object unpressedGlyph)
         {
             // A null button happens when the sender is not an ADXRibbonButton. In that case the
             // glyph update is skipped.
-            if (btn == null) return;
-            btn.Glyph = isPressed
+            if (button == null) return;
+            button.Glyph = isPressed
                 ? Properties.Resources.toggle_checked
                 : unpressedGlyph;
         }
@@ -874,14 +874,14 @@ namespace Elvilia.Office.Outlook.Addin
             {
                 // Routing matches the track toggle: explorer first, otherwise the compose
                 // inspector.
-                var message = control.Context;
-                if (message is Explorer)
+                var context = control.Context;
+                if (context is Explorer)
                 {
-                    ExplorerWrapperManager.GetExplorerWrapper(message as Explorer).OnLogToSalesforceToggleButtonClick(isPressed);
+                    ExplorerWrapperManager.GetExplorerWrapper(context as Explorer).OnLogToSalesforceToggleButtonClick(isPressed);
                 }
                 else
                 {
-                    InspectorWrapperManager.GetMailComposeInspectorWrapper(message as Inspector).OnLogToSalesforceToggleButtonClick(isPressed);
+                    InspectorWrapperManager.GetMailComposeInspectorWrapper(context as Inspector).OnLogToSalesforceToggleButtonClick(isPressed);
                 }
             }
             catch (Exception exception)
@@ -946,20 +946,20 @@ namespace Elvilia.Office.Outlook.Addin
                 LoadTemplates();
                     // control.Context will return the Inspector window of the sender.
                     // We will use that to open the template into that window.
-                var message = control.Context;
-                if (message is Explorer)
+                var context = control.Context;
+                if (context is Explorer)
                 {
                     var origin = "Launchpad";
                     // The lambda captures this explorer so the template lands in the window that
                     // opened the dialog.
                     ActiveTemplatesWindow.TemplateInsert += Safe.Wrap<TemplateInsertEventArgs>((s, args) =>
                     {
-                        ExplorerWrapperManager.GetExplorerWrapper(message as Explorer).InsertTemplate( args.Template);
+                        ExplorerWrapperManager.GetExplorerWrapper(context as Explorer).InsertTemplate( args.Template);
                         LogTemplatesInsertedEvent(origin, args.View);
                     });
                     LogTemplatesOpenedEvent(origin);
                     ActiveTemplatesWindow.ShowDialog(true,
-                        new OutlookWin32Window(message).Handle);
+                        new OutlookWin32Window(context).Handle);
                 }
                 else
                 {
@@ -968,12 +968,12 @@ namespace Elvilia.Office.Outlook.Addin
                     // that owns the message being composed.
                     ActiveTemplatesWindow.TemplateInsert += Safe.Wrap<TemplateInsertEventArgs>((s, args) =>
                     {
-                        InspectorWrapperManager.GetMailComposeInspectorWrapper(message as Inspector).InsertTemplate( args.Template);
+                        InspectorWrapperManager.GetMailComposeInspectorWrapper(context as Inspector).InsertTemplate( args.Template);
                         LogTemplatesInsertedEvent(origin, args.View);
                     });
                     LogTemplatesOpenedEvent(origin);
                     ActiveTemplatesWindow.ShowDialog(true,
-                        new OutlookWin32Window(message).Handle);
+                        new OutlookWin32Window(context).Handle);
                 }
             }
             catch (Exception exception)
@@ -994,11 +994,11 @@ namespace Elvilia.Office.Outlook.Addin
                 switch (e.PropertyType)
                 {
                     case AddinExpress.MSO.ADXRibbonControlPropertyType.Visible:
-                        var btn = sender as AddinExpress.MSO.ADXRibbonButton;
+                        var button = sender as AddinExpress.MSO.ADXRibbonButton;
                         // The same handler serves more than one ribbon. This Id marks the meeting
                         // ribbon's button, which follows its own setting and skips the
                         // authentication and trial checks.
-                        if (btn != null && btn.Id == "TemplatesAppointmentRibbonButton")
+                        if (button != null && button.Id == "TemplatesAppointmentRibbonButton")
                         {  // meeting ribbon template button
                             e.Value = SettingsManager.IsMeetingTemplatesEnabled;
                         }
@@ -1022,14 +1022,14 @@ namespace Elvilia.Office.Outlook.Addin
             {
                 // The context is routed the same way as the toggles. A non-explorer context is
                 // handled as a compose inspector.
-                var message = control.Context;
-                if (message is Explorer)
+                var context = control.Context;
+                if (context is Explorer)
                 {
-                    ExplorerWrapperManager.GetExplorerWrapper(message as Explorer).OnAttachTrackedFileButtonClick();
+                    ExplorerWrapperManager.GetExplorerWrapper(context as Explorer).OnAttachTrackedFileButtonClick();
                 }
                 else
                 {
-                    InspectorWrapperManager.GetMailComposeInspectorWrapper(message as Inspector).OnAttachTrackedFileButtonClick();
+                    InspectorWrapperManager.GetMailComposeInspectorWrapper(context as Inspector).OnAttachTrackedFileButtonClick();
                 }
             }
             catch (Exception exception)

@@ -27,7 +27,7 @@ using Exception = System.Exception;
 
 namespace Elvilia.Office.Outlook.Addin
 {
-    using Office = Microsoft.Office.Interop.Outlook;
+    using Outlook = Microsoft.Office.Interop.Outlook;
 
     public partial class ElviliaAddinModule : ADXAddinModule
     {
@@ -39,14 +39,14 @@ namespace Elvilia.Office.Outlook.Addin
 
                 // Any context that is not an Explorer is treated as an Inspector. Another type
                 // reaches the inspector manager as null.
-                if (context is Office.Explorer)
+                if (context is Outlook.Explorer)
                 {
-                    ExplorerWrapperManager.GetExplorerWrapper(context as Office.Explorer)
+                    ExplorerWrapperManager.GetExplorerWrapper(context as Outlook.Explorer)
                                           .OnTrackedLinkButtonClick();
                 }
                 else
                 {
-                    InspectorWrapperManager.GetMailComposeInspectorWrapper(context as Office.Inspector)
+                    InspectorWrapperManager.GetMailComposeInspectorWrapper(context as Outlook.Inspector)
                                            .OnTrackedLinkButtonClick();
                 }
             }
@@ -93,12 +93,12 @@ namespace Elvilia.Office.Outlook.Addin
                 var availabilityWindow = Kernel.Get<InsertAvailabilityWindow>();
                 var context = control.Context;
 
-                if (context is Office.Explorer)
+                if (context is Outlook.Explorer)
                 {
                     // The handler captures the click's context. The window comes from the kernel,
                     // so each click attaches its handler to the instance Get returns.
                     availabilityWindow.AvailabilityInsert += 
-                        Safe.Wrap<AvailabilityInsertEventArgs>((s, args) => ExplorerWrapperManager.GetExplorerWrapper(context as Office.Explorer).InsertAvailability(args.AvailableTimes));
+                        Safe.Wrap<AvailabilityInsertEventArgs>((s, args) => ExplorerWrapperManager.GetExplorerWrapper(context as Outlook.Explorer).InsertAvailability(args.AvailableTimes));
                     
                     BigBrother.LogEvent(Event.InsertAvailWindowShareBtnClicked,
                         new Dictionary<string, object>
@@ -109,7 +109,7 @@ namespace Elvilia.Office.Outlook.Addin
                 else
                 {
                     availabilityWindow.AvailabilityInsert += 
-                        Safe.Wrap<AvailabilityInsertEventArgs>((s, args) => InspectorWrapperManager.GetMailComposeInspectorWrapper(context as Office.Inspector).InsertAvailability(args.AvailableTimes));
+                        Safe.Wrap<AvailabilityInsertEventArgs>((s, args) => InspectorWrapperManager.GetMailComposeInspectorWrapper(context as Outlook.Inspector).InsertAvailability(args.AvailableTimes));
                     
                     BigBrother.LogEvent(Event.InsertAvailWindowShareBtnClicked,
                         new Dictionary<string, object>
@@ -161,7 +161,7 @@ namespace Elvilia.Office.Outlook.Addin
                 BigBrother.LogEvent(Event.SalesforceSyncClicked);
 
                 InspectorWrapperManager
-                    .GetMailReadInspectorWrapper(control.Context as Office.Inspector)
+                    .GetMailReadInspectorWrapper(control.Context as Outlook.Inspector)
                     .OnLogToSalesforceButtonClick();
             }
             catch (Exception exception)
@@ -213,7 +213,7 @@ namespace Elvilia.Office.Outlook.Addin
                         break;
                     case ADXRibbonControlPropertyType.Visible:
                         e.Value = InspectorWrapperManager
-                            .GetAppointmentInspectorWrapper(e.Context as Office.Inspector)
+                            .GetAppointmentInspectorWrapper(e.Context as Outlook.Inspector)
                             .IsAppointmentGroupVisible;
                         break;
                 }
@@ -229,7 +229,7 @@ namespace Elvilia.Office.Outlook.Addin
             Logger.Info("Sync appointment toggle button clicked, isPressed = {0}", isPressed);
             try
             {
-                InspectorWrapperManager.GetAppointmentInspectorWrapper(control.Context as Office.Inspector)
+                InspectorWrapperManager.GetAppointmentInspectorWrapper(control.Context as Outlook.Inspector)
                     .OnCalendarSyncToggleButtonClick(isPressed);
             }
             catch (Exception exception)
@@ -250,11 +250,11 @@ namespace Elvilia.Office.Outlook.Addin
                 switch (e.PropertyType)
                 {
                     case ADXRibbonControlPropertyType.Visible:
-                        e.Value = InspectorWrapperManager.GetAppointmentInspectorWrapper(e.Context as Office.Inspector)
+                        e.Value = InspectorWrapperManager.GetAppointmentInspectorWrapper(e.Context as Outlook.Inspector)
                                                          .IsCalendarSyncToggleButtonVisible;
                         break;
                     case ADXRibbonControlPropertyType.Checked:
-                        e.Value = InspectorWrapperManager.GetAppointmentInspectorWrapper(e.Context as Office.Inspector)
+                        e.Value = InspectorWrapperManager.GetAppointmentInspectorWrapper(e.Context as Outlook.Inspector)
                                                          .IsCalendarSyncToggleButtonPressed;
                         break;
                 }
@@ -279,7 +279,7 @@ namespace Elvilia.Office.Outlook.Addin
                 ActiveTemplatesWindow.TemplateInsert += 
                     Safe.Wrap<TemplateInsertEventArgs>((s, args) =>
                     {
-                        InspectorWrapperManager.GetAppointmentInspectorWrapper(context as Office.Inspector).InsertTemplate(args.Template);
+                        InspectorWrapperManager.GetAppointmentInspectorWrapper(context as Outlook.Inspector).InsertTemplate(args.Template);
                         LogTemplatesInsertedEvent(origin, args.View);
                     });
 
@@ -325,7 +325,7 @@ namespace Elvilia.Office.Outlook.Addin
                         // and isBodyFormatChanged is set. The first two end the polling. A tick that
                         // fails (an inline reply has no compose window) is logged, not thrown on
                         // the UI thread.
-                        EventHandler tickEventHandler = Safe.Wrap((o, args) =>
+                        EventHandler tickEventHandler = Safe.Wrap((timer, args) =>
                         {
                             tries++;
 
@@ -336,23 +336,23 @@ namespace Elvilia.Office.Outlook.Addin
 
                                 // "Detect" a changed body after a certain amount of tries to detect.
                                 OnMessageFormatChanging();
-                                ((DispatcherTimer)o).Stop();
+                                ((DispatcherTimer)timer).Stop();
                             }
                             // Only detect new tracking elements if a body update already happened
                             else if (isBodyFormatChanged && mailItemWrapper.ContainsTrackingElements())
                             {
-                                var trackedMailItemWrapper =
+                                var composeInspectorWrapper =
                                     InspectorWrapperManager.GetMailComposeInspectorWrapper(mailItem);
-                                trackedMailItemWrapper.InitializeTracking();
-                                ((DispatcherTimer)o).Stop();
+                                composeInspectorWrapper.InitializeTracking();
+                                ((DispatcherTimer)timer).Stop();
                             }
                             // The tracking element has not been initialized, run the tracking function manually
                             else if (!mailItemWrapper.ContainsTrackingElements())
                             {
-                                var trackedMailItemWrapper =
+                                var composeInspectorWrapper =
                                     InspectorWrapperManager.GetMailComposeInspectorWrapper(mailItem);
                                 mailItemWrapper.InitializeTracking();
-                                trackedMailItemWrapper.AddTracking();
+                                composeInspectorWrapper.AddTracking();
                                 isBodyFormatChanged = true;
                                 Logger.Info("Manually updated mail item body with tracking elements");
                             }
@@ -457,18 +457,17 @@ namespace Elvilia.Office.Outlook.Addin
                     return;
                 }
 
-                var mailItem = e.Item as Office.MailItem;
+                var mailItem = e.Item as Outlook.MailItem;
                 if (mailItem != null)
                 {
-                    var shouldCancel = OnMailItemSend(mailItem);
                     // True cancels Outlook's own send. For non-inline tracked mail, the wrapper
                     // sends the item instead.
-                    e.Cancel = shouldCancel;
+                    e.Cancel = OnMailItemSend(mailItem);
                     return;
                 }
 
                 // Items that are neither mail nor meeting items fall through and are left alone.
-                var meetingItem = e.Item as Office.MeetingItem;
+                var meetingItem = e.Item as Outlook.MeetingItem;
                 if (meetingItem != null)
                 {
                     OnMeetingItemSend(meetingItem);
@@ -481,7 +480,7 @@ namespace Elvilia.Office.Outlook.Addin
             }
         }
 
-        private bool OnMailItemSend(Office.MailItem mailItem)
+        private bool OnMailItemSend(Outlook.MailItem mailItem)
         {
             bool shouldCancel = false;
 
@@ -529,14 +528,14 @@ namespace Elvilia.Office.Outlook.Addin
                     string key = mailItemWrapper.TrackKey;
                     var body = mailItem.HTMLBody;
                     
-                    bool flagsElement = body.ContainsFeatureFlagsElement(key);
-                    bool trackingElement = body.ContainsTrackingElements(key);
+                    bool hasFlagsElement = body.ContainsFeatureFlagsElement(key);
+                    bool hasTrackingElements = body.ContainsTrackingElements(key);
 
                     // Tracking counts as valid only when the feature flags element for this
                     // TrackKey is in the body. When open tracking is active, the tracking element
                     // must be there too. Example: flags element present, open tracking on, no
                     // tracking element gives false.
-                    var hasValidTracking = (flagsElement && (flags.IsOpenTrackingActive ? trackingElement : true));
+                    var hasValidTracking = (hasFlagsElement && (flags.IsOpenTrackingActive ? hasTrackingElements : true));
                         
                     // Repair runs only when some feature is active and the body does not hold
                     // valid tracking for the current key, such as elements left over from an
@@ -606,14 +605,14 @@ namespace Elvilia.Office.Outlook.Addin
             return closedWindowToSend;
         }
 
-        private void OnMeetingItemSend(Office.MeetingItem meetingItem)
+        private void OnMeetingItemSend(Outlook.MeetingItem meetingItem)
         {
             // Get the AppointmentItem from the MeetingItem
             var appointmentItem = meetingItem.GetAssociatedAppointment(false);
 
             // This MeetingItem might not have an associated AppointmentItem.
             // If not, then the hook isn't available from its Inspector.
-            if (appointmentItem == null || appointmentItem.MeetingStatus != Office.OlMeetingStatus.olMeeting)
+            if (appointmentItem == null || appointmentItem.MeetingStatus != Outlook.OlMeetingStatus.olMeeting)
             {
                 // This is not a new meeting invite. Do nothing. Earlier check in OnItemSend makes sure
                 // we don't even get here unless this is a meeting request. This check catches
@@ -630,10 +629,10 @@ namespace Elvilia.Office.Outlook.Addin
 
             Measure.Time(() =>
             {
-                var apptWrapper = AppointmentItemWrapperManager.GetWrapper(appointmentItem);
+                var appointmentItemWrapper = AppointmentItemWrapperManager.GetWrapper(appointmentItem);
 
                 // The sync recipient is added only when sync is on for this appointment's wrapper.
-                if (apptWrapper.IsCalendarSyncEnabled)
+                if (appointmentItemWrapper.IsCalendarSyncEnabled)
                 {
                     // Add the sync recipient and modify the meetingItem to send the appropriate
                     // flags in the body of the message.
@@ -641,7 +640,7 @@ namespace Elvilia.Office.Outlook.Addin
                         new AddCalendarSyncRecipientContext
                         {
                             MeetingItem = meetingItem,
-                            AppointmentItemWrapper = apptWrapper
+                            AppointmentItemWrapper = appointmentItemWrapper
                         };
                     context.Execute();
                 }

@@ -503,20 +503,20 @@ namespace Elvilia.Office.Outlook.Addin
         /// Only HTTP 401, whether direct or one level inner, starts re-authentication. Other HTTP
         /// errors are dropped without logging, and everything else is logged.
         /// </summary>
-        private void HandleUserUpdateException(Exception x)
+        private void HandleUserUpdateException(Exception exception)
         {
-            if (x is AggregateException)
+            if (exception is AggregateException)
             {
-                ((AggregateException)x).Handle(ex =>
+                ((AggregateException)exception).Handle(innerException =>
                 {
-                    HandleUserUpdateException(ex);
+                    HandleUserUpdateException(innerException);
                     return true;
                 });
             }
-            else if (x is HttpException || x.InnerException is HttpException)
+            else if (exception is HttpException || exception.InnerException is HttpException)
             {
-                var ex = (x as HttpException) ?? (x.InnerException as HttpException);
-                if (ex.GetHttpCode() == (int)HttpStatusCode.Unauthorized)
+                var httpException = (exception as HttpException) ?? (exception.InnerException as HttpException);
+                if (httpException.GetHttpCode() == (int)HttpStatusCode.Unauthorized)
                 {
                     Logger.Error("Unauthorized exception found; starting re-authentication flow");
 
@@ -528,15 +528,15 @@ namespace Elvilia.Office.Outlook.Addin
                         TryInvalidateUI();
                         StartAuthentication();
                     }
-                    catch (Exception ex2)
+                    catch (Exception reauthenticationException)
                     {
-                        Logger.Error("Reauthentication Flow Exception", ex2);
+                        Logger.Error("Reauthentication Flow Exception", reauthenticationException);
                     }
                 }
             }
             else
             {
-                Logger.Error("User Update Exception", x);
+                Logger.Error("User Update Exception", exception);
             }
         }
 
@@ -684,9 +684,9 @@ namespace Elvilia.Office.Outlook.Addin
             }
             catch (AggregateException ex)
             {
-                ex.Handle(x =>
+                ex.Handle(innerException =>
                           {
-                              HandleUserUpdateException(x);
+                              HandleUserUpdateException(innerException);
                               return true;
                           });
             }
@@ -871,9 +871,9 @@ namespace Elvilia.Office.Outlook.Addin
             // through as one line. The replacement still works on it as long as that single line
             // holds the tab, idMso and getVisible parts.
             var lines = new List<string>(xml.Split(new[] { Environment.NewLine }, StringSplitOptions.None));
-            const string condition = "idMso=\"";
+            const string idMsoAttributePrefix = "idMso=\"";
 
-            var idMso = condition + ribbonTab.IdMso + "\"";
+            var idMso = idMsoAttributePrefix + ribbonTab.IdMso + "\"";
             xml = string.Empty;
 
             for (var i = 0; i < lines.Count; i++)

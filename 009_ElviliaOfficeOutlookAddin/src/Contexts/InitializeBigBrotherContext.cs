@@ -34,7 +34,7 @@ namespace Elvilia.Office.Outlook.Addin.Contexts
             get { return _logger ?? (_logger = LogManager.GetCurrentClassLogger()); }
         }
         private string _applicationVersion;
-        private EventHandler<UserModelUpdatedEventArgs> _initializeWhenUserModelUpdated;
+        private EventHandler<UserModelUpdatedEventArgs> _addIdentityWhenUserModelUpdated;
 
         #region Properties
 
@@ -103,10 +103,10 @@ namespace Elvilia.Office.Outlook.Addin.Contexts
                     // event instead.
                     if (SettingsManager.ElviliaModel == null)
                     {
-                        _initializeWhenUserModelUpdated = Safe.Wrap<UserModelUpdatedEventArgs>(
+                        _addIdentityWhenUserModelUpdated = Safe.Wrap<UserModelUpdatedEventArgs>(
                             (sender, args) => AddIdentityToBigBrother());
 
-                        SettingsManager.UserModelUpdated += _initializeWhenUserModelUpdated;
+                        SettingsManager.UserModelUpdated += _addIdentityWhenUserModelUpdated;
                     }
                 }
             }
@@ -122,13 +122,13 @@ namespace Elvilia.Office.Outlook.Addin.Contexts
             {
                 // Version.Parse throws on a malformed Office version, which skips the defaults and
                 // the startup event.
-                var appVersion = Version.Parse(Application.Version);
+                var outlookVersion = Version.Parse(Application.Version);
 
                 // stash off some common environment props for reuse
                 _defaultProperties["InstallToken"] = SettingsManager.Preferences.InstallToken;
                 _defaultProperties["Client"] = "Outlook";
                 _defaultProperties["ClientVersion"] = ApplicationVersion;
-                _defaultProperties["OfficeMajorVersion"] = appVersion.Major;
+                _defaultProperties["OfficeMajorVersion"] = outlookVersion.Major;
                 _defaultProperties["WindowsMajorVersion"] = EnvironmentHelper.OSVersionString;
                 _defaultProperties["Browser"] = "Chromium";
 
@@ -144,7 +144,7 @@ namespace Elvilia.Office.Outlook.Addin.Contexts
                     Logger.Info("default_props='{0}'", JsonConvert.SerializeObject(_defaultProperties, Formatting.Indented));
                 }
 
-                EmitStartupEvent(appVersion);
+                EmitStartupEvent(outlookVersion);
             }
             catch (Exception e)
             {
@@ -158,7 +158,7 @@ namespace Elvilia.Office.Outlook.Addin.Contexts
             {
                 // Unsubscribes first so identity is added at most once from the event; removing a
                 // handler never added does nothing.
-                SettingsManager.UserModelUpdated -= _initializeWhenUserModelUpdated;
+                SettingsManager.UserModelUpdated -= _addIdentityWhenUserModelUpdated;
                 var userModel = SettingsManager.User;
 
                 // add more identity defaults
@@ -265,8 +265,7 @@ namespace Elvilia.Office.Outlook.Addin.Contexts
                 Logger.Error("Could not get default browser info", e);
             }
 
-            string browserName = browserInformation == null ? "Unknown" : browserInformation.Name;
-            return browserName;
+            return browserInformation == null ? "Unknown" : browserInformation.Name;
         }
 
         private IEnumerable<string> GetAddInDescriptions()

@@ -47,8 +47,7 @@ namespace Elvilia.Office.Outlook.Addin.Presentation
             if (inspectorWrapper.IsCalendarSyncEnabled)
             {
                 Visible = true;
-                var appointmentItemWrapper = ElviliaAddinModule.AppointmentItemWrapperManager.GetWrapper(inspectorWrapper.CurrentItem);
-                CalendarSyncControl.ItemWrapper = appointmentItemWrapper;
+                CalendarSyncControl.ItemWrapper = ElviliaAddinModule.AppointmentItemWrapperManager.GetWrapper(inspectorWrapper.CurrentItem);
             }
             else
             {

@@ -104,15 +104,15 @@ namespace Elvilia.Office.Outlook.Addin.Presentation
                     {
                         // The token goes in the URL fragment, so it is not sent to the server with
                         // the request, and it is URL-encoded so special characters survive.
-                        string encodedEventsFeed = string.Format("{0}?platform=outlook#access_token={1}", Config.UrlConfig.EventsFeedUrl, HttpUtility.UrlEncode(SettingsManager.Instance.User.OAuth.AccessToken));
-                        EventsFeedBrowser.Navigate(encodedEventsFeed);
+                        string eventsFeedUrl = string.Format("{0}?platform=outlook#access_token={1}", Config.UrlConfig.EventsFeedUrl, HttpUtility.UrlEncode(SettingsManager.Instance.User.OAuth.AccessToken));
+                        EventsFeedBrowser.Navigate(eventsFeedUrl);
                     }
                 }
                 else
                 {
                     EventsFeedBrowser.Navigate(Config.UrlConfig.EventsFeedUrl);
                 }
-                Elvilia.Helpers.Win32Helper.RedrawWindow(Handle);  // fix off-screen rendering issue #254
+                Elvilia.Helpers.Win32Helper.RedrawWindow(Handle);  // fix off-screen rendering
             });
         }
 

@@ -87,8 +87,7 @@ namespace Elvilia.Office.Outlook.Addin.Presentation
         {
             try
             {
-                bool isOnline = (args.NetworkStatus == NetworkStatus.Online);
-                UpdatePerNetworkStatus(isOnline);
+                UpdatePerNetworkStatus(args.NetworkStatus == NetworkStatus.Online);
             }
             catch (System.Exception exc)
             {

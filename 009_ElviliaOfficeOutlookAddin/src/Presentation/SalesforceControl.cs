@@ -42,7 +42,7 @@ namespace Elvilia.Office.Outlook.Addin.Presentation
         private ChromiumBrowserImpl SalesforceBrowser { get; set; }
         private ChromiumController ChromiumController { get; set; }
         /// <summary>
-        /// Never read or written by the code shown.
+        /// Never read or written.
         /// </summary>
         private bool SalesforceLoaded;
 
@@ -125,11 +125,11 @@ namespace Elvilia.Office.Outlook.Addin.Presentation
                     // If user could benefit from link, offer tutorial instead
                     Safe.BeginInvoke(System.Windows.Threading.Dispatcher.CurrentDispatcher, () =>
                     {
-                        var inspector = ElviliaAddinModule.CurrentInstance.OutlookApp;
+                        var outlookApp = ElviliaAddinModule.CurrentInstance.OutlookApp;
                         // Nothing is shown without an active Outlook explorer, because the
                         // onboarding window needs one.
-                        if (inspector != null &&
-                            inspector.ActiveExplorer() != null)
+                        if (outlookApp != null &&
+                            outlookApp.ActiveExplorer() != null)
                         {
                             // Using Ninject here because the builder instance must be constructed
                             // while Outlook is the executing process
@@ -166,14 +166,14 @@ namespace Elvilia.Office.Outlook.Addin.Presentation
         private static void ShowUpgradeWindow()
         {
             // Some day we might try harder to make this fit in the Elvilia standard window
-            string url2 = UrlConfig.GatewayUrl(SettingsManager.Instance.User.OAuth.AccessToken,
+            string upgradeUrl = UrlConfig.GatewayUrl(SettingsManager.Instance.User.OAuth.AccessToken,
                                               UrlConfig.UpgradeUrl);
             var browserWindow = new BrowserWindow
                             {
                                 Title = "Elvilia - Outlook - Choose Plan",
                                 Width = 1070
                             };
-            browserWindow.Navigate(url2);
+            browserWindow.Navigate(upgradeUrl);
             browserWindow.Show();
         }
 
@@ -228,7 +228,7 @@ namespace Elvilia.Office.Outlook.Addin.Presentation
                     SalesforceExecute(true);
                 }
 
-                Elvilia.Helpers.Win32Helper.RedrawWindow(Handle);  // fix off-screen rendering issue #254
+                Elvilia.Helpers.Win32Helper.RedrawWindow(Handle);  // fix off-screen rendering
             });
         }
 
@@ -260,9 +260,9 @@ namespace Elvilia.Office.Outlook.Addin.Presentation
             {
                 try
                 {
-                    var inspector = ElviliaAddinModule.CurrentInstance.OutlookApp;
-                    if (inspector != null &&
-                        inspector.ActiveExplorer() != null)
+                    var outlookApp = ElviliaAddinModule.CurrentInstance.OutlookApp;
+                    if (outlookApp != null &&
+                        outlookApp.ActiveExplorer() != null)
                     {
                         var mailItem = ElviliaAddinModule.CurrentInstance.ActiveExplorerWrapper.GetSelectedMailItem();
 

@@ -44,7 +44,7 @@ namespace Elvilia.Office.Outlook.Addin.Presentation
         /// </summary>
         private readonly IObservable<long> _salesforceTimerShort = Observable.Timer(TimeSpan.FromMilliseconds(300), TaskPoolScheduler.Default);
         private readonly IObservable<long> _salesforceTimerLong = Observable.Timer(TimeSpan.FromSeconds(3), TaskPoolScheduler.Default);
-        private readonly IObservable<long> _salesforceTimerInstant = Observable.Timer(TimeSpan.FromSeconds(0), TaskPoolScheduler.Default);
+        private readonly IObservable<long> _salesforceTimerInstant = Observable.Timer(TimeSpan.Zero, TaskPoolScheduler.Default);
 
         private IContainer components;
         private TabControl unifiedTabControl;

@@ -18,8 +18,8 @@ namespace Elvilia.Office.Outlook.Addin.Services
             using (var dataStream = GetVersionInfo(targetUrl))
             using (var xmlReader = XmlReader.Create(dataStream, new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null }))
             {
-                var xSerializer = new XmlSerializer(typeof(VersionInfoManifest));
-                var manifest = (VersionInfoManifest) xSerializer.Deserialize(xmlReader);
+                var serializer = new XmlSerializer(typeof(VersionInfoManifest));
+                var manifest = (VersionInfoManifest) serializer.Deserialize(xmlReader);
                 if (manifest == null)
                 {
                     Logger.Error("Could not deserialize version manifest. It may be corrupted");

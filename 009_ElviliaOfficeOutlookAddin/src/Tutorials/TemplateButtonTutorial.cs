@@ -83,7 +83,7 @@ namespace Elvilia.Office.Outlook.Addin.Tutorials
         /// sign-in; a state that is already under way, or done, ignores it.
         /// </summary>
         public TemplateButtonTutorial(LocalPreferences localPreferences) :
-            base(() => GetState(localPreferences), s => SaveState(localPreferences, s))
+            base(() => GetState(localPreferences), state => SaveState(localPreferences, state))
         {
             _localPreferences = localPreferences;
 
@@ -128,27 +128,27 @@ namespace Elvilia.Office.Outlook.Addin.Tutorials
         /// </summary>
         private static States GetState(LocalPreferences localPreferences)
         {
-            States s;
-            if (Enum.TryParse(localPreferences.LocalTutorialState.TemplateButtonTutorialState, out s))
+            States state;
+            if (Enum.TryParse(localPreferences.LocalTutorialState.TemplateButtonTutorialState, out state))
             {
-                if (s == States.Completed)
+                if (state == States.Completed)
                 {
-                    return s;
+                    return state;
                 }
             }
 
             return CachedState;
         }
 
-        private static void SaveState(LocalPreferences localPreferences, States s)
+        private static void SaveState(LocalPreferences localPreferences, States state)
         {
-            if (s == States.Completed)
+            if (state == States.Completed)
             {
-                localPreferences.LocalTutorialState.TemplateButtonTutorialState = s.ToString();
+                localPreferences.LocalTutorialState.TemplateButtonTutorialState = state.ToString();
                 localPreferences.Save();
             }
 
-            CachedState = s;
+            CachedState = state;
         }
 
         private void CheckCalloutDelay()
@@ -188,8 +188,8 @@ namespace Elvilia.Office.Outlook.Addin.Tutorials
                 {
                     Logger.Error(ex);
                 }
-            }, null, TimeSpan.FromMilliseconds(-1), TimeSpan.FromMilliseconds(-1));
-            _showTimer.Change(dueTime, TimeSpan.FromMilliseconds(-1));
+            }, null, System.Threading.Timeout.InfiniteTimeSpan, System.Threading.Timeout.InfiniteTimeSpan);
+            _showTimer.Change(dueTime, System.Threading.Timeout.InfiniteTimeSpan);
         }
 
         private void GetRecentTemplates()

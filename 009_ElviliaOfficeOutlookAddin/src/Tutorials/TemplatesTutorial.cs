@@ -115,7 +115,7 @@ namespace Elvilia.Office.Outlook.Addin.Tutorials
             OnUnhandledTrigger((state, trigger) =>
                 Logger.Error("Bad transition state='{0}' trigger='{1}'", state, trigger));
 
-            OnTransitioned(t => Logger.Info("Transitioned from \"{0}\" to \"{1}\"", t.Source, t.Destination));
+            OnTransitioned(transition => Logger.Info("Transitioned from \"{0}\" to \"{1}\"", transition.Source, transition.Destination));
 
             Configure(States.Default)
                 .Permit(Triggers.Start, States.WaitForInspector);
@@ -205,7 +205,7 @@ namespace Elvilia.Office.Outlook.Addin.Tutorials
                         }
                         else
                         {
-                            _inspector = ((Application) AddinModule.OutlookApp).ActiveInspector();
+                            _inspector = AddinModule.OutlookApp.ActiveInspector();
 
                             if (_inspector != null)
                             {
@@ -246,11 +246,11 @@ namespace Elvilia.Office.Outlook.Addin.Tutorials
         {
             _tooltip = new TutorialTooltip("Enter a recipient for the email");
 
-            var window = new WindowInteropHelper(_tooltip);
+            var interopHelper = new WindowInteropHelper(_tooltip);
 
             // Owning the tooltip by the inspector window keeps it above that window and ties its
             // lifetime to it.
-            window.Owner = _windowHandle;
+            interopHelper.Owner = _windowHandle;
 
             _tooltip.OnFill += (sender, args) =>
                 {
@@ -316,11 +316,11 @@ namespace Elvilia.Office.Outlook.Addin.Tutorials
         {
             _goodJobWindow = new CardWindow(new GoodJobControl());
 
-            var window = new WindowInteropHelper(_goodJobWindow);
+            var interopHelper = new WindowInteropHelper(_goodJobWindow);
 
             // Owned by the parent window rather than the inspector, since the inspector is
             // expected to be gone by the time this card appears.
-            window.Owner = _parentWindowHandle;
+            interopHelper.Owner = _parentWindowHandle;
 
             _goodJobWindow.Show();
 

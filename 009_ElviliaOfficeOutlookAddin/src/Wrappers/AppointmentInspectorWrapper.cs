@@ -223,17 +223,17 @@ namespace Elvilia.Office.Outlook.Addin.Wrappers
 
         private void ShowCalendarSyncTaskPane()
         {
-            var newPolicyForm = ElviliaAddinModule.CalendarSyncItem.GetCurrentForm();
-            if (newPolicyForm != null)
-                newPolicyForm.Show();
+            var calendarSyncForm = ElviliaAddinModule.CalendarSyncItem.GetCurrentForm();
+            if (calendarSyncForm != null)
+                calendarSyncForm.Show();
         }
 
         private void HideCalendarSyncTaskPane()
         {
-            var policyForm = ElviliaAddinModule.CalendarSyncItem.GetCurrentForm();
+            var calendarSyncForm = ElviliaAddinModule.CalendarSyncItem.GetCurrentForm();
             // Hides only a visible form, so an unopened pane is left untouched.
-            if (policyForm != null && policyForm.Visible)
-                policyForm.Hide();
+            if (calendarSyncForm != null && calendarSyncForm.Visible)
+                calendarSyncForm.Hide();
         }
         #endregion AppointmentItem Calendar Sync Edits
     }

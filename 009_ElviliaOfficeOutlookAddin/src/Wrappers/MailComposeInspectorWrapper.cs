@@ -289,7 +289,7 @@ namespace Elvilia.Office.Outlook.Addin.Wrappers
 
             UserModel user = SettingsManager.User;
 
-            var insertTemplate = new InsertTemplateContext
+            var insertTemplateContext = new InsertTemplateContext
             {
                 MailItemWrapper = CurrentItemWrapper,
                 Preferences = SettingsManager.Preferences,
@@ -297,7 +297,7 @@ namespace Elvilia.Office.Outlook.Addin.Wrappers
                 TrackId = user.TrackId,
                 EnableTracking = () => IsTrackEmailToggleButtonPressed = true,
             };
-            insertTemplate.Execute();
+            insertTemplateContext.Execute();
             
             Logger.Info(string.Format("Mail item inserted template HTML with ID '{0}'", template.TemplateId));
         }
@@ -367,11 +367,8 @@ namespace Elvilia.Office.Outlook.Addin.Wrappers
             {
                 // Both analytics events are logged before the toggle state changes; if the setter
                 // then throws, the events have already been recorded.
-                Event informAnalyticsIntent = isPressed ? Event.ComposeTrackingOptionTurnedOn : Event.ComposeTrackingOptionTurnedOff;
-                Event logAnalyticsEvent = isPressed ? Event.LogSend : Event.TrackSend;
-
-                BigBrother.Instance.LogEvent(informAnalyticsIntent);
-                BigBrother.Instance.LogEvent(logAnalyticsEvent);
+                BigBrother.Instance.LogEvent(isPressed ? Event.ComposeTrackingOptionTurnedOn : Event.ComposeTrackingOptionTurnedOff);
+                BigBrother.Instance.LogEvent(isPressed ? Event.LogSend : Event.TrackSend);
 
                 IsLogToSalesforceToggleButtonPressed = isPressed;
             }
@@ -400,10 +397,10 @@ namespace Elvilia.Office.Outlook.Addin.Wrappers
             };
 
             // Prompt the user to open a file
-            var dlg = new OpenFileDialog();
-            var dialogResult = dlg.ShowDialog();
-            var fileName = dlg.FileName;
-            dlg.Dispose();
+            var dialog = new OpenFileDialog();
+            var dialogResult = dialog.ShowDialog();
+            var fileName = dialog.FileName;
+            dialog.Dispose();
 
             // Cancelling the file dialog ends the click with no side effects.
             if (dialogResult == System.Windows.Forms.DialogResult.OK)
@@ -413,20 +410,20 @@ namespace Elvilia.Office.Outlook.Addin.Wrappers
                 // Show a dialog for presentations
                 if (user.CapabilitySet.IsPresentationTrackingEnabled() && context.IsPresentation() )
                 {
-                    var presOptions = new PresentationOptionsWindow
+                    var presentationOptionsWindow = new PresentationOptionsWindow
                     {
                         CreateTrackedAttachmentContext = context,
                     };
-                    presOptions.ShowDialog();
+                    presentationOptionsWindow.ShowDialog();
                 }
                 else
                 {
                     // Attach file in a worker thread
-                    var progress = new ProgressWindowHelper {Message = "Attaching tracked file..."};
+                    var progressWindowHelper = new ProgressWindowHelper {Message = "Attaching tracked file..."};
                     // The continuation closes the modal progress window once the asynchronous
                     // attach completes or fails. ShowDialog blocks until then.
-                    context.ExecuteAsync().ContinueWith(finished => progress.Dispose());
-                    progress.ShowDialog();
+                    context.ExecuteAsync().ContinueWith(finished => progressWindowHelper.Dispose());
+                    progressWindowHelper.ShowDialog();
                 }
             }
         }

@@ -22,10 +22,10 @@ namespace Elvilia.Office.Outlook.Addin.Wrappers
         {
             // Only a missing Word interop assembly gets a user prompt; every other exception is
             // left to the caller's logging.
-            var fe = e as FileNotFoundException;
-            if (fe != null)
+            var fileNotFoundException = e as FileNotFoundException;
+            if (fileNotFoundException != null)
             {
-                if (fe.FileName.Contains("Microsoft.Office.Interop.Word"))
+                if (fileNotFoundException.FileName.Contains("Microsoft.Office.Interop.Word"))
                 {
                     // Office wasn't installed correctly/completely so let the user know what the deal is
                     Logger.Info("Showing user warning to repair Office");
@@ -35,9 +35,9 @@ namespace Elvilia.Office.Outlook.Addin.Wrappers
                             "Elvilia - Office Installation Error", MessageBoxButtons.OK, MessageBoxIcon.Hand)
                             == DialogResult.OK)
                     {
-                        // Opens help topic 93002687 through the configured help URL format in the
+                        // Opens the ErrorInstalling help topic through the configured help URL format in the
                         // default browser.
-                        System.Diagnostics.Process.Start(string.Format(UrlConfig.HelpTopicUrlFormat, 93002687));
+                        System.Diagnostics.Process.Start(string.Format(UrlConfig.HelpTopicUrlFormat, (int)UrlConfig.HelpTopicId.ErrorInstalling));
                     }
                 }
             }

@@ -96,16 +96,13 @@ namespace Elvilia.Office.Outlook.Addin.Contexts.Diagnostics
                     BigBrother.LogEvent(Event.OutlookError, new Dictionary<string, object> {{"CurrentMemoryUsageMB", MemoryUsageTest.CurrentMemorySizeMB}});
                 }
 
-                var now = DateTime.UtcNow;
-
-                if (ShouldCollectDump(now))
+                if (ShouldCollectDump(DateTime.UtcNow))
                 {
                     RunMemoryDumpContext.Execute();
 
-                    var exitCode = RunMemoryDumpContext.ExitCode;
                     // The exit code of the dump tool is read as a MemoryDumpTestSuite.Result; -1
                     // from a failed launch is cast the same way.
-                    LastDumpResult = (MemoryDumpTestSuite.Result) exitCode;
+                    LastDumpResult = (MemoryDumpTestSuite.Result) RunMemoryDumpContext.ExitCode;
                 }
                 else if (LastDumpResult == null)
                 {
@@ -172,7 +169,7 @@ namespace Elvilia.Office.Outlook.Addin.Contexts.Diagnostics
                 Arguments = "MemoryDumpTestSuite"
             };
 
-            int id;
+            int exitCode;
             try
             {
                 var process = System.Diagnostics.Process.Start(processInfo);
@@ -184,17 +181,17 @@ namespace Elvilia.Office.Outlook.Addin.Contexts.Diagnostics
                 // the dump itself.
                 process.WaitForExit();
 
-                id = process.ExitCode;
+                exitCode = process.ExitCode;
                 process.Dispose();
-                if (id != 0)
+                if (exitCode != 0)
                 {
-                    Logger.Error("Could not create memory dump. Memory dump process exited with code {0}", id);
+                    Logger.Error("Could not create memory dump. Memory dump process exited with code {0}", exitCode);
                 }
                 else
                 {
-                    Logger.Info("Memory dump process succeeded", id);
+                    Logger.Info("Memory dump process succeeded", exitCode);
                 }
-                ExitCode = id;
+                ExitCode = exitCode;
             }
             catch (Exception e)
             {

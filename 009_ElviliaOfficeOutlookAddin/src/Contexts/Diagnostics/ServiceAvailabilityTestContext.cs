@@ -71,11 +71,9 @@ namespace Elvilia.Office.Outlook.Addin.Contexts.Diagnostics
 
         private IDialogWindow BuildForm()
         {
-            var message = ResultMessage;
-            var form = new VerboseErrorForm("Elvilia Service Availability Test",
+            return new VerboseErrorForm("Elvilia Service Availability Test",
                 "Elvilia has detected a problem with your network. Elvilia may not function correctly until the problem is resolved.  Please contact your IT with the following information in order to resolve the issue.",
-                message);
-            return form;
+                ResultMessage);
         }
     }
 }

@@ -80,8 +80,7 @@ namespace Elvilia.Office.Outlook.Addin.Contexts.Update
         {
             // The results are stored in fields so that RunUpdate uses the values from the most
             // recent check.
-            var updateExists = CheckForMsiUpdates(out _newVersion, out _newMsiFileName, out _inPlaceUpgrade);
-            return updateExists;
+            return CheckForMsiUpdates(out _newVersion, out _newMsiFileName, out _inPlaceUpgrade);
         }
 
         /// <summary>
@@ -89,12 +88,12 @@ namespace Elvilia.Office.Outlook.Addin.Contexts.Update
         /// against the latest published version info.
         /// </summary>
         /// <param name="newVersion">Latest version</param>
-        /// <param name="newMsi">MSI file</param>
+        /// <param name="newMsiFileName">MSI file</param>
         /// <param name="inPlaceUpgrade">Installations supports in place upgrade</param>
         /// <returns>True if there is newer version of Elvilia.</returns>
-        private bool CheckForMsiUpdates(out string newVersion, out string newMsi, out bool inPlaceUpgrade)
+        private bool CheckForMsiUpdates(out string newVersion, out string newMsiFileName, out bool inPlaceUpgrade)
         {
-            newMsi = null;
+            newMsiFileName = null;
             newVersion = null;
             inPlaceUpgrade = false;
 
@@ -136,7 +135,7 @@ namespace Elvilia.Office.Outlook.Addin.Contexts.Update
                 }
 
                 newVersion = version;
-                newMsi = fileName;
+                newMsiFileName = fileName;
                 inPlaceUpgrade = info.InPlaceUpgrade;
                 return true;
             }
