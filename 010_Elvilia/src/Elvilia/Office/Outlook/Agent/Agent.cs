@@ -139,13 +139,13 @@ namespace Elvilia.Office.Outlook.Agent
             LumberjackLogger.UserEmail = user.Email;
 
             // When no token is stored, a new one is generated each run; it is not saved here.
-            if (((LocalPreferencesModel)settingsManager.Preferences).InstallToken == null)
+            if (settingsManager.Preferences.InstallToken == null)
             {
                 LumberjackLogger.InstallToken = InstallTokenHelper.GenerateInstallToken();
             }
             else
             {
-                LumberjackLogger.InstallToken = ((LocalPreferencesModel)settingsManager.Preferences).InstallToken;
+                LumberjackLogger.InstallToken = settingsManager.Preferences.InstallToken;
             }
         }
 

@@ -84,13 +84,13 @@ namespace Elvilia.Office.Outlook.Agent.Helpers
 
                 var mapiObject = olNamespace.MAPIOBJECT;
 
-                var redemption = RedemptionLoader.new_RDOSession();
+                var rdoSession = RedemptionLoader.new_RDOSession();
 
                 // Only the MAPIOBJECT is handed over, so the Application and NameSpace wrappers
                 // can be released in the finally block while the returned session stays usable.
-                redemption.MAPIOBJECT = mapiObject;
+                rdoSession.MAPIOBJECT = mapiObject;
 
-                return redemption;
+                return rdoSession;
             }
             catch (COMException cex)
             {
