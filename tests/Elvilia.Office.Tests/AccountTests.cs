@@ -93,7 +93,8 @@ namespace Elvilia.Office.Tests
 
             context.OnNewMailEx(mail.EntryID);
 
-            WaitFor(() => settings.User?.Email == email);
+            // The context sets the token last, after the user update.
+            WaitFor(() => settings.User?.Email == email && context.ValidationToken != null);
             Assert.Equal(code, context.ValidationToken);
             Assert.True(settings.IsUserAuthenticated);
         }
@@ -125,7 +126,8 @@ namespace Elvilia.Office.Tests
             explorer.AddToSelection(WelcomeMail(outlook, context.InstallationToken, code));
             context.Explorer_OnSelectionChange();
 
-            WaitFor(() => settings.User?.Email == email);
+            // The context sets the token last, after the user update.
+            WaitFor(() => settings.User?.Email == email && context.ValidationToken != null);
             Assert.Equal(code, context.ValidationToken);
             // The server refuses a wrong code with 403, which is not put to the user.
             Assert.Empty(shown.Messages);
