@@ -7,7 +7,7 @@ using System.Runtime.CompilerServices;
 namespace Microsoft.Office.Interop.Outlook
 {
     /// <summary>
-    /// 010's _NameSpace.cs marks its interface [TypeIdentifier], as a type embedded from an interop
+    /// The agent's _NameSpace.cs marks its interface [TypeIdentifier], as a type embedded from an interop
     /// assembly. Here it is compiled into the interop assembly itself, where that mark would make
     /// compilers referencing this assembly hide the type (CS1748). Declared in this namespace, this
     /// inert attribute is the one the file's [TypeIdentifier] names.
