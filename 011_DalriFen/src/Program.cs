@@ -30,15 +30,14 @@ namespace DalriFen {
 				string localPath = new Uri(assemblyCodeBase).LocalPath;
 				// The CEF binaries are looked up in an "x86" folder beside this executable, not
 				// beside the current working directory.
-				string exeFolder = Path.Combine(Path.GetDirectoryName(localPath), "x86");
+				string cefFolder = Path.Combine(Path.GetDirectoryName(localPath), "x86");
 
 				Logger.Info("Loading x86 CEF libraries");
-				CefRuntime.Load(exeFolder);
-				var cefMainArgs = new CefMainArgs(new string[] { });
+				CefRuntime.Load(cefFolder);
 				// ExecuteProcess returns -1 when this process is the browser (main) process; any
 				// other value means a CEF sub-process ran to completion and that value is its exit
 				// code.
-				var exitCode = CefRuntime.ExecuteProcess(cefMainArgs, null);
+				var exitCode = CefRuntime.ExecuteProcess(new CefMainArgs(new string[] { }), null);
 				if (exitCode!=-1) {
 					Logger.Warn("CefRuntime.ExecuteProcess returned exitCode=" + exitCode);
 					Application.Exit();
@@ -60,8 +59,7 @@ namespace DalriFen {
 			// One log file per day, named by short date, under roaming ApplicationData.
 			fileTarget.FileName = "${specialfolder:folder=ApplicationData}/Elvilia/Elvilia for Outlook 2.0/${shortdate}_ywcef.log";
 			fileTarget.Layout = "${longdate}|${level:uppercase=true}|${message}";
-			var rule = new LoggingRule("*", LogLevel.Debug, fileTarget);
-			config.LoggingRules.Add(rule);
+			config.LoggingRules.Add(new LoggingRule("*", LogLevel.Debug, fileTarget));
 			LogManager.Configuration = config;
 		}
 	}
