@@ -228,7 +228,7 @@ namespace meltebex
         /// </summary>
         private static void Invoke(DispatcherPriority priority, Action action)
         {
-            Current.Dispatcher.Invoke(priority, (Delegate)action);
+            Current.Dispatcher.Invoke(priority, action);
         }
     }
 }
