@@ -4,7 +4,7 @@ using System;
 namespace Redemption
 {
     /// <summary>
-    /// 006's Redemption files mark their types [TypeIdentifier], as types embedded from an interop
+    /// The Office library's Redemption files mark their types [TypeIdentifier], as types embedded from an interop
     /// assembly. Here they are compiled into the interop assembly itself, where that mark would
     /// make compilers referencing this assembly hide them (CS1748). Declared in this namespace,
     /// this inert attribute is the one the files' [TypeIdentifier] names.
